@@ -1,0 +1,15 @@
+namespace Talsarix.WebClient
+{
+    /// <summary>
+    /// Kind of expression behind a parameter's default, root or standby value.
+    /// </summary>
+    public enum ParamExprType
+    {
+        SQL,
+        OBJECT,
+        CONSTLIST,
+        FUNC,
+        MDX,
+        MEMBERTREE
+    }
+}

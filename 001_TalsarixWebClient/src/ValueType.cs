@@ -1,0 +1,22 @@
+namespace Talsarix.WebClient
+{
+    /// <summary>
+    /// Hides System.ValueType inside this namespace. UNKNOWN and UNKNOW are distinct members with
+    /// different ordinals.
+    /// </summary>
+    public enum ValueType
+    {
+        INTEGER,
+        DOUBLE,
+        LONG,
+        STRING,
+        DATE,
+        TIME,
+        DATETIME,
+        ASCII,
+        BINARY,
+        SET,
+        UNKNOWN,
+        UNKNOW
+    }
+}

@@ -1,0 +1,138 @@
+using System;
+using System.Runtime.InteropServices;
+using NetOffice.WordApi;
+using NetOffice.OfficeApi.Enums;
+using System.Runtime.InteropServices.ComTypes;
+using DISPPARAMS = System.Runtime.InteropServices.ComTypes.DISPPARAMS;
+using EXCEPINFO = System.Runtime.InteropServices.ComTypes.EXCEPINFO;
+using NetOffice.PowerPointApi;
+
+namespace PelraVio
+{
+    /// <summary>
+    /// Version-aware access to charts on Word inline shapes and PowerPoint shapes, with a
+    /// late-bound IDispatch fallback used only when the application version is 12.
+    /// </summary>
+    class ComUtil
+    {
+        /// <summary>
+        /// 根据图表,使用不同版本的word获取chart对象
+        /// </summary>
+        /// 
+        public static NetOffice.WordApi.Chart GetChart(WordActionHandler h, InlineShape obj)
+        {
+            // Only version 12 gets the fallback; every other version reads the typed Chart
+            // property directly and lets any failure propagate.
+            if(h.ApplicationVersion == 12)
+            {
+                NetOffice.WordApi.Chart chart;
+                try
+                {
+                    chart = obj.Chart;
+                }
+                catch 
+                {
+                    // The typed property threw, so the call goes through IDispatch.Invoke by
+                    // DISPID with an empty parameter list; flag 2 is DISPATCH_PROPERTYGET.
+                    IDispatch o = (IDispatch)((NetOffice.COMObject)(obj)).UnderlyingObject;
+                    Guid iid = Guid.Empty;
+                    DISPPARAMS p = new DISPPARAMS();
+                    EXCEPINFO excepInfo = new EXCEPINFO();
+                    object obj1;
+                    // DISPID 149 is the one this code uses for the Chart property of a Word
+                    // InlineShape; if Invoke fails too, that exception reaches the caller.
+                    o.Invoke(149, ref iid, 0, 2, ref p, out obj1, ref excepInfo, null);
+                    chart = new NetOffice.WordApi.Chart(new NetOffice.COMObject(obj1));
+                }
+                return chart;
+            }
+            else
+                return obj.Chart;
+        }
+
+        /// <summary>
+        /// Same version-12 fallback as GetChart, reading the HasChart flag instead of the chart.
+        /// </summary>
+        public static MsoTriState HasChart(WordActionHandler h, InlineShape obj)
+        {
+            if(h.ApplicationVersion == 12)
+            {
+                MsoTriState match;
+                try
+                {
+                    match = obj.HasChart;
+                }
+                catch 
+                {
+                    IDispatch o = (IDispatch)((NetOffice.COMObject)(obj)).UnderlyingObject;
+                    Guid iid = Guid.Empty;
+                    DISPPARAMS p = new DISPPARAMS();
+                    EXCEPINFO excepInfo = new EXCEPINFO();
+                    object obj1;
+                    // DISPID 148 is used here for HasChart; the returned VARIANT is cast straight
+                    // to MsoTriState.
+                    o.Invoke(148, ref iid, 0, 2, ref p, out obj1, ref excepInfo, null);
+                    match = (MsoTriState)obj1;
+                }
+                return match;
+            }
+            else
+                return obj.HasChart;
+        }
+
+        public static NetOffice.PowerPointApi.Chart GetChart(PowerPointActionHandler h, NetOffice.PowerPointApi.Shape obj)
+        {
+            if(h.ApplicationVersion == 12)
+            {
+                NetOffice.PowerPointApi.Chart chart;
+                try
+                {
+                    chart = obj.Chart;
+                }
+                catch 
+                {
+                    IDispatch o = (IDispatch)((NetOffice.COMObject)(obj)).UnderlyingObject;
+                    Guid iid = Guid.Empty;
+                    DISPPARAMS p = new DISPPARAMS();
+                    EXCEPINFO excepInfo = new EXCEPINFO();
+                    object obj1;
+                    // PowerPoint Shape uses DISPID 2021 for Chart, not the Word value, so the two
+                    // overloads cannot share a constant.
+                    o.Invoke(2021, ref iid, 0, 2, ref p, out obj1, ref excepInfo, null);
+                    chart = new NetOffice.PowerPointApi.Chart(new NetOffice.COMObject(obj1));
+                }
+                return chart;
+            }
+            else
+                return obj.Chart;
+        }
+
+        public static MsoTriState HasChart(PowerPointActionHandler h, NetOffice.PowerPointApi.Shape obj)
+        {
+            if(h.ApplicationVersion == 12)
+            {
+                MsoTriState match;
+                try
+                {
+                    match = obj.HasChart;
+                }
+                catch 
+                {
+                    IDispatch o = (IDispatch)((NetOffice.COMObject)(obj)).UnderlyingObject;
+                    Guid iid = Guid.Empty;
+                    DISPPARAMS p = new DISPPARAMS();
+                    EXCEPINFO excepInfo = new EXCEPINFO();
+                    object obj1;
+                    // The same DISPID 148 as the Word overload is used for HasChart on the
+                    // PowerPoint shape.
+                    o.Invoke(148, ref iid, 0, 2, ref p, out obj1, ref excepInfo, null);
+                    match = (MsoTriState)obj1;
+                }
+                return match;
+            }
+            else
+                return obj.HasChart;
+        }
+
+    }
+}
