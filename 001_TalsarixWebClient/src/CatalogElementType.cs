@@ -130,6 +130,34 @@ namespace Talsarix.WebClient
         TALSARIXX_DATASET,
         TALSARIXX_DATASET_FIELD,
         TALSARIX_UNIONDB,
-        DATAACQUISITIONSPACE
+        DATAACQUISITIONSPACE,
+        /// <summary>
+        /// Kinds named by the add-in's trees and dialogs. Each has its own value: the names are sent to the
+        /// server and used as icon keys, so ToString must give back exactly the name written.
+        /// </summary>
+        PROJECT,
+        FOLDER,
+        QUERY,
+        DashboardChart,
+        GRID,
+        HYPERLINK,
+        EXCELREPORT,
+        WORDREPORT,
+        PARAMREPORT,
+        DashboardNetwork,
+        MY_SPACE,
+        MY_SELF_SPACE,
+        RPT_REPORT,
+        QUESTION,
+        Document,
+        UrlLink,
+        CATALOG_FOLDER,
+        BI_REPORT,
+        WORD_ANALYSIS,
+        COM_EXCEL_2007_FILE,
+        EXCEL_2007_FILE,
+        BI3_OLAP_REPORT,
+        COLLECTION,
+        DEFAULT_TYPE
     }
 }

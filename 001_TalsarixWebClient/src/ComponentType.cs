@@ -17,6 +17,27 @@ namespace Talsarix.WebClient
         LISTPANEL,
         TREEDIALOG,
         MULTICALENDAR,
-        OTHER
+        OTHER,
+        /// <summary>
+        /// Widget kinds as the parameter panel names them. They keep their own values, since the server sends
+        /// these exact names.
+        /// </summary>
+        Text,
+        List,
+        Date,
+        Tree,
+        OLAP,
+        Drill,
+        CASCADELIST,
+        COMPUTING,
+        ComboBox,
+        DateTime,
+        UploadFile,
+        DateTreeSelect,
+        MemberSelectTree,
+        DropDownSelectTree,
+        FreqDatePick,
+        FreqDatePickRange,
+        radio
     }
 }

@@ -10,6 +10,12 @@ namespace Talsarix.WebClient
         CONSTLIST,
         FUNC,
         MDX,
-        MEMBERTREE
+        MEMBERTREE,
+        /// <summary>
+        /// Expression kinds as the parameter panel names them; Func is distinct from FUNC.
+        /// </summary>
+        Specified_Value,
+        Method,
+        Func
     }
 }

@@ -17,6 +17,12 @@ namespace Talsarix.WebClient
         BINARY,
         SET,
         UNKNOWN,
-        UNKNOW
+        UNKNOW,
+        /// <summary>
+        /// Lower-case names used as the dateType of a date parameter. They differ from DATE and
+        /// DATETIME, and ToString must give back the lower-case name.
+        /// </summary>
+        date,
+        datetime
     }
 }

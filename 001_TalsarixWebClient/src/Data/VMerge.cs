@@ -7,6 +7,14 @@ namespace Talsarix.WebClient.Data
     {
         Null,
         Restart,
-        Continue
+        Continue,
+        /// <summary>
+        /// Names the add-in code uses for the same three states. Each is an alias of the value
+        /// above, since the code compares them with the values a Table sets.
+        /// </summary>
+        NotMerged = Null,
+        Start = Restart,
+        VMerge_First = Restart,
+        VMerge_Next = Continue
     }
 }

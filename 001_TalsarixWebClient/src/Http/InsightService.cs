@@ -6,7 +6,6 @@ using System.IO;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Talsarix.WebClient.Json;
 
 using Talsarix.WebClient.Util;
 using Talsarix.WebClient.Http;

@@ -484,6 +484,8 @@ namespace Talsarix.WebClient.Util
             this.javaGrid.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.javaGrid.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             this.javaGrid.ColumnHeadersVisible = false;
+            // No new-record row: Mono's grid fails to size AllCells columns while that row exists.
+            this.javaGrid.AllowUserToAddRows = false;
             this.javaGrid.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
             this.javaKey,
             this.javaValue});
