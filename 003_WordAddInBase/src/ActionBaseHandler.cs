@@ -39,6 +39,7 @@ using ISheet = NPOI.SS.UserModel.ISheet;
 using IWorkbook = NPOI.SS.UserModel.IWorkbook;
 using Size = System.Drawing.Size;
 using NPOI.SS.UserModel;
+using ICell = NPOI.SS.UserModel.ICell;
 
 namespace WordAddInBase {
     public abstract class ActionBaseHandler {
@@ -1153,7 +1154,7 @@ namespace WordAddInBase {
                 showCustomTaskPane();
                 CurrentDoc.SetCustomerXml(resource.Value<string>("setting"));
                 //刷新临时目录树
-                getResourcePane().getImportResourceCatalogTree().initTree(WebConnect);
+                getResourcePane().getImportResourceCatalogTree().initTree(WebConnect, null);
 
                 InitContentControls();
                 if (activeRibbon) {

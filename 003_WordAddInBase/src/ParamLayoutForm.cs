@@ -2,7 +2,6 @@ using System;
 #region Using directives
 using Talsarix.WebClient;
 using NLog;
-using Talsarix.WebClient.Action;
 using Talsarix.WebClient.Util;
 using SourceGrid;
 using SourceGrid.Cells;

@@ -3,6 +3,7 @@ using SourceGrid;
 using SourceGrid.Cells;
 using SourceGrid.Cells.Controllers;
 using SourceGrid.Cells.Views;
+using Cell = SourceGrid.Cells.Cell;
 using System.Xml;
 using System.ComponentModel;
 using System.Xml.Serialization;

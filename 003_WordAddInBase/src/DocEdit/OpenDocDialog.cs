@@ -53,7 +53,7 @@ namespace WordAddInBase.DocEdit
                 JObject rs = RemoteInvoker.InvokeMethod<JObject>(addInStatus, "UrlLinkService", "getFileResource", ele.id);
                 string name = rs.Value<string>("orgname");
                 bool checkname = false;
-                string[] extNames = configInfo.getExtNames();
+                string[] extNames = configInfo.getExtNames().ToArray();
                 foreach (string extName in extNames)
                 {
                     // EndsWith here is case-sensitive, so ".DOCX" does not match ".docx".

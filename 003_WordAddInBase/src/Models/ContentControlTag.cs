@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using System.Windows.Forms;
-using WordAddInBase.Utils;
 using WordAddInBase.Tree;
 using Newtonsoft.Json.Schema;
 using Newtonsoft.Json.Linq;

@@ -1,8 +1,4 @@
 using System.Windows.Forms;
-using Talsarix.Excelclient;
-using Talsarix.BizReport;
-using Talsarix.SylaNex.ParameterPanel;
-using Talsarix.SylaNex;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Talsarix;

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using NLog;
 using Talsarix.AutoUpdate;
 using Talsarix.WebClient;
+using ServActionType = Talsarix.WebClient.ServerAction;
 using WordAddInBase.Tree;
 
 namespace WordAddInBase.Resource
