@@ -1,13 +1,9 @@
 using System;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using PelraVio.Common.Aop;
 using Talsarix.WebClient;
-using PelraVio.Common;
-using PelraVio.ServiceInterface;
 using WordAddInBase;
 using System.Resources;
-using PelraVio.Common.Utility;
 using NetOffice;
 using NetOffice.OfficeApi;
 using NetOffice.ExcelApi;

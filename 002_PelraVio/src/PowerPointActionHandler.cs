@@ -19,7 +19,6 @@ using PelraVio.OLE;
 using Talsarix.WebClient.Http;
 using Talsarix.WebClient;
 using Talsarix.WebClient.Util;
-using PelraVio.Util;
 using WordAddInBase.Util;
 using WordAddInBase.Resource;
 using WordAddInBase.DocEdit;

@@ -14,7 +14,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml;
 using Talsarix.AutoUpdate;
-using PelraVio.Properties;
 using System.Globalization;
 using System.Threading;
 using WordAddInBase;

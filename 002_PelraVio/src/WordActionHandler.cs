@@ -2145,7 +2145,7 @@ namespace PelraVio
         {
             get
             {
-                return PluginType.None;
+                return PluginType.WordPlugin;
             }
         }
 

@@ -1,5 +1,4 @@
 using NLog;
-using NDM.LogUtils;
 using NetOffice;
 using NetOffice.Tools;
 using Talsarix.Core;

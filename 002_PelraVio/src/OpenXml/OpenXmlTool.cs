@@ -12,7 +12,6 @@ namespace PelraVio.OpenXml
     using DocumentFormat.OpenXml;
     using DocumentFormat.OpenXml.Packaging;
     using DocumentFormat.OpenXml.Wordprocessing;
-    using Talsarix.WebClient.Data.Excel.OpenXml;
     using DocumentFormat.OpenXml.Drawing.Charts;
     using System.Text.RegularExpressions;
     using NPOI.HSSF.Util;

@@ -165,7 +165,7 @@ namespace ReportServer
                         };
                     }
             }
-            throw new NotSupportedException("No method " + call);
+            return ReportServices.Call(data, session, className, methodName, args);
         }
     }
 }

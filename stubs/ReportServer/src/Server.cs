@@ -133,6 +133,10 @@ namespace ReportServer
                     var p = Data.ServerInfo["package"];
                     SendText(ctx, 200, "text/plain", p["name"] + " " + p["version"] + "\r\n" + p["date"]);
                 }
+                else if (ReportServices.Handles(path))
+                {
+                    ReportServices.HandleExport(this, ctx, GetSession(ctx));
+                }
                 else if (path.StartsWith(Update.Path))
                 {
                     Update.Handle(this, ctx);
