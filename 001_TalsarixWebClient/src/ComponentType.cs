@@ -23,12 +23,6 @@ namespace Talsarix.WebClient
         /// these exact names.
         /// </summary>
         Text,
-        List,
-        Date,
-        Tree,
-        OLAP,
-        Drill,
-        CASCADELIST,
         COMPUTING,
         ComboBox,
         DateTime,
@@ -38,6 +32,16 @@ namespace Talsarix.WebClient
         DropDownSelectTree,
         FreqDatePick,
         FreqDatePickRange,
-        radio
+        radio,
+        /// <summary>
+        /// Names the desktop parameter panel builds its controls by, for the kinds that
+        /// ParamControlBuilder reads the values of under the names above.
+        /// </summary>
+        List = ComboBox,
+        Date = DateTime,
+        Tree = DropDownSelectTree,
+        OLAP = MemberSelectTree,
+        Drill = DropDownSelectTree,
+        CASCADELIST = DropDownSelectTree
     }
 }

@@ -29,22 +29,6 @@ namespace WordAddInBase
     {
         private static Logger logger = LogManager.GetCurrentClassLogger();
 
-        /// <summary>
-        /// The report types of the resource tree, each with the catalogue type whose session serves
-        /// it. Other types go to SessionServiceFactory by their own name.
-        /// </summary>
-        private static readonly Dictionary<string, CatalogElementType> ServiceTypes = new Dictionary<string, CatalogElementType>
-        {
-            { CatalogElementType.GRID.ToString(), CatalogElementType.SIMPLE_REPORT },
-            { CatalogElementType.HYPERLINK.ToString(), CatalogElementType.SIMPLE_REPORT },
-            { CatalogElementType.PARAMREPORT.ToString(), CatalogElementType.SIMPLE_REPORT },
-            { CatalogElementType.QUERY.ToString(), CatalogElementType.COMBINED_QUERY },
-            { CatalogElementType.DashboardChart.ToString(), CatalogElementType.Dashboard },
-            { CatalogElementType.DashboardNetwork.ToString(), CatalogElementType.Dashboard },
-            { CatalogElementType.EXCELREPORT.ToString(), CatalogElementType.SPREADSHEET_REPORT },
-            { CatalogElementType.WORDREPORT.ToString(), CatalogElementType.SPREADSHEET_REPORT },
-        };
-
         private readonly WebConnect conn;
         private readonly Hashtable ht;
         private readonly WaitWindow win;
@@ -130,10 +114,7 @@ namespace WordAddInBase
             {
                 if (service == null)
                 {
-                    CatalogElementType type;
-                    SessionService s = ServiceTypes.TryGetValue(ResNode.NodeType, out type)
-                        ? SessionServiceFactory.BuildService(type, conn)
-                        : SessionServiceFactory.BuildService(ResNode.NodeType, conn);
+                    SessionService s = SessionServiceFactory.BuildService(ResNode.NodeType, conn);
                     s.OpenSession(ResNode.NodeId);
                     // A combined query has its parameter panel only once its simple report exists.
                     (s as CombinedQueryService)?.createSimpleReport();
@@ -204,8 +185,8 @@ namespace WordAddInBase
         }
 
         /// <summary>
-        /// The report's data with one header row of field names (a spreadsheet report: the table of
-        /// sheet InsertSheetIndex); null when there is none.
+        /// The report's data under its header rows (a simple report: one row of field names; a
+        /// spreadsheet report: the table of sheet InsertSheetIndex); null when there is none.
         /// </summary>
         public Table DataTable
         {
@@ -225,8 +206,8 @@ namespace WordAddInBase
         }
 
         /// <summary>
-        /// The data under the report's own multi-level headers, with their cells merged; null when
-        /// the report has one header row.
+        /// A simple report's data under its multi-level headers, with their cells merged; null when
+        /// the report has none.
         /// </summary>
         public Table MergedTable
         {

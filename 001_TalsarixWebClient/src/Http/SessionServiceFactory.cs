@@ -13,18 +13,26 @@ namespace Talsarix.WebClient.Http
             switch (type)
             {
                 case CatalogElementType.SIMPLE_REPORT:
+                case CatalogElementType.GRID:
+                case CatalogElementType.HYPERLINK:
+                case CatalogElementType.PARAMREPORT:
                     return new ClientReportService(webConnect);
                 case CatalogElementType.OLAP_REPORT:
                     return new OlapQueryService(webConnect);
                 case CatalogElementType.Dashboard:
                 case CatalogElementType.DashboardMap:
+                case CatalogElementType.DashboardChart:
+                case CatalogElementType.DashboardNetwork:
                     return new DashboardService(webConnect);
                 case CatalogElementType.METRIC_REPORT:
                 case CatalogElementType.FREE_REPORT:
                     return new ManageReportService(webConnect);
                 case CatalogElementType.SPREADSHEET_REPORT:
+                case CatalogElementType.EXCELREPORT:
+                case CatalogElementType.WORDREPORT:
                     return new SpreadSheetReportModuleService(webConnect);
                 case CatalogElementType.COMBINED_QUERY:
+                case CatalogElementType.QUERY:
                     return new CombinedQueryService(webConnect);
                 case CatalogElementType.INSIGHT:
                     return new InsightService(webConnect);

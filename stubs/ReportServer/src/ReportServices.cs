@@ -354,8 +354,8 @@ namespace ReportServer
                     }
                 case "ParameterPanelService.getParamDefaultValue":
                     {
-                        JObject p = Param(Find(session, (string)args[0]), (string)args[1]);
-                        return new JArray(p["defaultValue"], p["defaultDisplay"]);
+                        OpenReport o = Find(session, (string)args[0]);
+                        return new JArray(Value(o, Param(o, (string)args[1])));
                     }
                 case "ParameterPanelService.getParamStandbyValue":
                     return Param(Find(session, (string)args[0]), (string)args[1])["standBy"].DeepClone();
