@@ -115,11 +115,11 @@ namespace Tests
             return new AddinHost(word, new PelraVio.WordAddin(), fixture.Server);
         }
 
-        /// <summary>PowerPoint with one presentation of one slide, and the PowerPoint add-in loaded.</summary>
-        public static AddinHost PowerPoint(ServerFixture fixture)
+        /// <summary>PowerPoint with one presentation of one slide, selected, and the PowerPoint add-in loaded.</summary>
+        public static AddinHost PowerPoint(ServerFixture fixture, string version = "16.0")
         {
-            var ppt = new NetOffice.PowerPointApi.Application();
-            ppt.Presentations.Add().Slides.Add(1, NetOffice.PowerPointApi.Enums.PpSlideLayout.ppLayoutBlank);
+            var ppt = new NetOffice.PowerPointApi.Application { Version = version };
+            ppt.Presentations.Add().Slides.Add(1, NetOffice.PowerPointApi.Enums.PpSlideLayout.ppLayoutBlank).Select();
             return new AddinHost(ppt, new PelraVio.PowerPointAddin(), fixture.Server);
         }
 
@@ -167,6 +167,74 @@ namespace Tests
         public object Get(string id, string callback)
         {
             return Callback(Control(id).GetAttribute(callback), new RibbonControl(id));
+        }
+
+        /// <summary>
+        /// The node of the pane's catalogue (import: of its import tree) at this path of texts,
+        /// each node on the way opened as the user opens it (children load then).
+        /// </summary>
+        public AsyncTreeNode Node(bool import, params string[] path)
+        {
+            var pane = Handler.getResourcePane();
+            TreeView tree = (TreeView)typeof(CatalogTree).GetField("treeView", Any).GetValue(import ? (CatalogTree)pane.importResourceCatalogTree : pane.systemCatalogTree);
+            TreeNodeCollection nodes = tree.Nodes;
+            AsyncTreeNode node = null;
+            foreach (string text in path)
+            {
+                node = nodes.Cast<AsyncTreeNode>().Single(n => n.Text == text);
+                node.Expand();
+                nodes = node.Nodes;
+            }
+            return node;
+        }
+
+        /// <summary>
+        /// Double-clicks a tree node (or right-clicks it and clicks that item of the tree's menu,
+        /// which must be shown); returns the texts of the dialogs shown.
+        /// </summary>
+        public List<string> Insert(AsyncTreeNode node, TreeContextMenuCommand? command = null)
+        {
+            TreeView tree = node.TreeView;
+            return Shown(() =>
+            {
+                tree.SelectedNode = node;
+                if (command == null)
+                    Raise(tree, "OnNodeMouseDoubleClick", new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 2, 0, 0));
+                else
+                {
+                    node.EnsureVisible();
+                    Raise(tree, "OnMouseClick", new MouseEventArgs(MouseButtons.Right, 1, node.Bounds.X + 2, node.Bounds.Y + 2, 0));
+                    ToolStripItem item = tree.ContextMenuStrip.Items[command.ToString()];
+                    Assert.True(item.Available, command + " is not in the menu");
+                    Raise(tree.ContextMenuStrip, "OnItemClicked", new ToolStripItemClickedEventArgs(item));
+                }
+            });
+        }
+
+        /// <summary>Double-clicks a cell (0-based) of the pane's data grid, which a Pick-data item filled.</summary>
+        public List<string> Pick(int row, int column)
+        {
+            var grid = (DataGridView)typeof(WordAddInBase.Resource.ResourcePane).GetField("dataGridView1", Any).GetValue(Handler.getResourcePane());
+            return Shown(() => Raise(grid, "OnCellDoubleClick", new DataGridViewCellEventArgs(column, row)));
+        }
+
+        private List<string> Shown(Action action)
+        {
+            int shown = Dialogs.Count;
+            Record(action);
+            return Dialogs.Skip(shown).ToList();
+        }
+
+        private static void Raise(object control, string method, EventArgs e)
+        {
+            try
+            {
+                control.GetType().GetMethod(method, Any, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
         }
 
         private XmlElement Control(string id)

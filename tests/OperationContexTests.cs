@@ -50,7 +50,7 @@ namespace Tests
         [InlineData("Igrid0000000000000000000000000005", "GRID", "P_CATEGORY", "Software", 2, 3)]
         [InlineData("Iquery000000000000000000000000004", "QUERY", "P_REGION", "East", 2, 3)]
         [InlineData("Idashboardchart000000000000000006", "DashboardChart", "P_YEAR", "2025", 2, 3)]
-        [InlineData("Iexcelreport000000000000000000008", "EXCELREPORT", "P_MONTH", "2026-02", 2, 3)]
+        [InlineData("Iexcelreport000000000000000000008", "EXCELREPORT", "P_MONTH", "2026-02-01", 2, 3)]
         public void ATableHoldsTheReportsRowsForTheChosenValue(string id, string type, string param, string value, int matching, int rowCount)
         {
             using (OperationContex ctx = Open(id, type, new Hashtable { [param] = new List<string> { value, value } }))

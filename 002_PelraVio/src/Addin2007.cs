@@ -226,7 +226,9 @@ namespace PelraVio
                     actionHandler.doLogout();
                     break;
                 case "PelraVio2007.configBtn":
-                    actionHandler.doSetting();
+                    // Saved settings may name another language: the texts follow it.
+                    if (actionHandler.doSetting())
+                        AddinCommon.Config();
                     break;
                 case "PelraVio2007.paramLayoutBtn":
                    actionHandler.ParamLayout();

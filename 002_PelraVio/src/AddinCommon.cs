@@ -12,8 +12,9 @@ namespace PelraVio
         /// <summary>
         /// Sets the language of the add-in's texts (ResourceService) the way the add-ins choose their
         /// ribbon: the setting, or Office's UI language when it is empty or "default"; zh-TW gives
-        /// zh-Hant, en gives en, any other language the neutral texts. It runs before the add-in
-        /// listens for language changes, so no ribbon reload is asked for here.
+        /// zh-Hant, en gives en, any other language the neutral texts. From the constructors it runs
+        /// before the add-in listens for language changes; after the settings dialog, a changed
+        /// language reloads the ribbon's texts (ResourceService.LanguageChanged).
         /// </summary>
         public static void Config()
         {

@@ -372,6 +372,8 @@ namespace PelraVio
             if (!toreg)
             {
                 RegistCallbackEvent(resourcePane);
+                // A window's new resource pane loads its trees, as the pane of each window does after 2007.
+                resourcePane.InitTree();
             }
 
             return resourcePane;
@@ -422,10 +424,10 @@ namespace PelraVio
                     Shape shape = slide.Shapes[i];
                     string tagvalue=shape.Tags["talsarix"];
 
-                    if (!string.IsNullOrEmpty(tagvalue))
+                    if (!string.IsNullOrEmpty(tagvalue) && shape.Name == importResourceNode.BookmarkName)
                     {
 
-                        // Every tagged shape that parses takes the new label as both its text and
+                        // The renamed item's tagged shape takes the new label as both its text and
                         // its alias, and its tag is rewritten.
                         ContentControlNode ctrl = DeserializeCtrl(tagvalue);
                   
@@ -1056,7 +1058,7 @@ namespace PelraVio
 
         protected override void doRefreshNodeData(OperationContex ctx, bool refreshFormat)
         {
-            foreach (Shape shape in GetShapes(ctx.BookmarkName))
+            foreach (Shape shape in GetShapes(ctx.RefreshNode.BookmarkName))
             {
                 RefreshSharpByData(ctx, shape, refreshFormat);
             }
@@ -1207,7 +1209,7 @@ namespace PelraVio
                     refreshChart(chart, false, ctx);
                 }
             }
-            else if (node.DisplayType == ReportDisplayType.CellValue)
+            else if (node.DisplayType == ReportDisplayType.CellValue || node.DisplayType == ReportDisplayType.Param)
             {
                 Table table = ctx.MergedTable ?? ctx.DataTableEx;
                 string value = getRuleValue(table, node.Rule);
@@ -1618,6 +1620,7 @@ namespace PelraVio
                     ClearChart(shape);
                     break;
                 case ReportDisplayType.CellValue:
+                case ReportDisplayType.Param:
                     shape.TextFrame.TextRange.Text = "";
                     break;
                 case ReportDisplayType.CrossTable:
@@ -1807,12 +1810,13 @@ namespace PelraVio
             {
                 return;
             }
-            foreach (TreeNode node in treeView.Nodes)
+            // Copies of the node lists are walked: a node removed from a list would shift the next out of the walk.
+            foreach (TreeNode node in new ArrayList(treeView.Nodes))
             {
                 if (node != null && node.Nodes != null)
                 {
 
-                    foreach (AsyncTreeNode fnode in node.Nodes)//遍历报表节点
+                    foreach (AsyncTreeNode fnode in new ArrayList(node.Nodes))//遍历报表节点
                     {
                         if (fnode != null && !string.IsNullOrEmpty(fnode.BookmarkName))
                         {

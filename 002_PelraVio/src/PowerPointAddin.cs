@@ -91,7 +91,12 @@ namespace PelraVio
 
         void ResourceService_LanguageChanged(object sender, EventArgs e)
         {
+            // The ribbon's texts follow the new language, and the ribbon asks for them again.
+            CurrentCultureInfo = ResourceService.Language.Length > 0 ? new CultureInfo(ResourceService.Language) : null;
+            AutoUpdateTool.Culture = CurrentCultureInfo;
             LoadCustomUIStrings();
+            if (RibbionUi != null)
+                RibbionUi.Invalidate();
         }
         public static PowerPointAddin ThisAddin
         {

@@ -521,6 +521,7 @@ namespace PelraVio
                         ClearChart(oBookmark.Range);
                         break;
                     case ReportDisplayType.Cell:
+                    case ReportDisplayType.Param:
                         // Setting Text collapses the range and drops the bookmark, so the bookmark
                         // is added again on the same range.
                         bookmarkRange.Text = "";
@@ -539,6 +540,7 @@ namespace PelraVio
                 switch (refreshNode.DisplayType)
                 {
                     case ReportDisplayType.Cell:
+                    case ReportDisplayType.Param:
                         foreach (var control in ctrls)
                         {
                             control.Range.Text = String.Empty;
@@ -702,7 +704,7 @@ namespace PelraVio
                         }
                     }
                 }
-                else if (temp.DisplayType == ReportDisplayType.Cell)
+                else if (temp.DisplayType == ReportDisplayType.Cell || temp.DisplayType == ReportDisplayType.Param)
                 {
                     oBookmark.Range.Text = "";
                 }
@@ -802,7 +804,7 @@ namespace PelraVio
                     }
                     this.refreshChart(oBookmark.Range.InlineShapes[1], refreshFormat, ctx);
                 }
-                else if (refreshNode.DisplayType == ReportDisplayType.Cell)
+                else if (refreshNode.DisplayType == ReportDisplayType.Cell || refreshNode.DisplayType == ReportDisplayType.Param)
                 {
                     // On Word 2007+ a bookmarked cell value becomes a rich-text content control.
                     // Its bookmark name is replaced by a name that is unique among tags, and that
@@ -850,6 +852,7 @@ namespace PelraVio
                 switch (refreshNode.DisplayType)
                 {
                     case ReportDisplayType.Cell:
+                    case ReportDisplayType.Param:
                         foreach (var control in ctrls)
                         {
                             SetText(control, getRuleValue(refreshTable, refreshNode.Rule) ?? String.Empty);
@@ -1128,7 +1131,8 @@ namespace PelraVio
                     listener.AfterAddOLEObject();
                 }
                 ctx.BookmarkName = GetContentBookmakrName(ctx.BookmarkName);
-                ctrl.Tag = ctx.BookmarkName;
+                ctx.ResNode.DisplayType = ReportDisplayType.PdfFile;
+                SetContentControlTag(ctrl, ctx, ctx.BookmarkName);
                 ctrl.Title = String.Format(Resources.Ref_ExcelFile, ctx.ResNode.NodeAlias);
                 return ctx.BookmarkName;
             }
@@ -2288,6 +2292,10 @@ namespace PelraVio
             else if (ctx.ResNode.DisplayType == ReportDisplayType.Chart)
             {
                 tagModel = new ContentControlTag<ContentControlModels.ContentControlNode> { BookmarkName = bookmarkName, ContentControl = new ContentControlModels.ChartContentControl(ctx) };
+            }
+            else if (ctx.ResNode.DisplayType == ReportDisplayType.PdfFile)
+            {
+                tagModel = new ContentControlTag<ContentControlModels.ContentControlNode> { BookmarkName = bookmarkName, ContentControl = new ContentControlModels.ContentControlNode(ctx) };
             }
             ctrl.Tag = SerializeTag(tagModel);
         }

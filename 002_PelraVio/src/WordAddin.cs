@@ -95,6 +95,8 @@ namespace PelraVio
     {
         // Reloads the texts for the new language. Invalidate then makes Office call the OnGet*
         // callbacks again. RibbionUi is only set after OnRibbonLoaded has run.
+        CurrentCultureInfo = ResourceService.Language.Length > 0 ? new CultureInfo(ResourceService.Language) : null;
+        AutoUpdateTool.Culture = CurrentCultureInfo;
         LoadCustomUIStrings();
         RibbionUi.Invalidate();
     }

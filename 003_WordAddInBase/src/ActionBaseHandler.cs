@@ -1147,12 +1147,12 @@ namespace WordAddInBase {
                 object fileNameObj = fileDir;
 
                 openDocByDir(fileNameObj);
-                // The remote id has to be set after the document opens, because CurrentDoc then
-                // refers to the newly opened document.
-                CurrentDoc.RemoteFileNodeId = resource.Value<string>("id");
 
                 showCustomTaskPane();
                 CurrentDoc.SetCustomerXml(resource.Value<string>("setting"));
+                // The remote id has to be set after the document opens, because CurrentDoc then
+                // refers to the newly opened document, and after the server's settings replace its own.
+                CurrentDoc.RemoteFileNodeId = resource.Value<string>("id");
                 //刷新临时目录树
                 getResourcePane().getImportResourceCatalogTree().initTree(WebConnect, null);
 
@@ -1378,7 +1378,7 @@ namespace WordAddInBase {
             // Progress counts only the node's direct children.
             var cnt = new Counter(node.Nodes.Count);
             cnt.stopWatch.Start();
-            RefreshNode(node, false, new Hashtable(), null, cnt);
+            RefreshNode(node, refreshFormat, new Hashtable(), null, cnt);
         }
 
         private void RefreshNode(AsyncTreeNode node, bool refreshFormat, Hashtable ht, WaitWindow window, Counter c) {
@@ -1512,7 +1512,7 @@ namespace WordAddInBase {
             var resPane = getResourcePane();
 
             var hashTable = new Hashtable();
-            WaitWindow.Show(WaitRefreshNodes, Resources.Tip_Doing, getResourcePane(), nodes, false, RefreshType.Unknow, hashTable);
+            WaitWindow.Show(WaitRefreshNodes, Resources.Tip_Doing, getResourcePane(), nodes, refreshFormat, RefreshType.Unknow, hashTable);
         }
 
         public void WaitRefreshNodes(object s, WaitWindowEventArgs e) {
@@ -1660,13 +1660,14 @@ namespace WordAddInBase {
                             if (m.Success) {
                                 var fileNodeId = m.Groups[1].Value;
                                 // For Save As, the current document is closed and the new file is
-                                // reopened from the server on another thread. For the first
+                                // reopened from the server, on this (the host's) thread. For the first
                                 // publish, the id is stored on the open document instead.
                                 if (isSaveAs) {
                                     hideResourcePane();
                                     closeCurrentDoc();
-                                    //添加线程进行另存为
-                                    new Thread(doInOpenDocParam).Start(new object[] { fileNodeId, resName, m.Groups[1].Value });
+                                    // The upload's hold on the local file ends before the download rewrites it.
+                                    stream.Close();
+                                    doInOpenDocParam(new object[] { fileNodeId, resName, m.Groups[1].Value });
 
                                 } else {
                                     CurrentDoc.RemoteFileNodeId = m.Groups[1].Value;
@@ -2291,6 +2292,9 @@ namespace WordAddInBase {
             }
 
             var node = obj.ContentControl;
+            if (node.DisplayType == ReportDisplayType.GRID.ToString()) {
+                node = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<TableContentControl>>(json).ContentControl;
+            }
             // Controls are deserialized again as the concrete type their display type needs. For
             // calculate rules, the NodeId value "grid" or "param" picks the cell or parameter
             // control.
@@ -2392,7 +2396,7 @@ namespace WordAddInBase {
             var parentNode = (AsyncTreeNode) selectedNode.Parent;
             // Reading Params may show the parameter panel. A false result ends the edit before the
             // rule dialog opens.
-            var ctx = OperationContex.CreateTable(parentNode, WebConnect, null);
+            using var ctx = OperationContex.CreateTable(parentNode, WebConnect, null);
             var parameters = ctx.Params;
             var result = ctx.showParameterPanelResult;
             if (!result) {
@@ -2824,7 +2828,27 @@ namespace WordAddInBase {
             }
         }
 
+        /// <summary>
+        /// 参数布局: lays out the parameters the document's parameter panel shows (those the server
+        /// displays, of the reports with inserted items) and keeps the layout in the document.
+        /// </summary>
         public void ParamLayout() {
+            var resPane = getResourcePane();
+            resPane.InitTree();
+            var nodes = new List<AsyncTreeNode>();
+            foreach (AsyncTreeNode n in resPane.getImportResourceTree().Nodes) {
+                if (n.Nodes.Count > 0) {
+                    nodes.Add(n);
+                }
+            }
+            using (var dlg = new ParamLayoutForm()) {
+                var dict = new GlobalResObjDict();
+                WaitWindow.Show((s, e) => {
+                    dict.LoadParamNodes(nodes, WebConnect, false, e.Window);
+                    dlg.Init(CurrentDoc, dict, WebConnect);
+                }, Resources.ActionBaseHandler_GetParaming);
+                dlg.ShowDialog();
+            }
         }
 
         public void WebParamLayout() {

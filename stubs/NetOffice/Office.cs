@@ -183,6 +183,9 @@ namespace NetOffice.OfficeApi
         {
             XmlDocumentFragment fragment = Node.OwnerDocument.CreateDocumentFragment();
             fragment.InnerXml = bstrXML;
+            // The subtree may come as a whole XML document: its declaration is not part of it.
+            foreach (XmlDeclaration declaration in fragment.ChildNodes.OfType<XmlDeclaration>().ToList())
+                fragment.RemoveChild(declaration);
             Node.AppendChild(fragment);
             Part.Changed();
         }

@@ -48,7 +48,8 @@ namespace NetOffice.PowerPointApi
 
         public Application() { _presentations = new Presentations(this); }
 
-        public string Version { get { return "16.0"; } }
+        /// <summary>"16.0"; an older version may be set before the add-in connects.</summary>
+        public string Version { get; set; } = "16.0";
         public string Build { get { return "4266"; } }
         public Presentations Presentations { get { return _presentations; } }
         public DocumentWindows Windows { get { return _windows; } }

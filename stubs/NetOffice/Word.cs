@@ -795,7 +795,7 @@ namespace NetOffice.WordApi
     {
         private readonly Anchor _a;
         private readonly Anchor _b;
-        private string _tag;
+        private string _tag = "";
         private string _title;
 
         internal ContentControl(Document doc, WdContentControlType type, Anchor a, Anchor b)

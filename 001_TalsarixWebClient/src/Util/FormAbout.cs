@@ -126,7 +126,7 @@ namespace Talsarix.WebClient.Util
 
                 {
                     DateTime dt = GetBuildDateTime(assmbly);
-                    this.labelBuild.Text = Resource.AboutForm_PakageData + "：" + dt.ToString("yyyy-MM-dd HH:mm");
+                    this.labelBuild.Text = string.Format(Resource.AboutForm_PakageData, dt.ToString("yyyy-MM-dd HH:mm"));
 
                     String backColor = ResourceService.GetString("About.BackColor", "#F4F6FA");
                     this.BackColor = System.Drawing.ColorTranslator.FromHtml(backColor);
@@ -139,7 +139,7 @@ namespace Talsarix.WebClient.Util
                     {
                         MemoryStream stream = new MemoryStream();
                         RemoteInvoker.HttpGet(connect.CookieContainer, connect.getServerInfo().serverURL + "/vision/packageinfo.txt", "GET", stream);
-                        this.labelServer.Text = Resource.AboutForm_ServerVersion + "：\r\n" + System.Text.Encoding.UTF8.GetString(stream.ToArray());
+                        this.labelServer.Text = string.Format(Resource.AboutForm_ServerVersion, "\r\n" + System.Text.Encoding.UTF8.GetString(stream.ToArray()));
                     }
                     else
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using NLog;
 using Talsarix.WebClient;
@@ -168,9 +169,29 @@ namespace WordAddInBase.ParameterPanel
         {
             SuspendLayout();
             panelParams.SuspendLayout();
-            int index = 0;
+            // The document's parameter layout (参数布局) places each parameter at its row and
+            // column and leaves out the hidden ones; those it does not name go below it.
+            ParamLayoutSetting layout = ParamLayoutSetting.ParseXml(doc.Settings);
+            CellJsonObj[][] cells = layout.Cells ?? new CellJsonObj[0][];
+            int rows = 0, columns = 1;
             foreach (string name in dict.MergeParams.Keys)
             {
+                string id = dict.MergeParams[name].id.Split('.').Last();
+                if (layout.HiddenIds != null && layout.HiddenIds.Any(h => h.Split('.').Last() == id))
+                {
+                    continue;
+                }
+                int row = -1, col = 0;
+                for (int r = 0; r < cells.Length && row < 0; r++)
+                {
+                    col = Array.FindIndex(cells[r], c => c.colspan > 0 && c.name == name);
+                    row = col < 0 ? -1 : r;
+                }
+                if (row < 0)
+                {
+                    row = Math.Max(rows, cells.Length);
+                    col = 0;
+                }
                 // The first report, in load order, whose session opens provides the control.
                 foreach (AsyncTreeNode node in dict.ReportNodes)
                 {
@@ -200,13 +221,15 @@ namespace WordAddInBase.ParameterPanel
                     Control ctrl = CreateControl(service, param);
                     if (ctrl != null)
                     {
-                        AddRow(param, ctrl, index++);
+                        AddRow(param, ctrl, row, col);
+                        rows = Math.Max(rows, row + 1);
+                        columns = Math.Max(columns, col + 1);
                     }
                     break;
                 }
             }
-            int height = Math.Min(45 * Math.Max(index, 1) + 20, 540);
-            ClientSize = new Size(ClientSize.Width, height + panelButtons.Height);
+            int height = Math.Min(45 * Math.Max(rows, 1) + 20, 540);
+            ClientSize = new Size(ClientSize.Width + (columns - 1) * ColumnWidth, height + panelButtons.Height);
             panelParams.ResumeLayout(false);
             ResumeLayout(false);
         }
@@ -240,18 +263,20 @@ namespace WordAddInBase.ParameterPanel
             return null;
         }
 
-        private void AddRow(Parameter p, Control ctrl, int index)
+        private const int ColumnWidth = 420;
+
+        private void AddRow(Parameter p, Control ctrl, int index, int column)
         {
             Label lbl = new Label();
             lbl.Width = 150;
             string alias = p.alias ?? p.name;
             lbl.Text = (alias.Length > 10 ? alias.Substring(0, 9) + ".." : alias) + "：";
-            lbl.Location = new Point(10, 15 + index * 45);
+            lbl.Location = new Point(10 + column * ColumnWidth, 15 + index * 45);
             panelParams.Controls.Add(lbl);
 
             // A list panel docks itself; here it gets a fixed place like the other inputs.
             ctrl.Dock = DockStyle.None;
-            ctrl.Location = new Point(170, 10 + index * 45);
+            ctrl.Location = new Point(170 + column * ColumnWidth, 10 + index * 45);
             panelParams.Controls.Add(ctrl);
             controls[p.name] = ctrl;
             controlParams[p.name] = p;

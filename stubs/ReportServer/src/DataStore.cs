@@ -9,9 +9,10 @@
 //   catalog.json  tree of elements {id, name, alias, desc, type, owner?, hiddenInBrowse?, extended?,
 //                 children:[...]}; a document element also has document:{orgname, title, lines:[text]}
 //                 from which its file is made at first start.
-//   reports.json  {<report element id>: {params:[{id, name, alias, componentType, field, multSelect,
+//   reports.json  {<report element id>: {params:[{id, name, alias, componentType, componentDefine?, field, multSelect,
 //                 defaultValue, defaultDisplay, standBy:[[value, display]]}], fields:[{id, alias, type}],
-//                 rows:[[cell per field]], chart?:{type, category, value, width, height}}}
+//                 rows:[[cell per field]], chart?:{type, category, value, width, height}, sheetField?}}
+//                 (a spreadsheet report's workbook has a sheet per value of its sheetField, else one sheet).
 //                 A row belongs to a report's answer when, for each parameter with a field, the
 //                 parameter's value is empty or "All" or (comma-separated when multSelect) holds the
 //                 row's value in that field.

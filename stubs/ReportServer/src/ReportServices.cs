@@ -220,6 +220,7 @@ namespace ReportServer
                 ["display"] = true,
                 ["multSelect"] = p["multSelect"],
                 ["componentType"] = p["componentType"],
+                ["componentDefine"] = p["componentDefine"],
                 ["defaultValue"] = p["defaultValue"],
                 ["value"] = v[0],
                 ["displayValue"] = v[1],
@@ -403,7 +404,7 @@ namespace ReportServer
                     Server.Send(ctx, 200, "image/png", ChartPng(o, width, height));
                     break;
                 case "WORD_ACTIVESHEET":
-                    Server.Send(ctx, 200, "application/vnd.openxmlformats-officedocument.wordprocessingml.document", WordFile(o));
+                    Server.Send(ctx, 200, "application/vnd.openxmlformats-officedocument.wordprocessingml.document", WordFile(o, form["sheetIndex"]));
                     break;
                 default:
                     Server.SendText(ctx, 400, "text/plain", "No export type " + form["refreshType"]);
@@ -411,17 +412,33 @@ namespace ReportServer
             }
         }
 
-        /// <summary>One sheet named after the report: the field names, then the rows.</summary>
+        /// <summary>
+        /// One sheet named after the report (with a sheetField: one sheet per value of that field,
+        /// named by it): the field names, then the rows.
+        /// </summary>
         private static byte[] Workbook(OpenReport o, IWorkbook wb)
         {
-            JArray fields = Fields(o);
-            ISheet sheet = wb.CreateSheet((string)o.Element["alias"]);
+            int sheetField = FieldIndex(o, (string)o.Report["sheetField"]);
+            foreach (IGrouping<string, JArray> group in Rows(o).GroupBy(r => sheetField < 0 ? (string)o.Element["alias"] : Text(r[sheetField])))
+            {
+                Sheet(wb.CreateSheet(group.Key), Fields(o), group.ToList());
+            }
+            if (wb.NumberOfSheets == 0)
+            {
+                Sheet(wb.CreateSheet((string)o.Element["alias"]), Fields(o), new List<JArray>());
+            }
+            var ms = new MemoryStream();
+            wb.Write(ms);
+            return ms.ToArray();
+        }
+
+        private static void Sheet(ISheet sheet, JArray fields, List<JArray> rows)
+        {
             IRow head = sheet.CreateRow(0);
             for (int c = 0; c < fields.Count; c++)
             {
                 head.CreateCell(c).SetCellValue((string)fields[c]["alias"]);
             }
-            List<JArray> rows = Rows(o);
             for (int r = 0; r < rows.Count; r++)
             {
                 IRow row = sheet.CreateRow(r + 1);
@@ -438,14 +455,18 @@ namespace ReportServer
                     }
                 }
             }
-            var ms = new MemoryStream();
-            wb.Write(ms);
-            return ms.ToArray();
         }
 
-        /// <summary>The report's title and its rows as a Word table.</summary>
-        private static byte[] WordFile(OpenReport o)
+        /// <summary>The report's title and its rows (with a sheetField: those of sheet sheetIndex) as a Word table.</summary>
+        private static byte[] WordFile(OpenReport o, string sheetIndex)
         {
+            int sheetField = FieldIndex(o, (string)o.Report["sheetField"]);
+            int index;
+            List<JArray> rows = Rows(o);
+            if (sheetField >= 0 && int.TryParse(sheetIndex, out index))
+            {
+                rows = rows.GroupBy(r => Text(r[sheetField])).ElementAtOrDefault(index)?.ToList() ?? new List<JArray>();
+            }
             var ms = new MemoryStream();
             using (var doc = WordprocessingDocument.Create(ms, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
             {
@@ -453,7 +474,7 @@ namespace ReportServer
                     new W.InsideVerticalBorder { Val = W.BorderValues.Single }, new W.TopBorder { Val = W.BorderValues.Single },
                     new W.BottomBorder { Val = W.BorderValues.Single }, new W.LeftBorder { Val = W.BorderValues.Single }, new W.RightBorder { Val = W.BorderValues.Single })));
                 table.AppendChild(WordRow(Fields(o).Select(f => (string)f["alias"])));
-                foreach (JArray r in Rows(o))
+                foreach (JArray r in rows)
                 {
                     table.AppendChild(WordRow(r.Select(Text)));
                 }
