@@ -143,6 +143,56 @@ namespace NetOffice.Tools
                 function.Invoke(null, new object[] { type, mode });
         }
     }
+
+    /// <summary>Base of a COM add-in of either host: takes the host's calls and raises them as events.</summary>
+    public abstract class COMAddinBase<TApplication, TTaskPane> : IDTExtensibility2 where TApplication : COMObject
+    {
+        private readonly NetOffice.OfficeApi.Tools.CustomTaskPaneCollection _taskPanes = new NetOffice.OfficeApi.Tools.CustomTaskPaneCollection();
+        private readonly List<TTaskPane> _instances = new List<TTaskPane>();
+
+        protected COMAddinBase() { Type = GetType(); }
+
+        protected TApplication Application { get; private set; }
+        protected NetOffice.OfficeApi.ICTPFactory TaskPaneFactory { get; set; }
+        protected List<TTaskPane> TaskPaneInstances { get { return _instances; } }
+        protected NetOffice.OfficeApi.Tools.CustomTaskPaneCollection TaskPanes { get { return _taskPanes; } }
+        protected Type Type { get; private set; }
+
+        public event OnStartupCompleteEventHandler OnStartupComplete;
+        public event OnConnectionEventHandler OnConnection;
+        public event OnDisconnectionEventHandler OnDisconnection;
+
+        void IDTExtensibility2.OnConnection(object application, ext_ConnectMode ConnectMode, object AddInInst, ref Array custom)
+        {
+            Application = (TApplication)application;
+            if (OnConnection != null)
+                OnConnection(application, ConnectMode, AddInInst, ref custom);
+        }
+
+        void IDTExtensibility2.OnStartupComplete(ref Array custom)
+        {
+            if (OnStartupComplete != null)
+                OnStartupComplete(ref custom);
+        }
+
+        void IDTExtensibility2.OnDisconnection(ext_DisconnectMode RemoveMode, ref Array custom)
+        {
+            if (OnDisconnection != null)
+                OnDisconnection(RemoveMode, ref custom);
+        }
+
+        void IDTExtensibility2.OnAddInsUpdate(ref Array custom) { }
+
+        void IDTExtensibility2.OnBeginShutdown(ref Array custom) { }
+
+        /// <summary>The ribbon XML; the base holds none.</summary>
+        public virtual string GetCustomUI(string RibbonID) { return string.Empty; }
+
+        public virtual void CTPFactoryAvailable(object CTPFactoryInst)
+        {
+            TaskPaneFactory = new NetOffice.OfficeApi.ICTPFactory(Application, CTPFactoryInst);
+        }
+    }
 }
 
 namespace NetOffice.OfficeApi.Tools

@@ -1413,7 +1413,6 @@ namespace NetOffice.WordApi
 namespace NetOffice.WordApi.Tools
 {
     using System.Runtime.InteropServices;
-    using NetOffice.OfficeApi.Tools;
     using NetOffice.Tools;
 
     /// <summary>A task pane's content that wants the Word application when it is made.</summary>
@@ -1423,54 +1422,8 @@ namespace NetOffice.WordApi.Tools
     }
 
     /// <summary>Base of a Word COM add-in: takes the host's calls and raises them as events.</summary>
-    public abstract class COMAddin : IDTExtensibility2
+    public abstract class COMAddin : COMAddinBase<NetOffice.WordApi.Application, ITaskPane>
     {
-        private readonly CustomTaskPaneCollection _taskPanes = new CustomTaskPaneCollection();
-        private readonly List<ITaskPane> _instances = new List<ITaskPane>();
-
-        protected COMAddin() { Type = GetType(); }
-
-        protected NetOffice.WordApi.Application Application { get; private set; }
-        protected NetOffice.OfficeApi.ICTPFactory TaskPaneFactory { get; set; }
-        protected List<ITaskPane> TaskPaneInstances { get { return _instances; } }
-        protected CustomTaskPaneCollection TaskPanes { get { return _taskPanes; } }
-        protected Type Type { get; private set; }
-
-        public event OnStartupCompleteEventHandler OnStartupComplete;
-        public event OnConnectionEventHandler OnConnection;
-        public event OnDisconnectionEventHandler OnDisconnection;
-
-        void IDTExtensibility2.OnConnection(object application, ext_ConnectMode ConnectMode, object AddInInst, ref Array custom)
-        {
-            Application = (NetOffice.WordApi.Application)application;
-            if (OnConnection != null)
-                OnConnection(application, ConnectMode, AddInInst, ref custom);
-        }
-
-        void IDTExtensibility2.OnStartupComplete(ref Array custom)
-        {
-            if (OnStartupComplete != null)
-                OnStartupComplete(ref custom);
-        }
-
-        void IDTExtensibility2.OnDisconnection(ext_DisconnectMode RemoveMode, ref Array custom)
-        {
-            if (OnDisconnection != null)
-                OnDisconnection(RemoveMode, ref custom);
-        }
-
-        void IDTExtensibility2.OnAddInsUpdate(ref Array custom) { }
-
-        void IDTExtensibility2.OnBeginShutdown(ref Array custom) { }
-
-        /// <summary>The ribbon XML; the base holds none.</summary>
-        public virtual string GetCustomUI(string RibbonID) { return string.Empty; }
-
-        public virtual void CTPFactoryAvailable(object CTPFactoryInst)
-        {
-            TaskPaneFactory = new NetOffice.OfficeApi.ICTPFactory(Application, CTPFactoryInst);
-        }
-
         [ComRegisterFunction]
         public static void RegisterFunction(Type type) { AttributeHelper.Register(type, "Word"); }
     }
