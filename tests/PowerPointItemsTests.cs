@@ -354,6 +354,8 @@ namespace Tests
                 AsyncTreeNode item = Imported(office)[0];
                 office.Insert(item, TreeContextMenuCommand.RENAME);
                 office.Record(() => typeof(TreeView).GetMethod("OnAfterLabelEdit", Any).Invoke(item.TreeView, new object[] { new NodeLabelEditEventArgs(item, "Products") }));
+                // A blank name, which the tree refuses: the tag keeps the name.
+                office.Record(() => typeof(TreeView).GetMethod("OnAfterLabelEdit", Any).Invoke(item.TreeView, new object[] { new NodeLabelEditEventArgs(item, "   ") }));
                 Assert.Equal(new[] { "Products", "参数" }, Shapes(office).Select(s => (string)Tag(s)["NodeAlias"]));
             }
         }
@@ -363,22 +365,37 @@ namespace Tests
         {
             JObject report = (JObject)fixture.Server.Data.Reports["Iexcelreport000000000000000000008"];
             report["sheetField"] = "CUSTOMER";
+            JArray rows = (JArray)report["rows"];
+            rows.Add(new JArray("2026-03-01", "Acme", 6, 2000.0));
             try
             {
-                using (AddinHost office = Start(fixture))
+                // A fresh presentation (no slide selection yet), then slide 1 of three selected.
+                foreach (bool threeSlides in new[] { false, true })
                 {
-                    // The sheet choice: both sheets.
-                    office.OnDialog = form => form.Controls.OfType<ListBox>().ToList().ForEach(list => Enumerable.Range(0, list.Items.Count).ToList().ForEach(i => list.SetSelected(i, true)));
-                    office.Insert(office.Node(false, "Sales analysis", "Reports", "Monthly Excel report").Nodes.Cast<AsyncTreeNode>().First(n => n.DisplayType == ReportDisplayType.GRID));
-                    Slides slides = ((NetOffice.PowerPointApi.Application)office.Application).ActivePresentation.Slides;
-                    Assert.Equal(2, slides.Count);
-                    Assert.Equal(new[] { "Globex", "Initech" }, slides.Cast<Slide>().Select(s => (string)Tag(Assert.Single(s.Shapes.Cast<Shape>()))["SheetName"]).OrderBy(n => n));
-                    Assert.Equal(2, Imported(office).Count);
+                    using (AddinHost office = Start(fixture))
+                    {
+                        Slides slides = ((NetOffice.PowerPointApi.Application)office.Application).ActivePresentation.Slides;
+                        if (threeSlides)
+                        {
+                            slides.Add(2, NetOffice.PowerPointApi.Enums.PpSlideLayout.ppLayoutTitle);
+                            slides.Add(3, NetOffice.PowerPointApi.Enums.PpSlideLayout.ppLayoutTitle);
+                            // The user clicks slide 3, then slide 1.
+                            slides[3].Select();
+                            slides[1].Select();
+                        }
+                        // The sheet choice: all sheets.
+                        office.OnDialog = form => form.Controls.OfType<ListBox>().ToList().ForEach(list => Enumerable.Range(0, list.Items.Count).ToList().ForEach(i => list.SetSelected(i, true)));
+                        office.Insert(office.Node(false, "Sales analysis", "Reports", "Monthly Excel report").Nodes.Cast<AsyncTreeNode>().First(n => n.DisplayType == ReportDisplayType.GRID));
+                        string[] sheets = slides.Cast<Slide>().Select(s => s.Shapes.Count == 0 ? "" : (string)Tag(Assert.Single(s.Shapes.Cast<Shape>()))["SheetName"]).ToArray();
+                        Assert.Equal(threeSlides ? new[] { "Globex", "Initech", "Acme", "", "" } : new[] { "Globex", "Initech", "Acme" }, sheets);
+                        Assert.Equal(3, Imported(office).Count);
+                    }
                 }
             }
             finally
             {
                 report.Remove("sheetField");
+                rows.Last.Remove();
             }
         }
 

@@ -87,14 +87,19 @@ namespace Tests
             {
                 office.LogIn();
                 Insert(office, "Sales grid", ReportDisplayType.GRID);
+                // A spreadsheet report too: its values come back keyed by the parameter's alias.
+                office.Insert(office.Node(false, "Sales analysis", "Reports", "Monthly Excel report").Nodes.Cast<AsyncTreeNode>().First(n => n.DisplayType == ReportDisplayType.GRID));
+                Assert.DoesNotContain("Acme", Doc(office).Content.Text);
                 Publish(office);
                 // The page's getParamValues answer, which the browser control cannot give under Mono.
                 office.OnDialog = f => ((WebParameterSettingForm)f).paramvalues =
-                    "[{\"id\":\"P_CATEGORY\",\"name\":\"category\",\"alias\":\"Category\",\"value\":\"Software\",\"displayValue\":\"Software\"}]";
+                    "[{\"id\":\"P_CATEGORY\",\"name\":\"category\",\"alias\":\"Category\",\"value\":\"Software\",\"displayValue\":\"Software\"}," +
+                    "{\"id\":\"P_MONTH\",\"name\":\"month\",\"alias\":\"Month\",\"value\":\"2026-01-01\",\"displayValue\":\"2026-01-01\"}]";
                 Assert.Equal(new[] { "参数设置" }, office.Click("PelraVio2007.refreshBtn"));
                 string text = Doc(office).Content.Text;
                 Assert.Contains("Antivirus", text);
                 Assert.DoesNotContain("Hardware", text);
+                Assert.Contains("Acme", text);
 
                 office.OnDialog = null;
                 office.Answer = DialogResult.Cancel;
@@ -233,6 +238,8 @@ namespace Tests
                 pane.getImportResourceTree().Controls.OfType<TextBox>().Single().Text = "Grid of sales";
                 office.Record(() => item.EndEdit(false));
                 Assert.Equal("Grid of sales", item.Text);
+                // A blank name, which the tree refuses: the tag keeps the name.
+                office.Record(() => typeof(TreeView).GetMethod("OnAfterLabelEdit", Any).Invoke(item.TreeView, new object[] { new NodeLabelEditEventArgs(item, "   ") }));
                 JObject tag = JObject.Parse(Doc(office).ContentControls[1].Tag);
                 Assert.Equal("Grid of sales", (string)tag["ContentControl"]["NodeAlias"]);
                 Assert.Equal(1, (int)tag["ContentControl"]["HeadRowNum"]);

@@ -413,6 +413,8 @@ namespace PelraVio
         {
           
             string label = e.Label;
+            if (label == null || e.CancelEdit)
+                return;
             var importResourceNode = (AsyncTreeNode)e.Node;
                   Slides slides = Application.ActivePresentation.Slides;
        
@@ -595,10 +597,9 @@ namespace PelraVio
 
             if (ctx.InsertCount > 0)
             {
-                // The new slide goes InsertCount places after the selected slide, or at position 1
-                // when there is no selection. With slide 3 selected and InsertCount 2 it becomes
-                // slide 5. It is then selected so the following insert lands on it.
-                Slide slide = Application.ActivePresentation.Slides.Add(selectedSldRange == null ? 1 : selectedSldRange.SlideIndex + ctx.InsertCount, PpSlideLayout.ppLayoutTitle);
+                // The new slide goes right after the slide selected now, which is the previous
+                // sheet's slide. It is then selected so the following insert lands on it.
+                Slide slide = Application.ActivePresentation.Slides.Add(Application.ActiveWindow.Selection.SlideRange.SlideIndex + 1, PpSlideLayout.ppLayoutTitle);
                 // 新增的幻灯片要选中
                 slide.Select();
             }
@@ -786,7 +787,7 @@ namespace PelraVio
 
             if (ctx.InsertCount > 0)
             {
-                Slide slide = Application.ActivePresentation.Slides.Add(selectedSldRange == null ? 1 : selectedSldRange.SlideIndex + ctx.InsertCount, PpSlideLayout.ppLayoutTitle);
+                Slide slide = Application.ActivePresentation.Slides.Add(Application.ActiveWindow.Selection.SlideRange.SlideIndex + 1, PpSlideLayout.ppLayoutTitle);
                 // 新增的幻灯片要选中
                 slide.Select();
             }

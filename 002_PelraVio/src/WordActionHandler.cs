@@ -84,7 +84,7 @@ namespace PelraVio
         public override void ImportResourceLabel_AfterEdit(object sender, NodeLabelEditEventArgs e)
         {
             string label = e.Label;
-            if (string.IsNullOrEmpty(label))
+            if (string.IsNullOrEmpty(label) || e.CancelEdit)
                 return;
             AsyncTreeNode editNode = (AsyncTreeNode)e.Node;
             foreach (ContentControl ctrl in Application.ActiveDocument.ContentControls)

@@ -354,7 +354,9 @@ namespace WordAddInBase
         }
 
         /// <summary>
-        /// The parameter values of this run for the report, as the exports take them.
+        /// The parameter values of this run for the report, as the exports take them: keyed by the
+        /// report's parameter ids, a key that is no id matched as showParameterPanel does (the name
+        /// after its last '.', then the alias held with the values).
         /// </summary>
         private Dictionary<string, string[]> ParamValues()
         {
@@ -365,7 +367,10 @@ namespace WordAddInBase
                 {
                     if (e.Value is List<string> v && v.Count >= 2)
                     {
-                        values[(string)e.Key] = new[] { v[0], v[1] };
+                        string key = (string)e.Key;
+                        Parameter p = Params.FirstOrDefault(q => q.id == key) ?? Params.FirstOrDefault(q => q.name == key.Substring(key.LastIndexOf('.') + 1))
+                            ?? Params.FirstOrDefault(q => v.Count > 2 && q.alias == v[2]);
+                        values[p?.id ?? key] = new[] { v[0], v[1] };
                     }
                 }
             }
