@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Talsarix.WebClient;
@@ -6,8 +10,86 @@ using Talsarix.WebClient.Http;
 using Talsarix.WebClient.Util;
 using Xunit;
 
-public class WebClientTests
+public class WebClientTests : IClassFixture<Tests.ServerFixture>
 {
+    private readonly Tests.ServerFixture fixture;
+
+    public WebClientTests(Tests.ServerFixture fixture)
+    {
+        this.fixture = fixture;
+    }
+
+    private WebConnect Connect()
+    {
+        var conn = new WebConnect();
+        conn.updateServerInfo(new ServerInfo { serverURL = fixture.Server.Url, userName = "admin", password = "admin123" });
+        Assert.True(conn.login());
+        return conn;
+    }
+
+    private class ManageExport : ManageReportService
+    {
+        public ManageExport(WebConnect conn) : base(conn) { }
+
+        public static string Run(WebConnect conn) { return exportToExcel(conn, "none"); }
+    }
+
+    [Fact]
+    public void AFailedExportThrowsInsteadOfReturningAFile()
+    {
+        WebConnect conn = Connect();
+        // No such report is open on the server, so each export is answered with an error status.
+        Assert.Throws<WebException>(() => new ClientReportService(conn, "none").getImage("c", 0));
+        Assert.Throws<WebException>(() => new DashboardService(conn).getImage(10, 10));
+        // Without an open query the insight export has no client id to send.
+        Assert.ThrowsAny<Exception>(() => new InsightService(conn).getImage("c", 0));
+        Assert.Throws<WebException>(() => new OlapQueryService(conn).getImage("c", 0));
+        var sheets = new SpreadSheetReportModuleService(conn);
+        sheets.OpenSession("Iexcelreport000000000000000000008");
+        Assert.Throws<WebException>(() => sheets.exportToType(new Dictionary<string, string[]>(), "NONE"));
+        Assert.Throws<WebException>(() => ManageExport.Run(conn));
+    }
+
+    [Fact]
+    public void ACallOnAnotherThreadLogsInAgainWhenTheSessionHasEnded()
+    {
+        WebConnect conn = Connect();
+        conn.logout();
+        Exception error = null;
+        var thread = new Thread(() =>
+        {
+            try { new CatalogService(conn).getRootElements(); }
+            catch (Exception e) { error = e; }
+        });
+        thread.Start();
+        thread.Join();
+        Assert.Null(error);
+    }
+
+    [Fact]
+    public void CachedTreeKeepsTheChildrenInTheirOrder()
+    {
+        var cache = new CatalogElementCache();
+        cache.Trees["p"] = new List<ICatalogElement> { new ICatalogElement { id = "b", order = 1 }, new ICatalogElement { id = "a", order = 0 }, new ICatalogElement { id = "c", order = 2 } };
+        TreeData root = new TreeData(new ICatalogElement { id = "p" }, new TreeNodeCache()).BuildTree(cache);
+        Assert.Equal(new[] { "a", "b", "c" }, root.Children.ConvertAll(c => c.Node.id));
+    }
+
+    [Fact]
+    public void AnalysisResultWithoutRowsBecomesAHeaderRow()
+    {
+        var result = new IResult
+        {
+            cells = new List<ICell>(),
+            axes = new[] { new IAxis { positions = new List<IPosition> { new IPosition { members = new[] { new IMember { caption = "Sales" } } } } } },
+            levelInfos = new[] { new LevelInfo { alias = "Year" } },
+            columnSize = 1,
+        };
+        Table t = DataTableUtil.GetTable(result);
+        Assert.Equal(new[] { "Year", "Sales" }, t.Heads);
+        Assert.Equal(1, t.RowCount);
+    }
+
     // A report as openQuery returns it: fields A, B, C; A and B share the top header "Group",
     // C has one header spanning both levels. The header arrays come in a different order from
     // the fields.

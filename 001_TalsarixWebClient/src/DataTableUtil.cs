@@ -438,7 +438,6 @@ namespace Talsarix.WebClient
         /// </summary>
         protected static string[] GetHeads(Http.IResult data)
         {
-            var cell = data.cells[0];
             var headArr = new List<String>();
             foreach (Http.LevelInfo levelInfo in data.levelInfos)
             {
@@ -454,7 +453,7 @@ namespace Talsarix.WebClient
         protected static OlapTableCell[] GetTableCells(Http.IResult data, bool hasHead)
         {
             var alCell = new List<OlapTableCell>();
-            var cell = data.cells[0];
+            Http.ICell cell;
 
             var heads = GetHeads(data);
             

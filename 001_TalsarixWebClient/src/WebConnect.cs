@@ -306,6 +306,10 @@ namespace Talsarix.WebClient
 
 
                 Object value = key != null ? key.GetValue("svcVersion") : null;
+                if (key != null)
+                {
+                    key.Close();
+                }
                 if (value != null)
                 {
                     String ver = value.ToString();
@@ -607,9 +611,9 @@ namespace Talsarix.WebClient
 
             StringBuilder url = new StringBuilder();
             url.Append(info.serverURL);
-            // path must start with '/'. Everything after it is joined with '&', so the query
-            // begins with '?' only if path already contains one.
-            url.Append(path);
+            // path must start with '/'. Everything after it is joined with '&', after a '?' that
+            // is added when path has none.
+            url.Append(path.Contains("?") ? path : path + "?");
 
             if (paramDict != null)
             {

@@ -124,7 +124,7 @@ namespace Talsarix.WebClient.Http
         }
         public Parameter[][] getOutputParametersByIds(string[] resId)
         {
-            return InvokeMethod<Parameter[][]>("getOutputParametersByIds", resId);
+            return InvokeMethod<Parameter[][]>("getOutputParametersByIds", (object)resId);
         }
     }
 }

@@ -322,9 +322,8 @@ namespace Talsarix.WebClient.Http
                     var treeMem = new TreeData(n, this._parent);
                     this.Children.Add(treeMem.BuildTree(cache));
                 }
-                // Comparer arguments are swapped, so children sort by descending order value, e.g.
-                // orders 1, 3, 2 become 3, 2, 1.
-                this.Children.Sort((n2, n1) => n1.Node.order.CompareTo(n2.Node.order));
+                // Children sort by ascending order value, e.g. orders 1, 3, 2 become 1, 2, 3.
+                this.Children.Sort((n1, n2) => n1.Node.order.CompareTo(n2.Node.order));
             }
             return this;
         }

@@ -85,13 +85,10 @@ namespace Talsarix.WebClient.Http
                     bw.Write(buffer, 0, num);
                 }
                 bw.Flush();
-                bw.Close();
-            }
-            catch (System.Exception)
-            {
             }
             finally
             {
+                bw.Close();
                 if (response != null)
                 {
                     response.Close();

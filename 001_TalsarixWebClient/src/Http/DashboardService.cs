@@ -232,13 +232,10 @@ namespace Talsarix.WebClient.Http
                     w.Write(buffer, 0, len);
                 }
                 w.Flush();
-                w.Close();
-            }
-            catch (Exception)
-            {
             }
             finally
             {
+                w.Close();
                 if (resp != null)
                 {
                     resp.Close();

@@ -157,9 +157,8 @@ namespace Talsarix.WebClient.Http
         }
 
         /// <summary>
-        /// Downloads a chart as PNG into a new temp file and returns its path. Any failure is
-        /// swallowed, so the path may point to an empty or partial file; a width or height of -1 is
-        /// sent as is.
+        /// Downloads a chart as PNG into a new temp file and returns its path. A failed request or
+        /// read reaches the caller; a width or height of -1 is sent as is.
         /// </summary>
         public String getImage(String chartId, int index, int width = -1, int height = -1)
         {
@@ -203,15 +202,10 @@ namespace Talsarix.WebClient.Http
                     w.Write(buffer, 0, len);
                 }
                 w.Flush();
-                // The writer is closed only on success; on an exception the file handle stays open
-                // until the stream is finalized.
-                w.Close();
-            }
-            catch (Exception)
-            {
             }
             finally
             {
+                w.Close();
                 if (resp != null)
                 {
                     resp.Close();

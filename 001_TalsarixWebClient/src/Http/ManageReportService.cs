@@ -116,7 +116,7 @@ namespace Talsarix.WebClient.Http
 
         /// <summary>
         /// GetTempFileName already creates an empty file, so OpenOrCreate is used. Errors during
-        /// download are swallowed and the returned .tmp path may hold an empty or partial file.
+        /// download reach the caller.
         /// </summary>
         protected static String exportToExcel(WebConnect conn, String sessionId)
         {
@@ -140,13 +140,10 @@ namespace Talsarix.WebClient.Http
                 {
                     w.Write(buffer, 0, len);
                 }
-                w.Close();
-            }
-            catch (Exception)
-            {
             }
             finally
             {
+                w.Close();
                 if (resp != null)
                 {
                     resp.Close();

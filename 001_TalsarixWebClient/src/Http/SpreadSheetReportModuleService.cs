@@ -324,9 +324,8 @@ namespace Talsarix.WebClient.Http
         /// <param name="queryParams">查询参数</param>
         public string exportToType(Dictionary<string, string[]> queryParams, string type, ref int totalPage, ref bool endPage, string sheetIndex = null)
         {
-            // The temp file is returned whether or not the export worked, and the caller owns it
-            // and must delete it. After any failure it may be empty or hold only part of the
-            // download.
+            // The temp file is returned when the export worked, and the caller owns it and must
+            // delete it. Any failure reaches the caller.
             String tempFile = Path.GetTempFileName();
             // OpenOrCreate opens the zero-byte file that GetTempFileName has just created.
             FileStream tempStream = new FileStream(tempFile, FileMode.OpenOrCreate);
@@ -403,8 +402,7 @@ namespace Talsarix.WebClient.Http
                 var totalPageStr = response.Headers["SSReport_TotalPage"];
                 if (!string.IsNullOrEmpty(totalPageStr))
                 {
-                    // int.Parse throws on text that is not a number, and that ends the export
-                    // through the catch.
+                    // int.Parse throws on text that is not a number, and that ends the export.
                     totalPage = int.Parse(totalPageStr);
                 }
                 var endPageStr = response.Headers["SSReport_EndPage"];
@@ -440,9 +438,6 @@ namespace Talsarix.WebClient.Http
                     writer.Write(tempBuffer, 0, byteRead);
                 }
             }
-            catch (Exception)
-            {
-            }
             finally
             {
                 // Closing the writer also closes tempStream and flushes the bytes to disk before
@@ -460,9 +455,6 @@ namespace Talsarix.WebClient.Http
                     request.Abort();
                 }
             }
-            // Every exception is swallowed by the empty catch. That covers a missing query
-            // context, a short parameter array, a bad page header and network errors, so the
-            // returned path is the only result.
             return tempFile;
         }
 

@@ -37,10 +37,19 @@ namespace Talsarix.WebClient.Http
         /// <summary>
         /// Whether or not when calling the method after check login(for some no check Login,it is very difficulty.
         /// </summary>
-        [System.ThreadStatic]
-        internal static bool IsCheckLogin = true;
+        internal static bool IsCheckLogin
+        {
+            get { return !noCheckLogin; }
+            set { noCheckLogin = !value; }
+        }
 
-        private static int timeOut = 180000;
+        /// <summary>
+        /// Per thread and false on every new thread, so each thread starts with the check on.
+        /// </summary>
+        [System.ThreadStatic]
+        private static bool noCheckLogin;
+
+        private static int timeOut = 180;
 
         private static int readWriteTimeout = 0;
 
@@ -813,7 +822,7 @@ namespace Talsarix.WebClient.Http
             System.Text.Encoding encodingObj = System.Text.Encoding.GetEncoding(encode);
             string boundaryString = "---------------" + System.DateTime.Now.Ticks.ToString("x"); // 分割符
             byte[] beginBoundary = System.Text.Encoding.ASCII.GetBytes("--" + boundaryString + "\r\n");
-            byte[] endBoundary = System.Text.Encoding.ASCII.GetBytes("--" + boundaryString + "--\r\n");
+            byte[] endBoundary = System.Text.Encoding.ASCII.GetBytes((nameValues.Count == 0 ? "\r\n" : "") + "--" + boundaryString + "--\r\n");
 
             //设置属性
             httpWebRequest_.Method = "POST";
@@ -838,7 +847,7 @@ namespace Talsarix.WebClient.Http
             //FormData数据
             string formDataTemplate = "--" + boundaryString + "\r\nContent-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n";
             // Name/value parts come after the file content. The first of them carries the CRLF
-            // that ends the file part.
+            // that ends the file part; with none, the closing boundary carries it.
             for (int i = 0; i < nameValues.Keys.Count; i++)
             {
                 var name = nameValues.Keys.Get(i);

@@ -111,7 +111,10 @@ namespace Talsarix.WebClient.Util
                     WebResponse webResponse = webRequest.GetResponse();
                     using (Stream imageStream = webResponse.GetResponseStream())
                     {
-                        this.pictureBox1.Image = System.Drawing.Image.FromStream(imageStream);
+                        // The image keeps reading its stream, so it gets a copy that stays open.
+                        MemoryStream ms = new MemoryStream();
+                        imageStream.CopyTo(ms);
+                        this.pictureBox1.Image = System.Drawing.Image.FromStream(ms);
                     }
                     // This placement is applied only after the image loads. On failure the
                     // designer layout stays.

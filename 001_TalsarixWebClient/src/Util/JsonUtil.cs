@@ -18,8 +18,8 @@ namespace Talsarix.WebClient.Util
             object value = obj;
             for (int i = 0; i < indices.Length; i++)
             {
-                // A missing property gives null, which no branch matches, so the rest of the path
-                // leaves it null.
+                // A missing property, or a number, boolean or null met before the path ends, gives
+                // null, and the rest of the path leaves it null.
                 if (value is JObject)
                 {
                     value = ((JObject) value).GetValue(indices[i]);
@@ -42,6 +42,10 @@ namespace Talsarix.WebClient.Util
                     // A non-numeric index throws FormatException, and an out-of-range index throws
                     // too.
                     value = ((JArray) value)[int.Parse(index)];
+                }
+                else
+                {
+                    value = null;
                 }
             }
             return value;

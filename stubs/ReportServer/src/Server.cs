@@ -181,8 +181,7 @@ namespace ReportServer
 
         /// <summary>
         /// Parts of a multipart/form-data body by name: the bytes, and the file name for a file part.
-        /// A part's data ends before the CRLF that precedes the next boundary; the client writes no
-        /// CRLF after the file when no field follows it.
+        /// A part's data ends before the CRLF that precedes the next boundary.
         /// </summary>
         public static Dictionary<string, KeyValuePair<string, byte[]>> ParseMultipart(byte[] body, string contentType)
         {
