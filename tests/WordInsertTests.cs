@@ -89,6 +89,23 @@ namespace Tests
         }
 
         [Fact]
+        public void InsertBesideAControlTaggedWithItsBookmarkNameAlone()
+        {
+            using (AddinHost office = AddinHost.Word(fixture))
+            {
+                office.LogIn();
+                office.OnDialog = Choose("Software");
+                office.Insert(Item(office, "Regional sales", "Sales grid", ReportDisplayType.GRID));
+                // The tag as the data-only refresh of a table writes it: the bookmark name alone.
+                string first = Assert.Single(office.Handler.getResourcePane().GetImportBookmarkNodes()).BookmarkName;
+                Inserted(office, "GRID").Tag = first;
+                Assert.Equal(new[] { WordAddInBase.StringResource.PanelName }, office.Insert(Item(office, "Regional sales", "Sales grid", ReportDisplayType.GRID)));
+                Assert.Equal(2, Doc(office).ContentControls.Count);
+                Assert.NotEqual(first, (string)Newtonsoft.Json.Linq.JObject.Parse(Doc(office).ContentControls[2].Tag)["BookmarkName"]);
+            }
+        }
+
+        [Fact]
         public void CancelledPanelInsertsNothing()
         {
             using (AddinHost office = AddinHost.Word(fixture))

@@ -67,8 +67,11 @@ namespace PelraVio
                     AutoUpdater.Start(strAutoUpdateUrl, checkNewVersion, (WebConnect)ActionBaseHandler.ThisActionHandler.WebConnect);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error(ex);
+                if (checkNewVersion)
+                    MessageBox.Show(Resources.ExcelAddin_AutoUpdater_Error + ex.Message, StringResource.SystemTip);
             }
         }
 

@@ -792,9 +792,10 @@ namespace PelraVio
                 }
                 else if (refreshNode.DisplayType == ReportDisplayType.Chart)
                 {
-                    // This branch runs only when the bookmark holds no inline shape, yet
-                    // InlineShapes[1] is read inside it.
                     if (oBookmark.Range.InlineShapes.Count == 0)
+                        return;
+                    // A shape without a native chart is an MSGraph OLE chart.
+                    if ((int)ComUtil.HasChart(this, oBookmark.Range.InlineShapes[1]) != -1)
                     {
                         InlineShape shape = oBookmark.Range.InlineShapes[1];
                         shape.OLEFormat.Activate();
@@ -1948,8 +1949,9 @@ namespace PelraVio
             catch (Exception)
             {
                 // If preparing the Word file fails, the new control is deleted before the
-                // exception goes up.
-                ctrl.Delete();
+                // exception goes up; a refreshed control passed in is kept.
+                if (!internalProcess)
+                    ctrl.Delete();
                 throw;
             }
             if (htmlPath != null)
@@ -2260,9 +2262,10 @@ namespace PelraVio
         public ContentControlTag GetContentControlTag(ContentControl ctrl)
         {
             
+            // A tag that is not JSON is a plain bookmark name, as the data-only refresh writes it.
             // A tag that deserializes to null yields an empty bookmark name, so callers can
             // compare it without a null check.
-            ContentControlTag obj = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ContentControlModels.ContentControlNode>>(ctrl.Tag);
+            ContentControlTag obj = ContentControlTag.IsCanParse(ctrl.Tag) ? Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ContentControlModels.ContentControlNode>>(ctrl.Tag) : new ContentControlTag { BookmarkName = ctrl.Tag ?? "" };
             if (obj == null)
             {
                 obj = new ContentControlTag { BookmarkName = "" };

@@ -148,7 +148,7 @@ namespace PelraVio
             return item[i].Item2;
 
         //调用office接口
-        var pdsp = NetOffice.Invoker.SingleMethodReturn(Application.CommandBars, "GetImageMso", new object[] { id, 16, 16 });
+        var pdsp = NetOffice.Invoker.SingleMethodReturn(Application.CommandBars, "GetImageMso", new object[] { id, size.Width, size.Height });
         // When Office returns no picture, null is returned and nothing is cached, so the next call
         // asks Office again.
         if (pdsp != null)
@@ -167,11 +167,11 @@ namespace PelraVio
         try
         {
             // Until Office supplies the factory, the pane is only queued in TaskPanes and is
-            // created later in CTPFactoryAvailable. The first queued entry is returned.
+            // created later in CTPFactoryAvailable. The entry just queued is returned.
             if (TaskPaneFactory == null)
             {
                 TaskPanes.Add(ctrlType, title);
-                return TaskPanes[0];
+                return TaskPanes[TaskPanes.Count - 1];
             }
             else
             {
@@ -328,10 +328,11 @@ namespace PelraVio
                 actionHandler.doSaveDoc();       
             }
         }
-        catch
+        catch (Exception ex)
         {
-            // Any failure in the local save or the upload is dropped silently. finally still
-            // clears the Saving flag.
+            // Word's save is already cancelled, so a failure in the local save or the upload is
+            // shown to the user. finally still clears the Saving flag.
+            ExceptionUtil.Application_ThreadException(this, new ThreadExceptionEventArgs(ex));
             return;
         }
         finally
