@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Win32;
 using NetOffice.OfficeApi;
+using NetOffice.OfficeApi.Tools;
+using NetOffice.Tools;
 using PelraVio;
 using WordAddInBase;
 using Xunit;
@@ -58,6 +62,48 @@ namespace Tests
                 Assert.False(office.Handler.WebConnect.hasLogging);
                 Assert.False(office.Handler.WebConnect.isLogged());
                 Assert.True((bool)office.Get("PelraVio2007.loginBtn", "getEnabled"));
+            }
+        }
+
+        /// <summary>PowerPoint 2007 with no presentation open: the refused login ends logged out too.</summary>
+        [Fact]
+        public void LoginWithoutLicenceEndsLoggedOutInPowerPoint2007WithNoPresentation()
+        {
+            using (AddinHost office = AddinHost.PowerPoint(fixture, "12.0"))
+            {
+                // Closing the last window before any pane exists throws in the window's event, which Office drops.
+                try
+                {
+                    ((NetOffice.PowerPointApi.Application)office.Application).ActivePresentation.Close();
+                }
+                catch (InvalidOperationException)
+                {
+                }
+                Assert.Equal(new[] { WordAddInBase.Resources.Tip_NoPermission }, office.Click("PelraVio2007.loginBtn"));
+                Assert.False(office.Handler.WebConnect.isLogged());
+            }
+        }
+
+        /// <summary>PowerPoint with no presentation open: panes asked for before the pane factory came are each made once it comes.</summary>
+        [Fact]
+        public void PanesAskedForBeforeThePaneFactoryAreMadeWithIt()
+        {
+            var addin = new PowerPointAddin();
+            var panes = new List<_CustomTaskPane>();
+            Array custom = new object[0];
+            ((IDTExtensibility2)addin).OnConnection(new NetOffice.PowerPointApi.Application(), ext_ConnectMode.ext_cm_Startup, addin, ref custom);
+            try
+            {
+                addin.AddCustomTaskPane(typeof(TaskPaneControl), "First", null);
+                Assert.Equal("Second", ((TaskPaneInfo)addin.AddCustomTaskPane(typeof(TaskPaneControl), "Second", null)).Title);
+                addin.CTPFactoryAvailable(panes);
+                Assert.Equal(2, panes.Count);
+                Assert.Equal(new[] { true, true }, addin.TaskPanes.Select(p => p.IsLoaded));
+            }
+            finally
+            {
+                ((IDTExtensibility2)addin).OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
+                panes.ToList().ForEach(p => p.Delete());
             }
         }
 

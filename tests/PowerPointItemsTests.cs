@@ -266,6 +266,58 @@ namespace Tests
             }
         }
 
+        /// <summary>A copy of the picture pasted on its slide keeps its name and tag: refresh and clear redraw both.</summary>
+        [Fact]
+        public void RefreshAndClearRedrawACopyOfThePictureToo()
+        {
+            using (AddinHost office = Start(fixture))
+            {
+                Insert(office, Query, ReportDisplayType.IMAGE);
+                Shape picture = Assert.Single(Shapes(office));
+                string file = Path.GetTempFileName();
+                using (var bitmap = new System.Drawing.Bitmap(60, 40))
+                    bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+                Shape copy = ((Slide)picture.Parent).Shapes.AddPicture(file, NetOffice.OfficeApi.Enums.MsoTriState.msoFalse, NetOffice.OfficeApi.Enums.MsoTriState.msoTrue, 300, 120);
+                File.Delete(file);
+                copy.Name = picture.Name;
+                copy.Tags.Add("talsarix", picture.Tags["talsarix"]);
+                office.Insert(office.Node(true, Query), TreeContextMenuCommand.REFRESHDATA);
+                List<Shape> refreshed = Shapes(office);
+                Assert.Equal(new[] { picture.Name, picture.Name }, refreshed.Select(s => s.Name));
+                Assert.Empty(refreshed.Intersect(new[] { picture, copy }));
+                office.Insert(Assert.Single(Imported(office)), TreeContextMenuCommand.DELETEDATA);
+                Assert.Equal(2, Shapes(office).Count);
+                Assert.Empty(Shapes(office).Intersect(refreshed));
+            }
+        }
+
+        /// <summary>A data refresh of a sheet's table whose export hides a row fills the slide's rows from the rows shown.</summary>
+        [Fact]
+        public void DataRefreshOfASheetSkipsItsHiddenRows()
+        {
+            using (AddinHost office = Start(fixture))
+            {
+                office.Insert(office.Node(false, "Sales analysis", "Reports", "Monthly Excel report").Nodes.Cast<AsyncTreeNode>().First(n => n.DisplayType == ReportDisplayType.GRID));
+                AsyncTreeNode item = Assert.Single(Imported(office));
+                Assert.Equal(new[] { "Customer", "Globex", "Initech" }, Texts(Assert.Single(Shapes(office)).Table, 2));
+                // The refresh's export, with the row of Globex hidden in the sheet.
+                using (var ctx = OperationContex.CreateTable((AsyncTreeNode)item.Parent, office.Handler.WebConnect, new System.Collections.Hashtable()))
+                    office.Record(() =>
+                    {
+                        NPOI.SS.UserModel.IWorkbook book;
+                        using (var fs = File.OpenRead(ctx.ExcelFile))
+                            book = NPOI.SS.UserModel.WorkbookFactory.Create(fs);
+                        book.GetSheetAt(0).GetRow(1).ZeroHeight = true;
+                        using (var fs = File.Create(ctx.ExcelFile))
+                            book.Write(fs);
+                        ctx.BookmarkName = item.BookmarkName;
+                        ctx.RefreshNode = ctx.ControlNode = item;
+                        typeof(ActionBaseHandler).GetMethod("doRefreshNodeData", Any).Invoke(office.Handler, new object[] { ctx, false });
+                    });
+                Assert.Equal(new[] { "Customer", "Initech" }, Texts(Assert.Single(Shapes(office)).Table, 2));
+            }
+        }
+
         [Fact]
         public void ClearEmptiesTheItemsButKeepsThem()
         {

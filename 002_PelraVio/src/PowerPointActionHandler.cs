@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using NetOffice.PowerPointApi;
 using NetOffice.PowerPointApi.Enums;
 using NetOffice.OfficeApi.Enums;
@@ -1059,7 +1060,8 @@ namespace PelraVio
 
         protected override void doRefreshNodeData(OperationContex ctx, bool refreshFormat)
         {
-            foreach (Shape shape in GetShapes(ctx.RefreshNode.BookmarkName))
+            // A copy of the shapes is walked: a refresh may delete a shape and add its replacement.
+            foreach (Shape shape in GetShapes(ctx.RefreshNode.BookmarkName).Cast<Shape>().ToList())
             {
                 RefreshSharpByData(ctx, shape, refreshFormat);
             }
@@ -1175,7 +1177,7 @@ namespace PelraVio
                     // merged slide cell returns the same Shape for every position it covers, so
                     // filled keeps only the first value written to it.
                     List<Shape> filled = new List<Shape>();
-                    for (int i = 1, ii = 1; ii <= maxRow; ii++)
+                    for (int i = 1, ii = 1; i <= maxRow && ii <= table.RowCount; ii++)
                     {
                         if (table.RowsHidden.Contains(ii))
                             continue;
@@ -1531,7 +1533,8 @@ namespace PelraVio
 
         protected override void OnClearReportData(AsyncTreeNode reportNode)
         {
-            foreach (Shape shape in GetShapes(reportNode.BookmarkName))
+            // A copy of the shapes is walked: clearing a picture deletes it and adds a blank one.
+            foreach (Shape shape in GetShapes(reportNode.BookmarkName).Cast<Shape>().ToList())
             {
                 ClearSharpData(shape, reportNode);
             }

@@ -123,7 +123,7 @@ namespace PelraVio
                 return sizedImages[i].Item2;
             }
 
-            var images = Invoker.SingleMethodReturn(Application.CommandBars, "GetImageMso", new object[] { id, 16, 16 });
+            var images = Invoker.SingleMethodReturn(Application.CommandBars, "GetImageMso", new object[] { id, size.Width, size.Height });
 
             if (images != null)
             {
@@ -143,7 +143,7 @@ namespace PelraVio
                 if (TaskPaneFactory == null)
                 {
                     TaskPanes.Add(ctrlType, title);
-                    return TaskPanes[0];
+                    return TaskPanes[TaskPanes.Count - 1];
                 }
                 else
                 {
@@ -195,7 +195,7 @@ namespace PelraVio
                             if (changedPropertyEntry.Key != "Title")
                                 taskPaneView.GetType().InvokeMember(changedPropertyEntry.Key, System.Reflection.BindingFlags.SetProperty, null, taskPaneView, new object[] { changedPropertyEntry.Value });
                         }
-                        _addInImpl.OnPaneCreated(taskPaneView as NetOffice.OfficeApi.CustomTaskPane, Application.ActivePresentation);
+                        _addInImpl.OnPaneCreated(taskPaneView as NetOffice.OfficeApi.CustomTaskPane, Application.Windows.Count > 0 ? Application.ActivePresentation : null);
                     }
                 }
             }
@@ -300,10 +300,14 @@ namespace PelraVio
 
         private void Addin_OnStartupComplete(ref Array custom)
         {
+            if (_addInImpl == null)
+                return;
             _addInImpl.CreateUserInterface();
         }
         private void Addin_OnDisconnection(ext_DisconnectMode RemoveMode, ref Array custom)
         {
+            if (_addInImpl == null)
+                return;
             ActionBaseHandler.ThisActionHandler.ServerActionEvent -= new EventHandler<ServerActionEventArgs>(ThisActionHandler_ServerActionEvent);
             try
             {

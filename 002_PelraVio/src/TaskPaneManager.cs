@@ -237,9 +237,9 @@ namespace PelraVio
         {
             if( _shareMode )
             {
-                // In share mode this dereferences the shared pane directly, which throws if no
-                // pane has been created yet.
-                _pane.Visible = false;
+                // In share mode only the shared pane is hidden, once it has been created.
+                if (_pane != null)
+                    _pane.Visible = false;
                 return;
             }
             List<Tuple<CustomTaskPane, COMObject, COMObject>> removeList = new List<Tuple<CustomTaskPane, COMObject, COMObject>>();
