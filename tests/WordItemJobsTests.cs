@@ -150,6 +150,12 @@ namespace Tests
                 Assert.Equal(0, Doc(office).InlineShapes.Count);
                 Assert.Equal("Sales grid", Assert.Single(office.Handler.getResourcePane().getImportResourceTree().Nodes.Cast<TreeNode>()).Text);
                 Assert.Equal(1, Doc(office).ContentControls.Count);
+
+                // The Delete key with nothing selected deletes nothing.
+                TreeView tree = office.Handler.getResourcePane().getImportResourceTree();
+                tree.SelectedNode = null;
+                typeof(Control).GetMethod("OnKeyUp", Any).Invoke(tree, new object[] { new KeyEventArgs(Keys.Delete) });
+                Assert.Single(tree.Nodes);
             }
         }
 

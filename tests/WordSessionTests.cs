@@ -126,6 +126,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ImportedMarkOfAReportTakesTheIconsOfItsType()
+        {
+            using (AddinHost office = AddinHost.Word(fixture))
+            {
+                office.LogIn();
+                var pane = office.Handler.getResourcePane();
+                var report = new AsyncTreeNode("Cube") { NodeType = "BI3_OLAP_REPORT" };
+                pane.SetNodeImageKey(report, true);
+                Assert.Equal("BI3_OLAP_REPORT_CHECK", report.ImageKey);
+                pane.SetNodeImageKey(report, false);
+                Assert.Equal(report.NodeType, report.ImageKey);
+            }
+        }
+
+        [Fact]
         public void AboutShowsTheServersLicenceAndPackage()
         {
             using (AddinHost office = AddinHost.Word(fixture))

@@ -104,7 +104,7 @@ namespace WordAddInBase.DocEdit
 
         protected override void initChildren(AsyncTreeNode node)
         {
-            // HasFetch makes the server call happen at most once per node, even if it failed.
+            // HasFetch makes the server call happen at most once per node once it has succeeded.
             if (node.HasFetch)
             {
                 return;
@@ -149,9 +149,12 @@ namespace WordAddInBase.DocEdit
             }
             catch
             {
+                // A failed fetch puts the placeholder back and leaves HasFetch unset, so the next
+                // expand fetches the folder again.
+                node.Nodes.Clear();
+                node.Nodes.Add(new AsyncTreeNode("temp"));
+                return;
             }
-            // This is also reached after a failed or null fetch, so that node stays empty and is
-            // not fetched again.
             node.HasFetch = true;
         }
 
@@ -190,7 +193,10 @@ namespace WordAddInBase.DocEdit
                     RemoteInvoker.getBOFResource(serverUrl + "/vision/img/catalogtree/UNKNOWN_FILE_TYPE.png", memoryStream, null);
                 }
             }
-            System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
+            // A copy, because the loaded image needs its stream, which is closed next.
+            System.Drawing.Image image;
+            using (System.Drawing.Image loaded = System.Drawing.Image.FromStream(memoryStream))
+                image = new System.Drawing.Bitmap(loaded);
             memoryStream.Close();
             treeView.ImageList.Images.Add(image);
             // The image is keyed by the name it was requested under, even when the fallback icon

@@ -45,8 +45,10 @@ namespace PelraVio
         public static Bitmap GetImage(System.Reflection.Assembly assembly, string imageName)
         {
             using (Stream stream = assembly.GetManifestResourceStream(imageName))
+            using (Image image = Image.FromStream(stream))
             {
-                return Image.FromStream(stream) as Bitmap;
+                // A copy, because the loaded image needs its stream for as long as it lives.
+                return new Bitmap(image);
             }
         }
 

@@ -68,10 +68,10 @@ namespace WordAddInBase.Resource
 
         private void treeView_KeyUp(object sender, KeyEventArgs e)
         {
-            // SelectedNode may be null here. The Delete key raises deleteNodeEvent without a null
-            // check on either the node or the handler, while F2 checks the node.
+            // SelectedNode may be null here, so both keys check the node. The Delete key raises
+            // deleteNodeEvent without a check on the handler.
             AsyncTreeNode node = (AsyncTreeNode)treeView.SelectedNode;
-            if (e.KeyCode == Keys.Delete)
+            if (e.KeyCode == Keys.Delete && node != null)
             {
                 deleteNodeEvent(this, node);
             }
@@ -102,30 +102,35 @@ namespace WordAddInBase.Resource
                 return;
 
             // Repopulation is wrapped in BeginUpdate/EndUpdate so the pane repaints once. If
-            // xmlNode2TreeNode or a catalog lookup throws, EndUpdate is never reached and the
-            // control stays frozen.
+            // xmlNode2TreeNode or a catalog lookup throws, EndUpdate still runs, so the control
+            // does not stay frozen.
             treeView.BeginUpdate();
-            treeView.Nodes.Clear();
-            this.xmlNode2TreeNode(nodes, treeView.Nodes, true);
-
-            // 设置显示名称
-            CatalogService catalogService = new CatalogService(status);
-            // Only top-level nodes are checked against the catalog. A top-level entry whose id no
-            // longer resolves keeps its stored text and gets the "(已删除)" suffix. Every other
-            // top-level entry takes the server alias, falling back to the name when the alias is
-            // null or empty.
-            foreach (AsyncTreeNode n in treeView.Nodes)
+            try
             {
-                ICatalogElement e = catalogService.getCatalogElementById(n.NodeId);
-                if (e == null)
-                    n.Text += "(已删除)";
-                else
+                treeView.Nodes.Clear();
+                this.xmlNode2TreeNode(nodes, treeView.Nodes, true);
+
+                // 设置显示名称
+                CatalogService catalogService = new CatalogService(status);
+                // Only top-level nodes are checked against the catalog. A top-level entry whose id no
+                // longer resolves keeps its stored text and gets the "(已删除)" suffix. Every other
+                // top-level entry takes the server alias, falling back to the name when the alias is
+                // null or empty.
+                foreach (AsyncTreeNode n in treeView.Nodes)
                 {
-                    n.Text = string.IsNullOrEmpty(e.alias) ? e.name : e.alias;
+                    ICatalogElement e = catalogService.getCatalogElementById(n.NodeId);
+                    if (e == null)
+                        n.Text += "(已删除)";
+                    else
+                    {
+                        n.Text = string.IsNullOrEmpty(e.alias) ? e.name : e.alias;
+                    }
                 }
             }
-
-            treeView.EndUpdate();
+            finally
+            {
+                treeView.EndUpdate();
+            }
         }
 
         private static String REFRESH_SEPARATOR = "REFRESHSEPARATOR";
@@ -222,8 +227,8 @@ namespace WordAddInBase.Resource
             // 拖动
             if (e.Button == MouseButtons.Left && ResPane.IsValidBookmark != null && !ResPane.IsValidBookmark(item.BookmarkName))
             {
-                treeView.DoDragDrop("", DragDropEffects.Copy);
-                ResPane.OnDragAndDrop(this, item, addInStatus);
+                if (treeView.DoDragDrop("", DragDropEffects.Copy) != DragDropEffects.None)
+                    ResPane.OnDragAndDrop(this, item, addInStatus);
             }
         }
 

@@ -336,7 +336,7 @@ namespace WordAddInBase.Resource
             }
             else if (node.NodeType == CatalogElementType.BI3_OLAP_REPORT.ToString())
             {
-                node.ImageKey = node.SelectedImageKey = "COMBINED_QUERY" + (check ? "_CHECK" : "");
+                node.ImageKey = node.SelectedImageKey = "BI3_OLAP_REPORT" + (check ? "_CHECK" : "");
             }
         }
 
@@ -348,7 +348,7 @@ namespace WordAddInBase.Resource
             var node = e.Node as AsyncTreeNode;
             // A check mark stays only while a root node of the import tree has the same NodeId.
             // Otherwise the node falls back to its plain icon.
-            if (node.ImageKey.IndexOf("_CHECK") >= 0)
+            if (node != null && node.ImageKey.IndexOf("_CHECK") >= 0)
             {
                 foreach (TreeNode leftNode in importResourceTree.Nodes)
                 {

@@ -43,9 +43,9 @@ namespace WordAddInBase.Resource
 
             //固定右对齐
             var screen = Screen.GetWorkingArea(this);
-            // Puts the pane's right edge at the working area's width, e.g. 1920 wide with a
-            // 400-wide pane gives x = 1520.
-            int x = screen.Width - resPane.Width;
+            // Puts the form's right edge at the working area's right edge, e.g. 1920 wide from
+            // x = 0 with a 408-wide form gives x = 1512.
+            int x = screen.Right - this.Width;
             int y = 120;
             this.Location = new System.Drawing.Point(x, y);
 

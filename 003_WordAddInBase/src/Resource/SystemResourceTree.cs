@@ -86,6 +86,8 @@ namespace WordAddInBase.Resource
             catalogService = new CatalogService(addInStatus);
 
             treeView.BeginUpdate();
+            try
+            {
                 var catalogElementCache = ActionBaseHandler.ThisActionHandler.CatalogElementCache;
                 // When the element cache is filled, _cache is rebuilt with empty branches removed;
                 // refresh then reads from it instead of asking the server node by node.
@@ -94,7 +96,11 @@ namespace WordAddInBase.Resource
                 // Root elements come with their subtrees already filled, so those nodes are marked
                 // fetched and never hit the server on expand.
                 FillChild(catalogService.getRootElements(), treeView.Nodes);
+            }
+            finally
+            {
                 treeView.EndUpdate();
+            }
         }
 
         private void FillChild(List<TreeData> list, TreeNodeCollection nodes)
@@ -418,7 +424,7 @@ namespace WordAddInBase.Resource
                     // With a filled cache, refresh reloads the whole cache from the server and
                     // refills this node from it; otherwise only this node's children are fetched
                     // again.
-                    if (cache.Cached)
+                    if (cache != null && cache.Cached)
                     {
                         cache.Cache(addInStatus);
                         _cache.BuildAndRemoveEmpty(cache, filterTypes); 
@@ -516,9 +522,9 @@ namespace WordAddInBase.Resource
                     return;
                 }
                 // DoDragDrop blocks until the drop ends, so the drag handler runs only after the
-                // user releases the mouse.
-                treeView.DoDragDrop(@"", DragDropEffects.Copy);
-                dragAndDropEvent(this, node, addInStatus);
+                // user releases the mouse, and only when the drop was taken.
+                if (treeView.DoDragDrop(@"", DragDropEffects.Copy) != DragDropEffects.None)
+                    dragAndDropEvent(this, node, addInStatus);
             }
         }
     }

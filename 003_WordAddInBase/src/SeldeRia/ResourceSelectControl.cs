@@ -190,7 +190,10 @@ namespace SeldeRia
                     Talsarix.WebClient.Http.RemoteInvoker.getBOFResource(serverUrl + "/vision/img/catalogtree/UNKNOWN_FILE_TYPE.png", stream, this.addInStatus.CookieContainer);
                 }
             }
-            System.Drawing.Image image = System.Drawing.Image.FromStream(stream);
+            // A copy, because the loaded image needs its stream, which is closed next.
+            System.Drawing.Image image;
+            using (System.Drawing.Image loaded = System.Drawing.Image.FromStream(stream))
+                image = new System.Drawing.Bitmap(loaded);
             stream.Close();
             this.imageListSmall.Images.Add(image);
             // The image just added is last, so Count - 1 is its index. Keying it lets later
@@ -439,8 +442,11 @@ namespace SeldeRia
                         }
                     }
                     this.treeView1.SelectedNode = this.selectNode;
+                    if (this.selectNode != null && this.selectNode.NodeId == element.id)
                     {
                         Talsarix.WebClient.Http.ICatalogElement[] children = this.catalogService.getChildElements(element.id);
+                        // Replaces the placeholder or the children loaded before.
+                        this.selectNode.Nodes.Clear();
                         this.FillChild(children, this.selectNode.Nodes);
                         this.FillList(children, this.listView1);
                     }

@@ -277,14 +277,15 @@ namespace WordAddInBase.Tree
             try
             {
                 RemoteInvoker.getBOFResource(proxyPath + imagePath, ms, null);
-                result = Image.FromStream(ms);
+                using (Image image = Image.FromStream(ms))
+                    result = new Bitmap(image);
             }
             catch
             {
             }
             finally
             {
-                // The stream is closed only after Image.FromStream has read it.
+                // The stream is closed only after the image read from it has been copied.
                 ms.Close();
             }
             return result;
