@@ -215,15 +215,15 @@ namespace WordAddInBase
                     for (int j = 0; j < r.ColumnsCount; j++)
                     {
                         ICell cell = Grid[r.Start.Row + i, r.Start.Column + j];
-                        // Empty or unspanned positions get a fresh empty cell, which also replaces
-                        // any value they held. A spanned cell is reduced to 1x1 and the span index
-                        // is updated. Positions it covered then read as null later in this loop
-                        // and are filled with empty cells too.
-                        if (cell == null || (cell.RowSpan <= 1 && cell.ColumnSpan <= 1))
+                        // Empty positions get a fresh empty cell, and unspanned cells keep their
+                        // value. A spanned cell is reduced to 1x1 and the span index is updated.
+                        // Positions it covered then read as null later in this loop and are
+                        // filled with empty cells.
+                        if (cell == null)
                         {
                             Grid[r.Start.Row + i, r.Start.Column + j] = CreateEmptyCell();
                         }
-                        else
+                        else if (cell.RowSpan > 1 || cell.ColumnSpan > 1)
                         {
                             cell.SetSpan(1, 1);
                             Grid.SpannedCellReferences.Update(Range.FromPosition(new Position(r.Start.Row + i, r.Start.Column + j)));
@@ -1177,7 +1177,7 @@ namespace WordAddInBase
             this.grid1.EnableSort = true;
             this.grid1.Name = "grid1";
             this.grid1.OptimizeMode = SourceGrid.CellOptimizeMode.ForRows;
-            this.grid1.SelectionMode = SourceGrid.GridSelectionMode.Row;
+            this.grid1.SelectionMode = SourceGrid.GridSelectionMode.Cell;
             this.grid1.TabStop = true;
             this.grid1.ToolTipText = "";
             // 

@@ -139,8 +139,8 @@ namespace WordAddInBase.ParameterPanel
                     {
                         int j = 0;
                         // Looks for this default in the standby list. The loop ends with j equal
-                        // to the list length only if no entry matched.
-                        for (; j < otherDefaultValues.Length; j++)
+                        // to the list length only if no entry matched; without a list, none did.
+                        for (; otherDefaultValues != null && j < otherDefaultValues.Length; j++)
                         {
                             if (defaultValues[i][0]==otherDefaultValues[j][0])
                             {
@@ -150,7 +150,7 @@ namespace WordAddInBase.ParameterPanel
                         // Defaults that are already in the standby list are skipped here, because
                         // they are added below. Defaults missing from it go first in the tree, as
                         // leaf nodes.
-                        if (j==otherDefaultValues.Length)
+                        if (otherDefaultValues == null || j==otherDefaultValues.Length)
                         {
                             AsyncComboTreeNode node = new AsyncComboTreeNode();
                             node.NodeId = defaultValues[i][0];
@@ -217,10 +217,11 @@ namespace WordAddInBase.ParameterPanel
             node.Nodes.Clear();
             ControlTag tag = (sender as Control).Tag as ControlTag;
             ParameterPanelService service = tag.Service;
-            // Only MEMBER and LEVEL nodes load children here. A HIERARCHY node is cleared and
-            // marked as fetched, but nothing is added under it.
+            // A HIERARCHY root loads its members through the member-children lookup, with the
+            // hierarchy id as its NodeId, like a MEMBER node.
             switch (node.NodeType)
             {
+                case "HIERARCHY":
                 case "MEMBER":
                     // Fetches at most 1000 children, starting at offset 0. Any children beyond
                     // that are never shown.
@@ -233,7 +234,7 @@ namespace WordAddInBase.ParameterPanel
                         // A third column of "0" means the member has no children. Such a node is
                         // marked as fetched and gets no placeholder, so it shows no expand arrow.
                         newNode.hasFetch = (values[i][2] == "0");
-                        newNode.NodeType = node.NodeType;
+                        newNode.NodeType = "MEMBER";
                         newNode.hierId = node.hierId;
                         newNode.param = node.param;
                         if (!newNode.hasFetch)
@@ -244,9 +245,8 @@ namespace WordAddInBase.ParameterPanel
                     }
                     break;
                 case "LEVEL":
-                    // Children of a LEVEL node are copied with NodeType "LEVEL". Expanding them
-                    // again therefore calls the level-members lookup, not the member-children
-                    // lookup.
+                    // Children of a LEVEL node are members. Expanding them again therefore calls
+                    // the member-children lookup, not the level-members lookup.
                     string[][] values2 = service.getOlapParamLevelMembers(node.param.id, node.hierId, node.NodeId, 0, 1000);
                     for (int i = 0; i < values2.GetLength(0); i++)
                     {
@@ -254,7 +254,7 @@ namespace WordAddInBase.ParameterPanel
                         newNode.NodeId = values2[i][0];
                         newNode.Text = newNode.NodeAlias = values2[i][1];
                         newNode.hasFetch = (values2[i][2] == "0");
-                        newNode.NodeType = node.NodeType;
+                        newNode.NodeType = "MEMBER";
                         newNode.hierId = node.hierId;
                         newNode.param = node.param;
                         if (!newNode.hasFetch)
@@ -487,13 +487,13 @@ namespace WordAddInBase.ParameterPanel
             {
                 comboTree.ShowCheckBoxes = true;
             }
-            // defaultValue must hold at least two entries: the id at index 0 and the display text
-            // at index 1. The root is preselected only if both match it.
-            if (node.NodeId == defaultValue[0] && node.Text == defaultValue[1])
+            // A default holds the id at index 0 and the display text at index 1. The root is
+            // preselected only if both match it.
+            if (defaultValue != null && defaultValue.Length > 1 && node.NodeId == defaultValue[0] && node.Text == defaultValue[1])
             {
                 comboTree.SelectedNode = node;
             }
-            else 
+            else if (defaultValue != null && defaultValue.Length > 1)
             {
                 // If the default does not match the root, it is kept as DefaultValue. GetValue
                 // reads it from there while no node is selected.
@@ -593,12 +593,11 @@ namespace WordAddInBase.ParameterPanel
             combox.Name = tempParam.id;
             initComboBox(simpleService, combox);
             //设置默认值
-            if (defaultValue.Length > 0)
+            if (defaultValue != null && defaultValue.Length > 0)
             {
                 foreach (object item in combox.Items)
                 {
-                    // Unlike initComboBox, this stops at the first match. defaultValue must not be
-                    // null here, because its Length is read directly.
+                    // Unlike initComboBox, this stops at the first match.
                     if (((ParamStandByValue)item).paramValue == defaultValue[0])
                     {
                         combox.SelectedItem = item;
@@ -634,12 +633,12 @@ namespace WordAddInBase.ParameterPanel
             if (defalutValues != null && defalutValues.Length > 0 && defalutValues[0].Length > 0)
             {
 
-                foreach (ComboTreeNode node in checkCombox.Nodes)
+                foreach (AsyncComboTreeNode node in checkCombox.Nodes)
                 {
-                        // Matches by substring of the node text within the default string, not by
-                        // id. For a default of "North,South", the nodes "North" and "South" are
-                        // both checked.
-                        if (defalutValues[0].IndexOf(node.Text) != -1)
+                        // Matches the node id against the comma-separated ids of the default. For
+                        // a default of "North,South", the nodes "North" and "South" are both
+                        // checked.
+                        if (Array.IndexOf(defalutValues[0].Split(','), node.NodeId) != -1)
                         {
                             node.Checked = true;
                         }
@@ -754,9 +753,9 @@ namespace WordAddInBase.ParameterPanel
                 style.SizeType = SizeType.AutoSize;
             }
             panel.Controls.Clear();
-            // defaultValue must have at least one entry. Its first entry is a comma-separated list
-            // of the preselected values.
-            string[] defaultValues = defaultValue[0].Split(',');
+            // The first entry of defaultValue, if any, is a comma-separated list of the
+            // preselected values.
+            string[] defaultValues = defaultValue != null && defaultValue.Length > 0 ? defaultValue[0].Split(',') : new string[0];
             int row = 0;
             int col = 0;
             foreach (string[] item in datas)
@@ -769,8 +768,7 @@ namespace WordAddInBase.ParameterPanel
                     cb.Tag = new ControlTag { ParamContainer = c, Service = simpleService, Param = param, value = item[0], displayValue = item[1] };
                     foreach (string tempValue in defaultValues)
                     {
-                        // Checkboxes are preselected by value (item[0]), while radio buttons below
-                        // are matched by display text (item[1]).
+                        // Checkboxes and radio buttons are preselected by value (item[0]).
                         if (tempValue == item[0])
                         {
                             cb.Checked = true;
@@ -795,7 +793,7 @@ namespace WordAddInBase.ParameterPanel
                     rb.Tag = new ControlTag { ParamContainer = c, Service = simpleService, Param = param, value = item[0], displayValue = item[1] };
                     foreach (string tempValue in defaultValues)
                     {
-                        if (tempValue == item[1])
+                        if (tempValue == item[0])
                         {
                             rb.Checked = true;
                             break;
@@ -920,9 +918,13 @@ namespace WordAddInBase.ParameterPanel
                     {
                         var id3 = "";
                         var text3 = "";
-                        // Only visible nodes are scanned, so checked nodes under a collapsed
-                        // branch are not collected.
-                        foreach (ComboTreeNode record in comboTreeBox.AllVisibleNodes)
+                        // Every node is scanned in tree order, also under a collapsed branch. Only
+                        // fetched nodes are entered, so expand placeholders are left out.
+                        var allNodes = new List<ComboTreeNode>(comboTreeBox.Nodes);
+                        for (int k = 0; k < allNodes.Count; k++)
+                            if (((AsyncComboTreeNode)allNodes[k]).hasFetch)
+                                allNodes.InsertRange(k + 1, allNodes[k].Nodes);
+                        foreach (ComboTreeNode record in allNodes)
                         {
                             var node = record as AsyncComboTreeNode;
                             if (node.Checked)
@@ -998,8 +1000,11 @@ namespace WordAddInBase.ParameterPanel
                 case ComponentType.radio:
 
                     var touChengListPanel = (TableLayoutPanel)ctrl;
-                    // One pair is added for every checked box or radio button. A multi-select list
-                    // with three checked boxes therefore yields six entries, not two.
+                    // The checked boxes, or the checked radio button, give one pair: the values
+                    // and the display texts, each joined with commas. With nothing checked, both
+                    // are empty.
+                    var id4 = "";
+                    var text4 = "";
                     foreach (Control control in ctrl.Controls)
                     {
                         if (control is CheckBox)
@@ -1008,8 +1013,8 @@ namespace WordAddInBase.ParameterPanel
                             if (cb.Checked)
                             {
                                 ControlTag tag = (ControlTag)cb.Tag;
-                                valueList.Add("" + tag.value);
-                                valueList.Add("" + tag.displayValue);
+                                id4 += (id4 != "" ? "," : "") + tag.value;
+                                text4 += (text4 != "" ? "," : "") + tag.displayValue;
                             }
                         }
                         else if (control is RadioButton)
@@ -1018,11 +1023,13 @@ namespace WordAddInBase.ParameterPanel
                             if (cb.Checked)
                             {
                                 ControlTag tag = (ControlTag)cb.Tag;
-                                valueList.Add("" + tag.value);
-                                valueList.Add("" + tag.displayValue);
+                                id4 += (id4 != "" ? "," : "") + tag.value;
+                                text4 += (text4 != "" ? "," : "") + tag.displayValue;
                             }
                         }
                     }
+                    valueList.Add(id4);
+                    valueList.Add(text4);
                     break;
             }
             return valueList;
