@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using NetOffice.WordApi;
 using WordAddInBase.ParameterPanel;
 using WordAddInBase.Tree;
@@ -85,7 +86,33 @@ namespace Tests
                 Assert.Equal(3, Doc(office).Content.Tables[1].Rows.Count);
                 Assert.Contains("Office suite", text);
                 Assert.DoesNotContain("Laptop", text);
+                XNamespace w = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+                XElement headRun = XDocument.Parse(Doc(office).Content.Tables[1].Range.WordOpenXML).Descendants(w + "r").First();
+                Assert.NotNull(headRun.Element(w + "rPr").Element(w + "b"));
             }
+        }
+
+        /// <summary>Each picture in the table that an insert puts in has a drawing id of its own.</summary>
+        [Fact]
+        public void PicturesOfATableHaveTheirOwnDrawingIds()
+        {
+            var table = new Talsarix.WebClient.Data.Table(2, 2);
+            using (var bitmap = new System.Drawing.Bitmap(4, 4))
+            using (var png = new System.IO.MemoryStream())
+            {
+                bitmap.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                foreach (var cell in table.Cells[1])
+                {
+                    cell.PictureData = Convert.ToBase64String(png.ToArray());
+                    cell.PictureSize = new System.Drawing.Size(3000, 4);
+                }
+            }
+            string xml = (string)typeof(PelraVio.WordAddin).Assembly.GetType("PelraVio.OpenXml.OpenXmlTool").GetMethod("GenerateTable", new[] { typeof(Talsarix.WebClient.Data.Table[]) }).Invoke(null, new object[] { new[] { table } });
+            XNamespace wp = "http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing";
+            string[] ids = XDocument.Parse(xml).Descendants(wp + "docPr").Select(d => (string)d.Attribute("id")).ToArray();
+            Assert.Equal(2, ids.Length);
+            Assert.Equal(2, ids.Distinct().Count());
+            Assert.Equal("38100000", (string)XDocument.Parse(xml).Descendants(wp + "extent").First().Attribute("cx"));
         }
 
         [Fact]

@@ -4,7 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
 using Microsoft.Win32;
+using A = DocumentFormat.OpenXml.Drawing;
+using C = DocumentFormat.OpenXml.Drawing.Charts;
+using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
+using S = DocumentFormat.OpenXml.Spreadsheet;
+using W = DocumentFormat.OpenXml.Wordprocessing;
 using NetOffice.OfficeApi;
 using Talsarix.Core;
 using Talsarix.WebClient.Forms;
@@ -16,7 +23,7 @@ namespace Tests
 {
     /// <summary>
     /// The Word add-in's session jobs behind the licence: logout, settings, the task pane, About and
-    /// the update check; and OpenXmlTool's command line.
+    /// the update check; and OpenXmlTool's command line and its table and chart updates.
     /// </summary>
     [Collection("ActionBaseHandler")]
     public class WordSessionTests
@@ -186,11 +193,93 @@ namespace Tests
                 File.WriteAllText(json, File.ReadAllText(json).Replace("North", "South"));
                 Assert.Equal(0, main.Invoke(null, new object[] { new[] { "-ut", json, updated, built } }));
                 Assert.Contains("<w:t>South</w:t>", File.ReadAllText(updated));
+                foreach (string xml in new[] { built, updated })
+                    using (var word = WordprocessingDocument.Open(new MemoryStream((byte[])main.DeclaringType.GetMethod("GetPackageStream").Invoke(null, new object[] { File.ReadAllText(xml) })), false))
+                        Assert.Empty(new DocumentFormat.OpenXml.Validation.OpenXmlValidator(FileFormatVersions.Office2010).Validate(word));
                 Assert.Equal(1, main.Invoke(null, new object[] { new[] { "-xx" } }));
             }
             finally
             {
                 Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>
+        /// A table of Word's whose vertical merge continues in a valueless vMerge: the update writes
+        /// the merge's first cell and leaves its continuation empty.
+        /// </summary>
+        [Fact]
+        public void OpenXmlToolUpdateLeavesTheContinuationOfAVerticalMerge()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "OpenXmlTool-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string json = Path.Combine(dir, "t.json"), built = Path.Combine(dir, "bt.xml"), updated = Path.Combine(dir, "ut.xml");
+                var table = new Talsarix.WebClient.Data.Table(3, 2);
+                table.Merge(table[2, 1], table[3, 1]);
+                File.WriteAllText(json, Newtonsoft.Json.JsonConvert.SerializeObject(new[] { table }));
+                MethodInfo main = typeof(PelraVio.WordAddin).Assembly.EntryPoint;
+                Assert.Equal(0, main.Invoke(null, new object[] { new[] { "-bt", json, built } }));
+                File.WriteAllText(built, File.ReadAllText(built).Replace("<w:vMerge w:val=\"continue\" />", "<w:vMerge />"));
+                table[2, 1].Text = "North";
+                table[3, 1].Text = "South";
+                File.WriteAllText(json, Newtonsoft.Json.JsonConvert.SerializeObject(new[] { table }));
+                Assert.Equal(0, main.Invoke(null, new object[] { new[] { "-ut", json, updated, built } }));
+                string xml = File.ReadAllText(updated);
+                Assert.Contains("<w:t>North</w:t>", xml);
+                Assert.DoesNotContain("South", xml);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>
+        /// A chart whose workbook holds a text row below the new table's rows: the update leaves
+        /// that row's text as it was.
+        /// </summary>
+        [Fact]
+        public void OpenXmlToolChartUpdateKeepsTheTextBelowTheTable()
+        {
+            var doc = new MemoryStream();
+            using (var word = WordprocessingDocument.Create(doc, WordprocessingDocumentType.Document))
+            {
+                MainDocumentPart main = word.AddMainDocumentPart();
+                ChartPart chart = main.AddNewPart<ChartPart>();
+                EmbeddedPackagePart book = chart.AddEmbeddedPackagePart("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
+                using (Stream stream = book.GetStream())
+                using (var excel = SpreadsheetDocument.Create(stream, SpreadsheetDocumentType.Workbook))
+                {
+                    WorkbookPart wb = excel.AddWorkbookPart();
+                    WorksheetPart ws = wb.AddNewPart<WorksheetPart>();
+                    wb.AddNewPart<SharedStringTablePart>().SharedStringTable = new S.SharedStringTable(new[] { "Quarter", "Sales", "Q1", "Q2", "Q3" }.Select(t => new S.SharedStringItem(new S.Text(t))));
+                    Func<string, string, S.Cell> text = (r, i) => new S.Cell { CellReference = r, DataType = S.CellValues.SharedString, CellValue = new S.CellValue(i) };
+                    ws.Worksheet = new S.Worksheet(new S.SheetData(
+                        new S.Row(text("A1", "0"), text("B1", "1")) { RowIndex = 1 },
+                        new S.Row(text("A2", "2"), new S.Cell { CellReference = "B2", CellValue = new S.CellValue("10") }) { RowIndex = 2 },
+                        new S.Row(text("A3", "3"), new S.Cell { CellReference = "B3", CellValue = new S.CellValue("20") }) { RowIndex = 3 },
+                        new S.Row(text("A4", "4"), new S.Cell { CellReference = "B4", CellValue = new S.CellValue("30") }) { RowIndex = 4 }));
+                    wb.Workbook = new S.Workbook(new S.Sheets(new S.Sheet { Name = "Sheet1", SheetId = 1, Id = wb.GetIdOfPart(ws) }));
+                }
+                chart.ChartSpace = new C.ChartSpace(new C.Chart(), new C.ExternalData { Id = chart.GetIdOfPart(book) });
+                main.Document = new W.Document(new W.Body(new W.Paragraph(new W.Run(new W.Drawing(new DW.Inline(new A.Graphic(
+                    new A.GraphicData(new C.ChartReference { Id = main.GetIdOfPart(chart) }) { Uri = "http://schemas.openxmlformats.org/drawingml/2006/chart" })))))));
+            }
+            Type tool = typeof(PelraVio.WordAddin).Assembly.GetType("PelraVio.OpenXml.OpenXmlTool");
+            string flat;
+            using (var word = WordprocessingDocument.Open(new MemoryStream(doc.ToArray()), false))
+                flat = tool.GetMethod("OpcToFlatOpc").Invoke(null, new[] { word.GetType().GetProperty("Package").GetValue(word) }).ToString();
+            var table = new Talsarix.WebClient.Data.Table(3, 2);
+            new[] { "Quarter", "Sales", "Q1", "11", "Q2", "21" }.Select((t, i) => table.Cells[i / 2][i % 2].Text = t).ToList();
+            string result = (string)tool.GetMethod("UpdateChart", new[] { typeof(Talsarix.WebClient.Data.Table[]), typeof(string) }).Invoke(Activator.CreateInstance(tool, true), new object[] { new[] { table }, flat });
+            using (var word = WordprocessingDocument.Open(new MemoryStream((byte[])tool.GetMethod("GetPackageStream").Invoke(null, new object[] { result })), false))
+            using (var excel = SpreadsheetDocument.Open(word.MainDocumentPart.ChartParts.Single().EmbeddedPackagePart.GetStream(), false))
+            {
+                var strings = excel.WorkbookPart.SharedStringTablePart.SharedStringTable.Elements<S.SharedStringItem>().Select(t => t.InnerText).ToList();
+                var cells = excel.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<S.Cell>().ToList();
+                Assert.Equal(new[] { "Q1", "Q2", "Q3" }, new[] { 2, 4, 6 }.Select(i => strings[int.Parse(cells[i].CellValue.Text)]));
             }
         }
     }

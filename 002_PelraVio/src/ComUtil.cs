@@ -123,9 +123,9 @@ namespace PelraVio
                     DISPPARAMS p = new DISPPARAMS();
                     EXCEPINFO excepInfo = new EXCEPINFO();
                     object obj1;
-                    // The same DISPID 148 as the Word overload is used for HasChart on the
-                    // PowerPoint shape.
-                    o.Invoke(148, ref iid, 0, 2, ref p, out obj1, ref excepInfo, null);
+                    // PowerPoint Shape uses DISPID 2020 for HasChart, next to 2021 for Chart, as
+                    // the Word overloads pair 148 and 149.
+                    o.Invoke(2020, ref iid, 0, 2, ref p, out obj1, ref excepInfo, null);
                     match = (MsoTriState)obj1;
                 }
                 return match;

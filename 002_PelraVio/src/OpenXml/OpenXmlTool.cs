@@ -147,10 +147,9 @@ namespace PelraVio.OpenXml
 
             for (int i = 0; i < colName.Length; i++)
             {
-                // Folds a column name in base 26 with A = 1, so "A" gives 1 and "Z" gives 26. "sum
-                // +=" adds sum on top of 26 * sum, so each earlier digit is weighted by 27, not
-                // 26. "AA" gives 27 * 1 + 1 = 28.
-                sum += 26 * sum + char.ConvertToUtf32(colName, i) - char.ConvertToUtf32("A", 0) + 1;
+                // Folds a column name in base 26 with A = 1, so "A" gives 1 and "Z" gives 26.
+                // "AA" gives 26 * 1 + 1 = 27.
+                sum = 26 * sum + char.ConvertToUtf32(colName, i) - char.ConvertToUtf32("A", 0) + 1;
             }
 
             return sum;
@@ -281,9 +280,8 @@ namespace PelraVio.OpenXml
                         Sheet sheet = document.WorkbookPart.Workbook.Sheets.GetFirstChild<Sheet>();
                         SharedStringTablePart sharedStringPart;
                         // The shared string table is emptied here, before any cell is written.
-                        // Every text cell on the sheet is re-pointed below. Text cells beyond the
-                        // table's extent are not rewritten, though, and their old indexes would
-                        // then refer to the rebuilt table.
+                        // Every text cell on the sheet is re-pointed below: those in the table's
+                        // extent at their new text, those beyond it at their old strings.
                         if (document.WorkbookPart.GetPartsOfType<SharedStringTablePart>().Count() > 0)
                         {
                             sharedStringPart = document.WorkbookPart.GetPartsOfType<SharedStringTablePart>().First();
@@ -293,8 +291,10 @@ namespace PelraVio.OpenXml
                             sharedStringPart = document.WorkbookPart.AddNewPart<SharedStringTablePart>();
                         }
 
+                        var oldStrings = new List<string>();
                         if (sharedStringPart.SharedStringTable != null)
                         {
+                            oldStrings.AddRange(sharedStringPart.SharedStringTable.Elements<SharedStringItem>().Select(s => s.InnerText));
                             sharedStringPart.SharedStringTable.RemoveAllChildren<SharedStringItem>();
                         }
 
@@ -359,6 +359,12 @@ namespace PelraVio.OpenXml
                                     theCell.CellValue = new CellValue(InsertSharedStringItem(c.Text, sharedStringPart).ToString());
                                 }
                             }
+                        }
+
+                        foreach (Cell old in rows.Skip(tb.RowCount).SelectMany(r => r.Elements<Cell>()).Concat(rows.Take(tb.RowCount).SelectMany(r => r.Elements<Cell>().Skip(tb.ColCount))))
+                        {
+                            if (old.DataType != null && old.DataType == CellValues.SharedString && old.CellValue != null)
+                                old.CellValue = new CellValue(InsertSharedStringItem(oldStrings[int.Parse(old.CellValue.Text)], sharedStringPart).ToString());
                         }
 
                         worksheetPart.Worksheet.Save();
@@ -651,10 +657,9 @@ namespace PelraVio.OpenXml
                                 if (pro != null)
                                 {
                                     VerticalMerge verticalMerge = pro.GetFirstChild<VerticalMerge>();
-                                    // A vMerge with no val means continue in WordprocessingML.
-                                    // Here, though, only an absent element or an explicit restart
-                                    // gets written.
-                                    if (verticalMerge == null || verticalMerge.Val == null || verticalMerge.Val == MergedCellValues.Restart)
+                                    // A vMerge with no val means continue in WordprocessingML, so
+                                    // only an absent element or an explicit restart gets written.
+                                    if (verticalMerge == null || verticalMerge.Val != null && verticalMerge.Val == MergedCellValues.Restart)
                                     {
                                         TableUtil.SetCellText(cell, tb[i, nCellId].GetDisplayValue());
                                     }
@@ -688,7 +693,7 @@ namespace PelraVio.OpenXml
                                 {
                                     cell = TableUtil.CreateCellCenter(celldata.VerticalMerge != VMerge.Continue ? celldata.Text : string.Empty, true);
                                     Shading shading1 = new Shading() { Val = ShadingPatternValues.Clear, Color = "auto", Fill = "B3B3B3" };
-                                    cell.GetFirstChild<TableCellProperties>().Append(shading1);
+                                    cell.GetFirstChild<TableCellProperties>().Shading = shading1;
                                 }
                                 else
                                 {
@@ -699,11 +704,11 @@ namespace PelraVio.OpenXml
                                 {
                                     case VMerge.Start:
                                         VerticalMerge verticalMerge1 = new VerticalMerge() { Val = MergedCellValues.Restart };
-                                        cell.GetFirstChild<TableCellProperties>().Append(verticalMerge1);
+                                        cell.GetFirstChild<TableCellProperties>().VerticalMerge = verticalMerge1;
                                         break;
                                     case VMerge.Continue:
                                         VerticalMerge verticalMerge2 = new VerticalMerge() { Val = MergedCellValues.Continue };
-                                        cell.GetFirstChild<TableCellProperties>().Append(verticalMerge2);
+                                        cell.GetFirstChild<TableCellProperties>().VerticalMerge = verticalMerge2;
                                         break;
                                 }
 
@@ -711,7 +716,7 @@ namespace PelraVio.OpenXml
                                 {
 
                                     var span = new GridSpan() { Val = celldata.ColTo - celldata.ColFrom + 1 };
-                                    cell.GetFirstChild<TableCellProperties>().Append(span);
+                                    cell.GetFirstChild<TableCellProperties>().GridSpan = span;
                                     j = celldata.ColTo;
                                 }
 
@@ -823,7 +828,7 @@ namespace PelraVio.OpenXml
                                     shading1.Val = ShadingPatternValues.Clear;
                                     shading1.Color = "auto";
                                     shading1.Fill = "B3B3B3";
-                                    cell.GetFirstChild<TableCellProperties>().Append(shading1);
+                                    cell.GetFirstChild<TableCellProperties>().Shading = shading1;
                                     if (celldata.HasPicture)
                                     {
                                         // A cell whose only content is a picture drops its empty
@@ -848,7 +853,7 @@ namespace PelraVio.OpenXml
                                         var tcp = cell.GetFirstChild<TableCellProperties>();
 
                                         var tableCellBorders1 = new TableCellBorders();
-                                        tcp.Append(tableCellBorders1);
+                                        tcp.TableCellBorders = tableCellBorders1;
 
                                         SetBorder<BottomBorder>(icell.BorderBottom, tableCellBorders1);
                                         SetBorder<LeftBorder>(icell.BorderLeft, tableCellBorders1);
@@ -863,12 +868,12 @@ namespace PelraVio.OpenXml
                                             var colors = color.GetTriplet();
                                             string fillcolor = string.Format("{0:X2}{1:X2}{2:X2}", colors[0], colors[1], colors[2]);
 
-                                            tcp.Append(new Shading()
+                                            tcp.Shading = new Shading()
                                             {
                                                 Val = ShadingPatternValues.Clear,
                                                 Color = "auto",
                                                 Fill = fillcolor
-                                            });
+                                            };
                                         }
                                         if (icell.FillForegroundColorColor is NPOI.XSSF.UserModel.XSSFColor)
                                         {
@@ -878,12 +883,12 @@ namespace PelraVio.OpenXml
                                             // RGB values.
                                             string fillcolor = string.Format("{0:X2}{1:X2}{2:X2}", colors[1], colors[2], colors[3]);
 
-                                            tcp.Append(new Shading()
+                                            tcp.Shading = new Shading()
                                             {
                                                 Val = ShadingPatternValues.Clear,
                                                 Color = "auto",
                                                 Fill = fillcolor
-                                            });
+                                            };
                                         }
                                     }
                                     if (celldata.HasPicture)
@@ -902,11 +907,11 @@ namespace PelraVio.OpenXml
                                 {
                                     case VMerge.Start:
                                         var verticalMerge1 = new VerticalMerge() { Val = MergedCellValues.Restart };
-                                        cell.GetFirstChild<TableCellProperties>().Append(verticalMerge1);
+                                        cell.GetFirstChild<TableCellProperties>().VerticalMerge = verticalMerge1;
                                         break;
                                     case VMerge.Continue:
                                         var verticalMerge2 = new VerticalMerge() { Val = MergedCellValues.Continue };
-                                        cell.GetFirstChild<TableCellProperties>().Append(verticalMerge2);
+                                        cell.GetFirstChild<TableCellProperties>().VerticalMerge = verticalMerge2;
 
                                         // A merged continuation cell copies the borders of the
                                         // cell at the same position in the row above, so the
@@ -926,7 +931,7 @@ namespace PelraVio.OpenXml
                                 {
 
                                     var span = new GridSpan() { Val = celldata.ColTo - celldata.ColFrom + 1 };
-                                    cell.GetFirstChild<TableCellProperties>().Append(span);
+                                    cell.GetFirstChild<TableCellProperties>().GridSpan = span;
                                     // A horizontally merged cell covers ColFrom through ColTo. j
                                     // jumps to ColTo so the loop's ++ continues after the span.
                                     // For ColFrom 2 and ColTo 4, the span is 3 and the next j is
@@ -974,7 +979,7 @@ namespace PelraVio.OpenXml
             {
                 TableCellProperties curTcpro = cell.GetFirstChild<TableCellProperties>();
                 var cb = new TableCellBorders();
-                curTcpro.Append(cb);
+                curTcpro.TableCellBorders = cb;
                 foreach (var preBorder in preBorders)
                 {
                     cb.Append(preBorder.CloneNode(true));

@@ -74,9 +74,8 @@ namespace PelraVio.OpenXml
         }
 
         /// <summary>
-        /// The bold flag sets bold only on the paragraph mark, not on the text run, so the visible
-        /// text is not bolded by it. The whole text goes into a single run, so line breaks are not
-        /// split into separate paragraphs.
+        /// The bold flag sets bold on the paragraph mark and on the text run. The whole text goes
+        /// into a single run, so line breaks are not split into separate paragraphs.
         /// </summary>
         public static TableCell CreateCellCenter(string text,bool bold)
         {
@@ -105,6 +104,10 @@ namespace PelraVio.OpenXml
             cell.Append(paragraph);
 
             Run run = CreateRun(text);
+            if (bold)
+            {
+                run.GetFirstChild<RunProperties>().Append(new Bold());
+            }
             paragraph.Append(run);
             return cell;
         }
@@ -218,7 +221,8 @@ namespace PelraVio.OpenXml
             if (rp == null)
             {
                 rp = new TableRowProperties();
-                row.Append(rp);
+                // The row properties go before the cells, as the schema orders them.
+                row.TableRowProperties = rp;
             }
 
             TableHeader th = rp.GetFirstChild<TableHeader>();
@@ -241,21 +245,23 @@ namespace PelraVio.OpenXml
                 if (tcp == null)
                 {
                     tcp = new TableCellProperties();
-                    cell.Append(tcp);
+                    cell.TableCellProperties = tcp;
                 }
 
-                // The border container is always new, so calling this twice on the same cell
-                // appends a second borders element.
-                TableCellBorders borders = new TableCellBorders();
+                // An existing border container is reused, so calling this twice on the same cell
+                // replaces the diagonal rather than adding a second borders element. A new one
+                // takes its place in schema order, before properties such as vertical alignment.
+                TableCellBorders borders = tcp.GetFirstChild<TableCellBorders>();
+                if (borders == null)
+                {
+                    borders = new TableCellBorders();
+                    tcp.TableCellBorders = borders;
+                }
                 borders.RemoveAllChildren<TopRightToBottomLeftCellBorder>();
 
                 TopRightToBottomLeftCellBorder topRightToBottomLeftCellBorder1 =
                     new TopRightToBottomLeftCellBorder() { Val = BorderValues.Single,Color="auto",Size=4,Space=0 };
                 borders.Append(topRightToBottomLeftCellBorder1);
-
-                // The borders are appended after any existing cell properties such as vertical
-                // alignment.
-                tcp.Append(borders);
             }
         }
         #endregion TopRightToBottomLeftCell
@@ -284,6 +290,11 @@ namespace PelraVio.OpenXml
                     foreach (Run r in p.Elements<Run>())
                     {
                         RunProperties rp = r.GetFirstChild<RunProperties>();
+                        if (rp == null)
+                        {
+                            rp = new RunProperties();
+                            r.PrependChild(rp);
+                        }
                         // Any previous bold, size or colour is discarded before the new fonts are
                         // added.
                         rp.RemoveAllChildren();
@@ -353,18 +364,18 @@ namespace PelraVio.OpenXml
 
             // Converts points to EMUs: 914400 EMUs per inch and 72 points per inch, so 1 point is
             // 12700 EMUs. A 100-point width gives 100 * 914400 / 72 = 1270000. The product is
-            // computed in int before division, so a size above about 2348 points overflows.
-            int wEmus = (int)(w * 914400 / 72);
-            int hEmus = (int)(h * 914400 / 72);
+            // computed in long before division, so a size above about 2348 points does not overflow.
+            int wEmus = (int)(w * 914400L / 72);
+            int hEmus = (int)(h * 914400L / 72);
 
             // The relationship id from the main part is what the blip embeds, which links the
-            // drawing to the image bytes.
-            return GenerateImageParagraph(mainPart.GetIdOfPart(imagePart), wEmus, hEmus, string.Empty);
+            // drawing to the image bytes. The count of image parts gives each drawing its own id.
+            return GenerateImageParagraph(mainPart.GetIdOfPart(imagePart), wEmus, hEmus, string.Empty, (uint)mainPart.ImageParts.Count());
             
         }
 
         // Builds a centred paragraph holding the inline picture.
-        private static Paragraph GenerateImageParagraph(string relationshipId, int w,int h, string picName)
+        private static Paragraph GenerateImageParagraph(string relationshipId, int w,int h, string picName, uint id)
         {
             Paragraph paragraph = new Paragraph() { RsidParagraphAddition = "000719A4", RsidRunAdditionDefault = "00E830B5" };
 
@@ -388,9 +399,8 @@ namespace PelraVio.OpenXml
             // frame and the picture stay in step.
             DocumentFormat.OpenXml.Drawing.Wordprocessing.Extent extent1 = new DocumentFormat.OpenXml.Drawing.Wordprocessing.Extent() { Cx = w, Cy = h };
             DocumentFormat.OpenXml.Drawing.Wordprocessing.EffectExtent effectExtent1 = new DocumentFormat.OpenXml.Drawing.Wordprocessing.EffectExtent() { LeftEdge = 0L, TopEdge = 0L, RightEdge = 2540L, BottomEdge = 0L };
-            // Every picture is given the same drawing id, 2, whatever the number of images
-            // inserted.
-            DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties docProperties2 = new DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties() { Id = (UInt32Value)2U, Name = picName };
+            // Each picture is given its own drawing id.
+            DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties docProperties2 = new DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties() { Id = (UInt32Value)id, Name = picName };
 
             DocumentFormat.OpenXml.Drawing.Wordprocessing.NonVisualGraphicFrameDrawingProperties nonVisualGraphicFrameDrawingProperties1 = new DocumentFormat.OpenXml.Drawing.Wordprocessing.NonVisualGraphicFrameDrawingProperties();
 
