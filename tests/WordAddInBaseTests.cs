@@ -6,6 +6,8 @@ using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Win32;
 using Newtonsoft.Json;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 using Talsarix.AutoUpdate;
 using Talsarix.WebClient;
 using Talsarix.WebClient.Data;
@@ -14,6 +16,7 @@ using WordAddInBase.DocEdit;
 using WordAddInBase.Models;
 using WordAddInBase.Models.ContentControls;
 using WordAddInBase.Tree;
+using WordAddInBase.Util;
 using Xunit;
 
 namespace Tests
@@ -70,6 +73,52 @@ namespace Tests
             var back = new CatalogTree(new TreeView());
             back.FromXml(doc);
             Assert.Equal(xml, back.changeTreeToXML("ImportResourceTree"));
+        }
+
+        [Fact]
+        public void CloneKeepsTheNodesOwnProperties()
+        {
+            AsyncTreeNode cell;
+            ReportWithCell(out cell);
+            cell.NodeDesc = "Revenue";
+            cell.HeadRowNum = 2;
+            cell.NodeChecked = true;
+            cell.HasFetch = true;
+            var copy = (AsyncTreeNode)cell.Clone();
+            Assert.Equal(new object[] { "Revenue", "g1", "a,b", 2, true, true },
+                new object[] { copy.NodeDesc, copy.GUID, string.Join(",", copy.ChartFields), copy.HeadRowNum, copy.NodeChecked, copy.HasFetch });
+        }
+
+        [Fact]
+        public void RuleFormWithoutParametersCountsColumnsFromTheEndOfTheTable()
+        {
+            var wb = new XSSFWorkbook();
+            IRow row = wb.CreateSheet("Data").CreateRow(0);
+            // A first column of blank cells: the table keeps it and counts it as empty.
+            row.CreateCell(0);
+            row.CreateCell(1).SetCellValue("a");
+            row.CreateCell(2).SetCellValue("b");
+            row.CreateCell(3).SetCellValue("c");
+            Table table = ActionBaseHandler.ExcelFileToTable(wb);
+            Assert.Equal(1, table.emptyColumnCount);
+            using (var form = new CalculateRuleForm(new AsyncTreeNode { NodeAlias = "Data" }, null, null, table))
+            {
+                Field<TextBox>(form, "row").Text = "1";
+                Field<TextBox>(form, "column").Text = "3";
+                Field<CheckBox>(form, "checkBoxCol").Checked = true;
+                Assert.Equal("b", new Handler().getRuleValue(table, form.getCalculateRule()));
+            }
+        }
+
+        [Fact]
+        public void WaitWindowGivesBackTheWorkersResult()
+        {
+            Assert.Equal(42, WaitWindow.Show((s, e) => e.Result = 42));
+        }
+
+        private static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
         }
 
         [Fact]

@@ -155,6 +155,53 @@ namespace Tests
         }
 
         [Fact]
+        public void WebPanelsValueForTheSecondParameter()
+        {
+            var ps = (Newtonsoft.Json.Linq.JArray)fixture.Server.Data.Reports["Idashboardmap00000000000000000007"]["params"];
+            var unit = (Newtonsoft.Json.Linq.JObject)ps[0].DeepClone();
+            unit["id"] = "P_UNIT";
+            unit["name"] = "unit";
+            ps.Add(unit);
+            try
+            {
+                using (AddinHost office = AddinHost.Word(fixture))
+                {
+                    office.LogIn();
+                    office.OnDialog = Choose(webValues: "[{\"id\":\"P_UNIT\",\"name\":\"unit\",\"alias\":\"Unit\",\"value\":\"SALES\",\"displayValue\":\"Sales\"}," +
+                        "{\"id\":\"P_MEASURE\",\"name\":\"measure\",\"alias\":\"Measure\",\"value\":\"CUSTOMERS\",\"displayValue\":\"Customers\"}]");
+                    office.Insert(Item(office, "Regional sales", "Sales map", ReportDisplayType.PARAM));
+                    Assert.Equal("Customers", Inserted(office, "CALCULATE_RULE").Range.Text);
+                }
+            }
+            finally
+            {
+                unit.Remove();
+            }
+        }
+
+        [Fact]
+        public void HiddenParameterWithAQualifiedIdKeepsItsValue()
+        {
+            var ps = (Newtonsoft.Json.Linq.JArray)fixture.Server.Data.Reports["Iquery000000000000000000000000004"]["params"];
+            ps[1]["id"] = "sales.region.P_YEAR";
+            try
+            {
+                using (AddinHost office = AddinHost.Word(fixture))
+                {
+                    office.LogIn();
+                    office.Handler.CurrentDoc.Settings = new WordAddInBase.ParamLayoutSetting { Cells = new WordAddInBase.CellJsonObj[0][], HiddenIds = new[] { "P_YEAR" } }.ToXml();
+                    office.OnDialog = Choose();
+                    office.Insert(Item(office, "Regional sales", "Sales by region", ReportDisplayType.GRID));
+                    Assert.Contains("1380", Inserted(office, "GRID").Range.Text);
+                }
+            }
+            finally
+            {
+                ps[1]["id"] = "P_YEAR";
+            }
+        }
+
+        [Fact]
         public void ValuePickedFromTheDataGrid()
         {
             using (AddinHost office = AddinHost.Word(fixture))

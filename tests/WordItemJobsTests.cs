@@ -267,7 +267,9 @@ namespace Tests
                 {
                     if (!(f is CalculateRuleForm))
                         return;
-                    // The link opens the grid of the report's data; the fourth row's first cell is picked there.
+                    // The link opens the grid of the report's data, even with the row box emptied; the fourth
+                    // row's first cell is picked there.
+                    Field<TextBox>(f, "row").Text = "";
                     using (var timer = new Timer { Interval = 50 })
                     {
                         timer.Tick += (s, e) =>

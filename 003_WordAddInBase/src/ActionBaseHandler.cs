@@ -2716,12 +2716,13 @@ namespace WordAddInBase {
                                     } else {
                                         // When an id returned by the web dialog is not among the
                                         // server's parameter ids, it is matched by the part from
-                                        // its last '.' onward, dot included. An exact id match
-                                        // stops the search. Otherwise the last suffix match is
-                                        // used, and failing that the returned id is used as is.
+                                        // its last '.' onward, dot included; ids without a '.'
+                                        // have no such part. An exact id match stops the search.
+                                        // Otherwise the last suffix match is used, and failing
+                                        // that the returned id is used as is.
                                         var endIdx = id.LastIndexOf(".");
                                         var endIdx1 = param.id.LastIndexOf(".");
-                                        if (id.Substring(endIdx) == param.id.Substring(endIdx1)) {
+                                        if (endIdx >= 0 && endIdx1 >= 0 && id.Substring(endIdx) == param.id.Substring(endIdx1)) {
                                             repId = param.id;
                                         }
                                     }
@@ -2775,7 +2776,8 @@ namespace WordAddInBase {
                                 //处理下匹配每日执行的时间或者
                                 if (parmValues is null) {
                                     // The id is matched from its second '.' onward. "a.b.c.d"
-                                    // compares ".c.d". Ids with fewer than two dots are skipped.
+                                    // compares ".c.d". Ids with fewer than two dots, or with no
+                                    // match, are skipped.
                                     var index = parm.id.IndexOf('.');
                                     if (index < 0) {
                                         continue;
@@ -2797,6 +2799,9 @@ namespace WordAddInBase {
                                                 }
                                             }
                                         }
+                                    }
+                                    if (parmValues is null) {
+                                        continue;
                                     }
                                 }
 
@@ -2905,7 +2910,7 @@ namespace WordAddInBase {
             try {
                 var service = ctx.Service;
             } catch (Exception e) {
-                if (((RemoteInvokerException) e).Result.Equals("可视化查询或表已经删除")) {
+                if (e is RemoteInvokerException rie && rie.Result.Equals("可视化查询或表已经删除")) {
                     isValid = false;
                 }
             }

@@ -281,6 +281,12 @@ namespace WordAddInBase.Tree
             // Param is shared by reference with the source node, not duplicated.
             node.Param = this.Param;
             node.HierId = this.HierId;
+            node.NodeDesc = NodeDesc;
+            node.GUID = GUID;
+            node.ChartFields = ChartFields;
+            node.HeadRowNum = HeadRowNum;
+            node.NodeChecked = NodeChecked;
+            node.HasFetch = HasFetch;
 
             if (this.ChartIndex != null)
             {

@@ -23,7 +23,7 @@ namespace WordAddInBase.Tree
             InitializeComponent();
             
             ParamValue defaultParamValue = null;
-            foreach (Parameter param in reportParams)
+            foreach (Parameter param in reportParams ?? new Parameter[0])
             {
                 ParamValue paramValue = new ParamValue(param);
                 if (defaultParamValue == null)
@@ -64,10 +64,9 @@ namespace WordAddInBase.Tree
                     column.Text = Convert.ToString(ruleNode.Rule.columnIndex);
                 else
                 {
-                    // This works the same way as the row. For example, with ColCount 6,
-                    // emptyColumnCount 1 and columnIndex -2, this gives 4, and
-                    // checkBoxCol_CheckedChanged turns it into 2.
-                    int colIndex = ruleNode.Rule.columnIndex + dataTable.ColCount + 1 - dataTable.emptyColumnCount;
+                    // This works the same way as the row. For example, with ColCount 6 and
+                    // columnIndex -2, this gives 5, and checkBoxCol_CheckedChanged turns it into 2.
+                    int colIndex = ruleNode.Rule.columnIndex + dataTable.ColCount + 1;
                     column.Text = Convert.ToString(colIndex);
                     checkBoxCol.Checked = true;
                 }
@@ -236,8 +235,8 @@ namespace WordAddInBase.Tree
         {
             using (GridDataBrowseForm gridDataBrowseForm = new GridDataBrowseForm(this.dataTable))
             {
-                int rowIndex = Convert.ToInt32(row.Text);
-                int colIndex = Convert.ToInt32(column.Text);
+                int.TryParse(row.Text, out int rowIndex);
+                int.TryParse(column.Text, out int colIndex);
                 if (checkBoxRow.Checked)
                 {
                     // The browse form takes positions counted from the top, so from-end counts are
@@ -291,9 +290,8 @@ namespace WordAddInBase.Tree
             if (column.Text == "")
                 return;
             int colIndex = Convert.ToInt32(column.Text);
-            // Unlike the row, this also subtracts emptyColumnCount. With ColCount 6 and
-            // emptyColumnCount 1, 2 becomes 4 and 4 becomes 2.
-            colIndex = dataTable.ColCount + 1 - colIndex - dataTable.emptyColumnCount;
+            // This works the same way as the row. With ColCount 6, 2 becomes 5 and 5 becomes 2.
+            colIndex = dataTable.ColCount + 1 - colIndex;
             column.Text = colIndex.ToString();
         }
     }

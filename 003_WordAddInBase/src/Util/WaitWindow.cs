@@ -124,7 +124,7 @@ namespace WordAddInBase.Util
                 _GUI.Close();
                 _GUI.Dispose();
             }
-            return null;
+            return args1.Result;
         }
     }
 
