@@ -64,6 +64,9 @@ namespace Tests
         {
             Server = new ReportServer.Server(ReportServer.Server.FreePort(), null, store);
             Server.Start();
+            // A first connect under a cold runtime can outlast the add-in's one-second connection test.
+            using (var client = new System.Net.Sockets.TcpClient())
+                client.EndConnect(client.BeginConnect("127.0.0.1", Server.Port, null, null));
         }
 
         public ReportServer.Server Server { get; private set; }
