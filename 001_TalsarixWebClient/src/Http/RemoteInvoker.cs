@@ -500,9 +500,9 @@ namespace Talsarix.WebClient.Http
                 // The whole response is buffered before parsing.
                 while ((count = streamResponse.Read(bytes, 0, bytes.Length)) > 0)
                 {
-                    for (int num = 0; num < count; ++num)
+                    for (int i = 0; i < count; ++i)
                     {
-                        blist.Add(bytes[num]);
+                        blist.Add(bytes[i]);
                     }
                 }
                 // The response is always decoded as UTF-8, independent of the configured encoding.
@@ -624,47 +624,47 @@ namespace Talsarix.WebClient.Http
         /// </summary>
         private static byte[] UrlEncodeBytesToBytesInternal(byte[] bytes, int offset, int count,bool alwaysCreateReturnValue)
         {
-            int num = 0;
-            int num2 = 0;
+            int spaceCount = 0;
+            int unsafeCount = 0;
             for (int i = 0; i < count; i++)
             {
                 char ch = (char)bytes[offset + i];
                 if (ch == ' ')
                 {
-                    num++;
+                    spaceCount++;
                 }
                 else if (!IsSafe(ch))
                 {
-                    num2++;
+                    unsafeCount++;
                 }
             }
             // When nothing needs changing and no copy is required, the input array itself is
             // returned, not a copy.
-            if ((!alwaysCreateReturnValue && (num == 0)) && (num2 == 0))
+            if ((!alwaysCreateReturnValue && (spaceCount == 0)) && (unsafeCount == 0))
             {
                 return bytes;
             }
             // A space stays one byte ('+'), while each escaped byte grows to three ("%xx"). For
             // example, 3 bytes with 1 space and 2 escaped bytes give 3 + 2 × 2 = 7.
-            byte[] buffer = new byte[count + (num2 * 2)];
-            int num4 = 0;
+            byte[] buffer = new byte[count + (unsafeCount * 2)];
+            int pos = 0;
             for (int j = 0; j < count; j++)
             {
                 byte b = bytes[offset + j];
-                char ch2 = (char)b;
-                if (IsSafe(ch2))
+                char ch = (char)b;
+                if (IsSafe(ch))
                 {
-                    buffer[num4++] = b;
+                    buffer[pos++] = b;
                 }
-                else if (ch2 == ' ')
+                else if (ch == ' ')
                 {
-                    buffer[num4++] = 0x2b;
+                    buffer[pos++] = 0x2b;
                 }
                 else
                 {
-                    buffer[num4++] = 0x25;
-                    buffer[num4++] = (byte)IntToHex((b >> 4) & 15);
-                    buffer[num4++] = (byte)IntToHex(b & 15);
+                    buffer[pos++] = 0x25;
+                    buffer[pos++] = (byte)IntToHex((b >> 4) & 15);
+                    buffer[pos++] = (byte)IntToHex(b & 15);
                 }
             }
             return buffer;
