@@ -125,7 +125,7 @@ namespace Talsarix.WebClient.Http
             // into a null result.
             try
             {
-                LogMessage msg = new LogMessage(); ;
+                LogMessage msg = new LogMessage();
                 msg.Length = length;
                 msg.Version = receiveBytes[i++];
                 msg.ThreadId = (receiveBytes[i++] << 24) + (receiveBytes[i++] << 16) + (receiveBytes[i++] << 8) + receiveBytes[i++];
@@ -413,9 +413,6 @@ namespace Talsarix.WebClient.Http
             System.Net.HttpWebRequest httpWebRequest = null;
             try
             {
-                byte[] paramInfoBytes = System.Text.Encoding.GetEncoding(  encode).GetBytes(paramInfo);
-                string textString = System.Text.Encoding.Default.GetString(paramInfoBytes);
-
                 // The RMI servlet path is appended directly to the server URL.
                 string urlString = serviceUrl + "/vision/RMIServlet";
                 byte[] postData = null;
@@ -871,8 +868,7 @@ namespace Talsarix.WebClient.Http
             // The buffer must be rewound before reading, or Read returns nothing after the writes
             // above.
             postDataStream.Position = 0;
-            byte[] formData;
-            formData = new byte[postDataStream.Length];
+            byte[] formData = new byte[postDataStream.Length];
             postDataStream.Read(formData, 0, formData.Length);
             postDataStream.Close();
 
