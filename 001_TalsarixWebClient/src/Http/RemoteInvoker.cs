@@ -814,7 +814,7 @@ namespace Talsarix.WebClient.Http
             // The whole request, file included, is built in memory first, so memory use grows with
             // the file size.
             System.IO.Stream postDataStream = new System.IO.MemoryStream();
-            System.Net.HttpWebRequest httpWebRequest_ = HttpWebRequestUtil.CreateWebRequest(cookieContainer, serviceUrl);
+            System.Net.HttpWebRequest httpWebRequest = HttpWebRequestUtil.CreateWebRequest(cookieContainer, serviceUrl);
 
             System.Text.Encoding encodingObj = System.Text.Encoding.GetEncoding(encode);
             string boundaryString = "---------------" + System.DateTime.Now.Ticks.ToString("x"); // 分割符
@@ -822,8 +822,8 @@ namespace Talsarix.WebClient.Http
             byte[] endBoundary = System.Text.Encoding.ASCII.GetBytes((nameValues.Count == 0 ? "\r\n" : "") + "--" + boundaryString + "--\r\n");
 
             //设置属性
-            httpWebRequest_.Method = "POST";
-            httpWebRequest_.ContentType = "multipart/form-data; boundary=" + boundaryString;
+            httpWebRequest.Method = "POST";
+            httpWebRequest.ContentType = "multipart/form-data; boundary=" + boundaryString;
 
             // The file part's headers follow the opening boundary. The file bytes follow
             // immediately after the blank line.
@@ -861,10 +861,10 @@ namespace Talsarix.WebClient.Http
 
             postDataStream.Write(endBoundary, 0, endBoundary.Length);
             // ContentLength has to be set before GetRequestStream is called.
-            httpWebRequest_.ContentLength = postDataStream.Length;
+            httpWebRequest.ContentLength = postDataStream.Length;
 
             //设置请求数据
-            System.IO.Stream postStream = httpWebRequest_.GetRequestStream();
+            System.IO.Stream postStream = httpWebRequest.GetRequestStream();
             // The buffer must be rewound before reading, or Read returns nothing after the writes
             // above.
             postDataStream.Position = 0;
@@ -875,18 +875,18 @@ namespace Talsarix.WebClient.Http
             // 提交请求数据  
             postStream.Write(formData, 0, formData.Length);
             postStream.Close();
-            System.Net.HttpWebResponse response_ = (System.Net.HttpWebResponse)httpWebRequest_.GetResponse();
+            System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)httpWebRequest.GetResponse();
 
             // The reply is decoded with the configured encoding, unlike InvokeMethod_, which
             // always uses UTF-8.
-            System.Text.Encoding responseEncoding_ = System.Text.Encoding.GetEncoding(encode);
-            using (System.IO.StreamReader readStream = new System.IO.StreamReader(response_.GetResponseStream(), responseEncoding_))
+            System.Text.Encoding responseEncoding = System.Text.Encoding.GetEncoding(encode);
+            using (System.IO.StreamReader readStream = new System.IO.StreamReader(response.GetResponseStream(), responseEncoding))
             {
                 returnString = readStream.ReadToEnd();
 
             }
-            response_.Close();
-            httpWebRequest_.Abort();
+            response.Close();
+            httpWebRequest.Abort();
             return returnString;
         }
     }
