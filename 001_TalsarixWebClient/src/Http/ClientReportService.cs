@@ -77,12 +77,12 @@ namespace Talsarix.WebClient.Http
                 byte[] buffer = new byte[1024];
                 while (true)
                 {
-                    int num = readStream.Read(buffer, 0, buffer.Length);
-                    if (num <= 0)
+                    int read = readStream.Read(buffer, 0, buffer.Length);
+                    if (read <= 0)
                     {
                         break;
                     }
-                    bw.Write(buffer, 0, num);
+                    bw.Write(buffer, 0, read);
                 }
                 bw.Flush();
             }

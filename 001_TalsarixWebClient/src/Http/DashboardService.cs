@@ -191,13 +191,13 @@ namespace Talsarix.WebClient.Http
 
             try
             {
-                String computerCode = "UTF-8";
+                String charset = "UTF-8";
                 String url = WebConnect.getServerInfo().serverURL + "/vision/DpExportServlet";
 
                 // flashBasePath is sent empty and hideCataName is always true for dashboard PNG
                 // export.
                 String postString = "clientId=" + this.ClientId + "&type=" + "PNG" + "&width=" + width + "&height=" + height + "&flashBasePath=" + "&hideCataName=true";
-                byte[] postData = Encoding.GetEncoding(computerCode).GetBytes(postString);
+                byte[] postData = Encoding.GetEncoding(charset).GetBytes(postString);
 
                 webReq = HttpWebRequestUtil.CreateWebRequest(WebConnect, url);
                 webReq.Method = "POST";

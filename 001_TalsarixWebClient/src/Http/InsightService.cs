@@ -173,13 +173,13 @@ namespace Talsarix.WebClient.Http
             HttpWebRequest webReq = null;
             try
             {
-                String computerCode = "UTF-8";
+                String charset = "UTF-8";
                 String url = WebConnect.getServerInfo().serverURL + "/vision/InsightExportServlet";
 
                 // The values are joined without URL encoding, so ids that contain '&' or '=' would
                 // change the form fields.
                 String postString = "clientId=" + this.ClientId + "&type=PNG&width=" + width + "&height=" + height + "&chartClientId=" + chartId + "&chartIndex=" + index;
-                byte[] postData = Encoding.GetEncoding(computerCode).GetBytes(postString);
+                byte[] postData = Encoding.GetEncoding(charset).GetBytes(postString);
 
                 webReq = HttpWebRequestUtil.CreateWebRequest(WebConnect, url);
                 webReq.Method = "POST";
