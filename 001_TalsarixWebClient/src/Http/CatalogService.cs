@@ -319,8 +319,7 @@ namespace Talsarix.WebClient.Http
             {
                 foreach(var n in children)
                 {
-                    var treeMem = new TreeData(n, this._parent);
-                    this.Children.Add(treeMem.BuildTree(cache));
+                    this.Children.Add(new TreeData(n, this._parent).BuildTree(cache));
                 }
                 // Children sort by ascending order value, e.g. orders 1, 3, 2 become 1, 2, 3.
                 this.Children.Sort((n1, n2) => n1.Node.order.CompareTo(n2.Node.order));

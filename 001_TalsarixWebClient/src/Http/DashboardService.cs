@@ -77,8 +77,7 @@ namespace Talsarix.WebClient.Http
         public static String getRandomPath()
         {
             Guid guid = Guid.NewGuid();
-            String path = Path.Combine(Path.GetTempPath(), guid.ToString().Replace("-", String.Empty) + ".jpg");
-            return path;
+            return Path.Combine(Path.GetTempPath(), guid.ToString().Replace("-", String.Empty) + ".jpg");
         }
 
         public ClientReportView openQuery(String resId)
@@ -109,8 +108,7 @@ namespace Talsarix.WebClient.Http
                 // text throws here.
                 String width = JsonUtil.GetJVal(_dashboard, "chartDefine.chartDefine.chart.width").ToString();
                 String height = JsonUtil.GetJVal(_dashboard, "chartDefine.chartDefine.chart.height").ToString();
-                Size size = new Size(Convert.ToInt32(width), Convert.ToInt32(height));
-                return size;
+                return new Size(Convert.ToInt32(width), Convert.ToInt32(height));
             }
         }
 

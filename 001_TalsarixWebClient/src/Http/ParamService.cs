@@ -28,8 +28,7 @@ namespace Talsarix.WebClient.Http
 
         public Parameter GetParamById(String paramId)
         {
-            Parameter parameter = InvokeMethod<Parameter>("getParamById", paramId);
-            return parameter;
+            return InvokeMethod<Parameter>("getParamById", paramId);
         }
 
     }

@@ -162,8 +162,7 @@ namespace Talsarix.WebClient.Http
             // the object's order. A missing "params" key throws.
             foreach (JObject oj in o.Values())
             {
-                Parameter Param = oj.ToObject<Parameter>();
-                list.Add(Param);
+                list.Add(oj.ToObject<Parameter>());
             }
             return list.ToArray();
         }
