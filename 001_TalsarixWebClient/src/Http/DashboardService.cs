@@ -82,19 +82,19 @@ namespace Talsarix.WebClient.Http
 
         public ClientReportView openQuery(String resId)
         {
-            ClientReportView service = new ClientReportView();
+            ClientReportView view = new ClientReportView();
             _dashboard = InvokeMethod<JObject>("getDashboard", resId);
             // The dashboard JSON is kept so ChartSize can read it later; ChartSize throws before
             // openQuery has run.
             ClientId = _dashboard.Value<String>("clientId");
-            service.clientId = this.ClientId;
+            view.clientId = this.ClientId;
 
-            service.reportBean = new ClientReportBean();
-            service.reportBean.id = resId;
+            view.reportBean = new ClientReportBean();
+            view.reportBean.id = resId;
 
             this.ParameterPanelService.ParameterPanelId = _dashboard.Value<String>("paramPanelId");
             ResId = resId;
-            return service;
+            return view;
         }
 
         /// <summary>

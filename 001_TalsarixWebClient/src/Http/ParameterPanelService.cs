@@ -150,19 +150,19 @@ namespace Talsarix.WebClient.Http
 
         public Parameter[] getParameterList()
         {
-            JObject obj = InvokeMethod<JObject>("getParameterPanel", this.ParameterPanelId);
+            JObject panel = InvokeMethod<JObject>("getParameterPanel", this.ParameterPanelId);
             // A null panel gives the shared empty array; callers must not change it.
-            if (obj == null)
+            if (panel == null)
             {
                 return EmptyParamList;
             }
             List<Parameter> list = new List<Parameter>();
-            JObject o = obj.Value<JObject>("params");
+            JObject paramsObject = panel.Value<JObject>("params");
             // The "params" object is keyed by parameter, and each value becomes one Parameter in
             // the object's order. A missing "params" key throws.
-            foreach (JObject oj in o.Values())
+            foreach (JObject paramObject in paramsObject.Values())
             {
-                list.Add(oj.ToObject<Parameter>());
+                list.Add(paramObject.ToObject<Parameter>());
             }
             return list.ToArray();
         }

@@ -336,14 +336,14 @@ namespace Talsarix.WebClient.Http
             {
                 string url = WebConnect.getServerInfo().serverURL + "/vision/ssreportServlet";
                 JArray paramsList = new JArray();
-                foreach (var temp in queryParams)
+                foreach (var queryParam in queryParams)
                 {
                     JObject param = new JObject();
-                    param.Add("id", temp.Key);
+                    param.Add("id", queryParam.Key);
                     // Each parameter array must hold at least two items: index 0 is the value and
                     // index 1 is the display value.
-                    param.Add("value", temp.Value[0]);
-                    param.Add("displayValue", temp.Value[1]);
+                    param.Add("value", queryParam.Value[0]);
+                    param.Add("displayValue", queryParam.Value[1]);
                     paramsList.Add(param);
                 }
 
