@@ -228,8 +228,7 @@ namespace Talsarix.WebClient.Http
             {
                 return this.reportContext;
             }
-            ReportContext returnValue;
-            returnValue = InvokeMethod<ReportContext>("openQuery", id);
+            ReportContext returnValue = InvokeMethod<ReportContext>("openQuery", id);
 
             // These are assigned only after the server call returns. If the call throws,
             // reportContext stays null and the next call retries.
