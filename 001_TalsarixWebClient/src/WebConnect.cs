@@ -302,7 +302,7 @@ namespace Talsarix.WebClient
             if (PropertyService.Initialized == true && PropertyService.Get<bool>("UseSystemBrowse", false) == false)
             {
 
-                RegistryKey key = ((Microsoft.Win32.RegistryKey)(Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer")));
+                RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer");
 
 
                 Object value = key != null ? key.GetValue("svcVersion") : null;
@@ -549,11 +549,7 @@ namespace Talsarix.WebClient
 
             url.AppendFormat("&talsarixCookie=JSESSIONID={0}", GetSessionID(this.CookieContainer));
 
-            string urlstr = url.ToString();
-
-            String assmLocation = GetType().Assembly.Location;
-
-            OpenBrowse(urlstr);
+            OpenBrowse(url.ToString());
             return true;
         }
 
@@ -576,8 +572,6 @@ namespace Talsarix.WebClient
             }
             // moduleId is appended without encoding, so it must already be URL-safe.
             string urlStr = info.serverURL + "/vision/openmodule.jsp?id=" + moduleId;
-
-            String assmLocation = GetType().Assembly.Location;
 
             urlStr += string.Format("&talsarixCookie=JSESSIONID={0}", GetSessionID(this.CookieContainer));
             String cookieServerIndex = GetCookieByName(this.CookieContainer, "FQServerIndex");
@@ -636,9 +630,7 @@ namespace Talsarix.WebClient
                 url.AppendFormat("&FQServerIndex={0}", cookieServerIndex);
             }
 
-            string urlstr = url.ToString();
-
-            OpenBrowse(urlstr);
+            OpenBrowse(url.ToString());
             return true;
         }
 
