@@ -367,13 +367,13 @@ namespace Talsarix.WebClient
         /// <returns></returns>
         private string SetUrlCulture(string url)
         {
-            string func = "&";
+            string separator = "&";
             string urlLangInfo = CultureInfo.CurrentCulture.Name;
             if (!url.Contains("?"))
             {
-                func = "?";
+                separator = "?";
             }
-            return string.Format("{0}{1}l={2}", url, func, urlLangInfo);
+            return string.Format("{0}{1}l={2}", url, separator, urlLangInfo);
         }
 
         /// <summary>
