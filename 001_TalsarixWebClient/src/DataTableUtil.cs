@@ -156,8 +156,7 @@ namespace Talsarix.WebClient
 
         private static Table GetTable(AnalysisReportData data)
         {
-            var cells = GetOlapTableCells(data, true);
-            return GetTable(cells);
+            return GetTable(GetOlapTableCells(data, true));
         }
 
         /// <summary>
