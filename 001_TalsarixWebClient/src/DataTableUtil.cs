@@ -550,17 +550,17 @@ namespace Talsarix.WebClient
             {
                 var jsons = Newtonsoft.Json.Linq.JArray.Parse(json);
                 multiHeads = new List<MultiHead[]>();
-                foreach (Newtonsoft.Json.Linq.JArray array in jsons)
+                foreach (Newtonsoft.Json.Linq.JArray jsonHeads in jsons)
                 {
-                    var heads = new MultiHead[array.Count];
-                    for (int i = 0; i < array.Count; i++)
+                    var heads = new MultiHead[jsonHeads.Count];
+                    for (int i = 0; i < jsonHeads.Count; i++)
                     {
                         heads[i] = new MultiHead();
-                        heads[i].Id = (string)array[i]["id"];
-                        heads[i].Label = (string)array[i]["label"];
-                        heads[i].Fieldid = (string)array[i]["fieldid"];
-                        heads[i].Fieldlabel = (string)array[i]["fieldlabel"];
-                        if (i == array.Count - 1)
+                        heads[i].Id = (string)jsonHeads[i]["id"];
+                        heads[i].Label = (string)jsonHeads[i]["label"];
+                        heads[i].Fieldid = (string)jsonHeads[i]["fieldid"];
+                        heads[i].Fieldlabel = (string)jsonHeads[i]["fieldlabel"];
+                        if (i == jsonHeads.Count - 1)
                         {
                             heads[i].Isleaf = true;
                         }
