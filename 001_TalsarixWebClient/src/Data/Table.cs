@@ -184,16 +184,16 @@ namespace Talsarix.WebClient.Data
 
       for (int row = rowFrom; row <= rowTo; row++)
       {
-        Cell col = this[row, colFrom];
+        Cell cell = this[row, colFrom];
         // Single-row merges leave VerticalMerge unchanged.
         if (rowFrom != rowTo)
         {
           if (row == rowFrom)
-            col.VerticalMerge = VMerge.Restart;
+            cell.VerticalMerge = VMerge.Restart;
           else
-            col.VerticalMerge = VMerge.Continue;
+            cell.VerticalMerge = VMerge.Continue;
         }
-        col.ColTo = colTo;
+        cell.ColTo = colTo;
       }
     }
     public string[] Heads { get; set; }
