@@ -15,10 +15,9 @@ namespace Talsarix.WebClient.Util
 			try
 			{
 				System.Reflection.PropertyInfo[] properties = Parameters.GetType().GetProperties();
-				System.Reflection.PropertyInfo[] array = properties;
-				for (int j = 0; j < array.Length; j++)
+				for (int j = 0; j < properties.Length; j++)
 				{
-					System.Reflection.PropertyInfo prop = array[j];
+					System.Reflection.PropertyInfo prop = properties[j];
 					// Values are escaped, names are not. A null value throws here and is rethrown
 					// as ArgumentNullException.
 					serializedData = serializedData + prop.Name + "=" + Uri.EscapeDataString(prop.GetValue(Parameters, null).ToString());

@@ -31,9 +31,8 @@ namespace Talsarix.WebClient.Util
         {
             if (value is JObject)
             {
-                JObject obj2 = value as JObject;
                 // A missing property yields null.
-                return obj2[member];
+                return (value as JObject)[member];
             }
             if (value is JArray)
             {
