@@ -46,9 +46,9 @@ namespace Talsarix.WebClient.Util
         public IEnumerable GetMembers(object value)
         {
             // value must be a JObject. Anything else throws when its properties are read.
-            JObject obj2 = value as JObject;
+            JObject jobject = value as JObject;
             List<string> list = new List<string>();
-            foreach (JProperty property in obj2.Properties())
+            foreach (JProperty property in jobject.Properties())
             {
                 list.Add(property.Name);
             }

@@ -12,9 +12,9 @@ namespace Talsarix.WebClient.Util
         /// Walks a dot-separated path. For {"a":{"b":[{"c":5}]}}, both "a.b.[0].c" and "a.b.0.c"
         /// give 5. String tokens along the way are parsed as JSON objects.
         /// </summary>
-        public static object GetJVal(object obj, string p)
+        public static object GetJVal(object obj, string path)
         {
-            string[] indices = p.Split(".".ToCharArray());
+            string[] indices = path.Split(".".ToCharArray());
             object value = obj;
             for (int i = 0; i < indices.Length; i++)
             {
