@@ -141,7 +141,7 @@ namespace Talsarix.WebClient.Forms
             {
                 foreach (IAuthPlugin plugin in AuthManager.Plugins)
                 {
-                    if ((IAuthPlugin)plugin == AuthManager.CurrentPlugin)
+                    if (plugin == AuthManager.CurrentPlugin)
                     {
                         comboBoxAuth.SelectedItem = plugin;
                         break;

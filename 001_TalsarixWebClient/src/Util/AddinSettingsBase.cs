@@ -83,7 +83,7 @@ namespace Talsarix.WebClient.Util {
                         if (passwordNode != null) {
                             passwordNode.ParentNode.RemoveChild(passwordNode);
                         }
-                        XmlNode savePasswordNode = (XmlElement)root.SelectSingleNode("savePassword");
+                        XmlNode savePasswordNode = root.SelectSingleNode("savePassword");
                         if (savePasswordNode != null) {
                             savePasswordNode.ParentNode.RemoveChild(savePasswordNode);
                         }
