@@ -346,9 +346,9 @@ namespace Talsarix.WebClient.Util {
             if (LoadLoginDoc()) {
                 try {
                     XmlNode root = _loginDoc.DocumentElement;
-                    XmlNode timeoutNode = root.SelectSingleNode(xmlPath);
-                    if (timeoutNode != null) {
-                        return timeoutNode.Value;
+                    XmlNode node = root.SelectSingleNode(xmlPath);
+                    if (node != null) {
+                        return node.Value;
                     } 
                 }
                 catch (Exception e) {
@@ -363,8 +363,8 @@ namespace Talsarix.WebClient.Util {
             }
 
             XmlElement root = _loginDoc.DocumentElement;
-            XmlNode timeoutNode = XmlUtil.CheckExist(root, xmlPath);
-            timeoutNode.Value = value.ToString();
+            XmlNode node = XmlUtil.CheckExist(root, xmlPath);
+            node.Value = value.ToString();
             
             SaveXml();
         }
@@ -564,10 +564,10 @@ namespace Talsarix.WebClient.Util {
         public static string Encrypt(string str) {
             System.Security.Cryptography.DESCryptoServiceProvider des = new System.Security.Cryptography.DESCryptoServiceProvider();
             byte[] rgbKey = System.Text.Encoding.Unicode.GetBytes(encryptKey);
-            byte[] Text = System.Text.Encoding.Unicode.GetBytes(str);
+            byte[] data = System.Text.Encoding.Unicode.GetBytes(str);
             MemoryStream ms = new MemoryStream();
             System.Security.Cryptography.CryptoStream cs = new System.Security.Cryptography.CryptoStream(ms, des.CreateEncryptor(rgbKey, rgbKey), System.Security.Cryptography.CryptoStreamMode.Write);
-            cs.Write(Text, 0, Text.Length);
+            cs.Write(data, 0, data.Length);
             cs.FlushFinalBlock();
             return Convert.ToBase64String(ms.ToArray());
         }
