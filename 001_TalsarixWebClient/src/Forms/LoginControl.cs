@@ -47,9 +47,9 @@ namespace Talsarix.WebClient.Forms
             return checkBoxSavePassword.Checked;
         }
 
-        public void setSavePassword(bool flag)
+        public void setSavePassword(bool savePassword)
         {
-            checkBoxSavePassword.Checked = flag;
+            checkBoxSavePassword.Checked = savePassword;
         }
 
         /// <summary>

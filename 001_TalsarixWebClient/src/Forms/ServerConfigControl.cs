@@ -225,9 +225,9 @@ namespace Talsarix.WebClient.Forms
             return loginControl1.isSavePassword();
         }
 
-        public void setSavePassword(bool flag)
+        public void setSavePassword(bool savePassword)
         {
-            loginControl1.setSavePassword(flag);
+            loginControl1.setSavePassword(savePassword);
         }
 
         public void SetServInfo(ServerInfo info, ServerInfo[] servList)
@@ -247,9 +247,9 @@ namespace Talsarix.WebClient.Forms
             }         
         }
 
-        public void setListenOnSheetChange(bool flag)
+        public void setListenOnSheetChange(bool listen)
         {
-            ListenOnSheetChange.Checked = flag;
+            ListenOnSheetChange.Checked = listen;
         }
 
         public bool getListenOnSheetChange()
