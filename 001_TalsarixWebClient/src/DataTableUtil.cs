@@ -294,28 +294,28 @@ namespace Talsarix.WebClient
 
 
             // Vertical pass over each column, scanning the levels from the bottom up. Adjacent
-            // levels that share an Id get merged into one cell. newHead = -1 is a sentinel that
+            // levels that share an Id get merged into one cell. level = -1 is a sentinel that
             // closes a run still open at the top.
-            for (int newRow = nCol - 1; newRow >= 0; newRow--)
+            for (int col = nCol - 1; col >= 0; col--)
             {
                 endIndex = nColHead - 1;
                 startIndex = -1;
-                for (int newHead = nColHead - 1; newHead >= -1; newHead--)
+                for (int level = nColHead - 1; level >= -1; level--)
                 {
-                    if (newHead == -1 && (startIndex != -1))
+                    if (level == -1 && (startIndex != -1))
                     {
                         // Keeps the text of the top cell in the run, so the merged cell shows the
                         // upper level's text.
-                        var text = table.Cell(startIndex + 1, newRow+1).Text;
-                        table.Merge(table.Cell(startIndex + 1, newRow+1), table.Cell(endIndex + 1, newRow+1));
-                        table.Cell(startIndex + 1, newRow+1).Text = text;
+                        var text = table.Cell(startIndex + 1, col+1).Text;
+                        table.Merge(table.Cell(startIndex + 1, col+1), table.Cell(endIndex + 1, col+1));
+                        table.Cell(startIndex + 1, col+1).Text = text;
                         continue;
                     }
-                    else if (newHead != -1 && newHead != nColHead - 1)
+                    else if (level != -1 && level != nColHead - 1)
                     {
-                        if (multiHeads[newRow][newHead].Id == multiHeads[newRow][newHead + 1].Id)
+                        if (multiHeads[col][level].Id == multiHeads[col][level + 1].Id)
                         {
-                            startIndex = newHead;
+                            startIndex = level;
                             continue;
                         }
                         else
@@ -324,11 +324,11 @@ namespace Talsarix.WebClient
                             {
                                 // This run closes in the middle, and the bottom cell's text is
                                 // moved up into the merged cell.
-                                var text = table.Cell(endIndex + 1, newRow+1).Text;
-                                table.Merge(table.Cell(startIndex + 1, newRow+1), table.Cell(endIndex + 1, newRow+1));
-                                table.Cell(startIndex + 1, newRow+1).Text = text;
+                                var text = table.Cell(endIndex + 1, col+1).Text;
+                                table.Merge(table.Cell(startIndex + 1, col+1), table.Cell(endIndex + 1, col+1));
+                                table.Cell(startIndex + 1, col+1).Text = text;
                             }
-                            endIndex = newHead;
+                            endIndex = level;
                             startIndex = -1;
                             continue;
                         }
@@ -340,34 +340,34 @@ namespace Talsarix.WebClient
             // Horizontal pass over each header row, scanning the columns from right to left.
             // Adjacent columns with the same Id at this level get merged, and the merged cell is
             // labelled with the Label of the leftmost column in the run.
-            for (int newHead = 0; newHead < nColHead; newHead++)
+            for (int level = 0; level < nColHead; level++)
             {
                 endIndex = nCol - 1;
                 startIndex = -1;
-                for (int newRow = nCol - 1; newRow >= -1; newRow--)
+                for (int col = nCol - 1; col >= -1; col--)
                 {
-                    if (newRow == -1 && (startIndex != -1))
+                    if (col == -1 && (startIndex != -1))
                     {
-                        table.Merge(table.Cell(newHead + 1, startIndex + 1), table.Cell(newHead + 1, endIndex + 1));
-                        // newRow + 1 is 0 here, so the label comes from the first column.
-                        table.Cell(newHead + 1, startIndex + 1).Text = multiHeads[newRow+1][newHead].Label;
+                        table.Merge(table.Cell(level + 1, startIndex + 1), table.Cell(level + 1, endIndex + 1));
+                        // col + 1 is 0 here, so the label comes from the first column.
+                        table.Cell(level + 1, startIndex + 1).Text = multiHeads[col+1][level].Label;
                         continue;
                     }
-                    else if (newRow != -1 && newRow != nCol - 1)
+                    else if (col != -1 && col != nCol - 1)
                     {
-                        if (multiHeads[newRow][newHead].Id == multiHeads[newRow + 1][newHead].Id)
+                        if (multiHeads[col][level].Id == multiHeads[col + 1][level].Id)
                         {
-                            startIndex = newRow;
+                            startIndex = col;
                             continue;
                         }
                         else
                         {
                             if (startIndex != -1)
                             {
-                                table.Merge(table.Cell(newHead + 1, startIndex + 1), table.Cell(newHead + 1, endIndex + 1));
-                                table.Cell(newHead + 1, startIndex + 1).Text = multiHeads[newRow+1][newHead].Label;
+                                table.Merge(table.Cell(level + 1, startIndex + 1), table.Cell(level + 1, endIndex + 1));
+                                table.Cell(level + 1, startIndex + 1).Text = multiHeads[col+1][level].Label;
                             }
-                            endIndex = newRow;
+                            endIndex = col;
                             startIndex = -1;
                             continue;
                         }
@@ -634,35 +634,35 @@ namespace Talsarix.WebClient
                 }
             }
 
-            for (int newRow = nCol - 1; newRow >= 0; newRow--)
+            for (int col = nCol - 1; col >= 0; col--)
             {
                 endIndex = nColHead - 1;
                 startIndex = -1;
-                for (int newHead = nColHead - 1; newHead >= -1; newHead--)
+                for (int level = nColHead - 1; level >= -1; level--)
                 {
-                    if (newHead == -1 && (startIndex != -1))
+                    if (level == -1 && (startIndex != -1))
                     {
-                        var text = table.Cell(startIndex + 1, newRow + 1).Text;
-                        table.Merge(table.Cell(startIndex + 1, newRow + 1), table.Cell(endIndex + 1, newRow + 1));
-                        table.Cell(startIndex + 1, newRow + 1).Text = text;
+                        var text = table.Cell(startIndex + 1, col + 1).Text;
+                        table.Merge(table.Cell(startIndex + 1, col + 1), table.Cell(endIndex + 1, col + 1));
+                        table.Cell(startIndex + 1, col + 1).Text = text;
                         continue;
                     }
-                    else if (newHead != -1 && newHead != nColHead - 1)
+                    else if (level != -1 && level != nColHead - 1)
                     {
-                        if (multiHeads[newRow][newHead].Id == multiHeads[newRow][newHead + 1].Id)
+                        if (multiHeads[col][level].Id == multiHeads[col][level + 1].Id)
                         {
-                            startIndex = newHead;
+                            startIndex = level;
                             continue;
                         }
                         else
                         {
                             if (startIndex != -1)
                             {
-                                var text = table.Cell(endIndex + 1, newRow + 1).Text;
-                                table.Merge(table.Cell(startIndex + 1, newRow + 1), table.Cell(endIndex + 1, newRow + 1));
-                                table.Cell(startIndex + 1, newRow + 1).Text = text;
+                                var text = table.Cell(endIndex + 1, col + 1).Text;
+                                table.Merge(table.Cell(startIndex + 1, col + 1), table.Cell(endIndex + 1, col + 1));
+                                table.Cell(startIndex + 1, col + 1).Text = text;
                             }
-                            endIndex = newHead;
+                            endIndex = level;
                             startIndex = -1;
                             continue;
                         }
@@ -671,33 +671,33 @@ namespace Talsarix.WebClient
 
             }
 
-            for (int newHead = 0; newHead < nColHead; newHead++)
+            for (int level = 0; level < nColHead; level++)
             {
                 endIndex = nCol - 1;
                 startIndex = -1;
-                for (int newRow = nCol - 1; newRow >= -1; newRow--)
+                for (int col = nCol - 1; col >= -1; col--)
                 {
-                    if (newRow == -1 && (startIndex != -1))
+                    if (col == -1 && (startIndex != -1))
                     {
-                        table.Merge(table.Cell(newHead + 1, startIndex + 1), table.Cell(newHead + 1, endIndex + 1));
-                        table.Cell(newHead + 1, startIndex + 1).Text = multiHeads[newRow + 1][newHead].Label;
+                        table.Merge(table.Cell(level + 1, startIndex + 1), table.Cell(level + 1, endIndex + 1));
+                        table.Cell(level + 1, startIndex + 1).Text = multiHeads[col + 1][level].Label;
                         continue;
                     }
-                    else if (newRow != -1 && newRow != nCol - 1)
+                    else if (col != -1 && col != nCol - 1)
                     {
-                        if (multiHeads[newRow][newHead].Id == multiHeads[newRow + 1][newHead].Id)
+                        if (multiHeads[col][level].Id == multiHeads[col + 1][level].Id)
                         {
-                            startIndex = newRow;
+                            startIndex = col;
                             continue;
                         }
                         else
                         {
                             if (startIndex != -1)
                             {
-                                table.Merge(table.Cell(newHead + 1, startIndex + 1), table.Cell(newHead + 1, endIndex + 1));
-                                table.Cell(newHead + 1, startIndex + 1).Text = multiHeads[newRow + 1][newHead].Label;
+                                table.Merge(table.Cell(level + 1, startIndex + 1), table.Cell(level + 1, endIndex + 1));
+                                table.Cell(level + 1, startIndex + 1).Text = multiHeads[col + 1][level].Label;
                             }
-                            endIndex = newRow;
+                            endIndex = col;
                             startIndex = -1;
                             continue;
                         }
