@@ -77,25 +77,24 @@ namespace Talsarix.WebClient.Http
         public static String getRandomPath()
         {
             Guid guid = Guid.NewGuid();
-            String path = Path.Combine(Path.GetTempPath(), guid.ToString().Replace("-", String.Empty) + ".jpg");
-            return path;
+            return Path.Combine(Path.GetTempPath(), guid.ToString().Replace("-", String.Empty) + ".jpg");
         }
 
         public ClientReportView openQuery(String resId)
         {
-            ClientReportView service = new ClientReportView();
+            ClientReportView view = new ClientReportView();
             _dashboard = InvokeMethod<JObject>("getDashboard", resId);
             // The dashboard JSON is kept so ChartSize can read it later; ChartSize throws before
             // openQuery has run.
             ClientId = _dashboard.Value<String>("clientId");
-            service.clientId = this.ClientId;
+            view.clientId = this.ClientId;
 
-            service.reportBean = new ClientReportBean();
-            service.reportBean.id = resId;
+            view.reportBean = new ClientReportBean();
+            view.reportBean.id = resId;
 
             this.ParameterPanelService.ParameterPanelId = _dashboard.Value<String>("paramPanelId");
             ResId = resId;
-            return service;
+            return view;
         }
 
         /// <summary>
@@ -109,8 +108,7 @@ namespace Talsarix.WebClient.Http
                 // text throws here.
                 String width = JsonUtil.GetJVal(_dashboard, "chartDefine.chartDefine.chart.width").ToString();
                 String height = JsonUtil.GetJVal(_dashboard, "chartDefine.chartDefine.chart.height").ToString();
-                Size size = new Size(Convert.ToInt32(width), Convert.ToInt32(height));
-                return size;
+                return new Size(Convert.ToInt32(width), Convert.ToInt32(height));
             }
         }
 
@@ -191,13 +189,13 @@ namespace Talsarix.WebClient.Http
 
             try
             {
-                String computerCode = "UTF-8";
+                String charset = "UTF-8";
                 String url = WebConnect.getServerInfo().serverURL + "/vision/DpExportServlet";
 
                 // flashBasePath is sent empty and hideCataName is always true for dashboard PNG
                 // export.
                 String postString = "clientId=" + this.ClientId + "&type=" + "PNG" + "&width=" + width + "&height=" + height + "&flashBasePath=" + "&hideCataName=true";
-                byte[] postData = Encoding.GetEncoding(computerCode).GetBytes(postString);
+                byte[] postData = Encoding.GetEncoding(charset).GetBytes(postString);
 
                 webReq = HttpWebRequestUtil.CreateWebRequest(WebConnect, url);
                 webReq.Method = "POST";

@@ -125,7 +125,7 @@ namespace Talsarix.WebClient.Http
             // into a null result.
             try
             {
-                LogMessage msg = new LogMessage(); ;
+                LogMessage msg = new LogMessage();
                 msg.Length = length;
                 msg.Version = receiveBytes[i++];
                 msg.ThreadId = (receiveBytes[i++] << 24) + (receiveBytes[i++] << 16) + (receiveBytes[i++] << 8) + receiveBytes[i++];
@@ -413,9 +413,6 @@ namespace Talsarix.WebClient.Http
             System.Net.HttpWebRequest httpWebRequest = null;
             try
             {
-                byte[] paramInfoBytes = System.Text.Encoding.GetEncoding(  encode).GetBytes(paramInfo);
-                string textString = System.Text.Encoding.Default.GetString(paramInfoBytes);
-
                 // The RMI servlet path is appended directly to the server URL.
                 string urlString = serviceUrl + "/vision/RMIServlet";
                 byte[] postData = null;
@@ -500,9 +497,9 @@ namespace Talsarix.WebClient.Http
                 // The whole response is buffered before parsing.
                 while ((count = streamResponse.Read(bytes, 0, bytes.Length)) > 0)
                 {
-                    for (int num = 0; num < count; ++num)
+                    for (int i = 0; i < count; ++i)
                     {
-                        blist.Add(bytes[num]);
+                        blist.Add(bytes[i]);
                     }
                 }
                 // The response is always decoded as UTF-8, independent of the configured encoding.
@@ -624,47 +621,47 @@ namespace Talsarix.WebClient.Http
         /// </summary>
         private static byte[] UrlEncodeBytesToBytesInternal(byte[] bytes, int offset, int count,bool alwaysCreateReturnValue)
         {
-            int num = 0;
-            int num2 = 0;
+            int spaceCount = 0;
+            int unsafeCount = 0;
             for (int i = 0; i < count; i++)
             {
                 char ch = (char)bytes[offset + i];
                 if (ch == ' ')
                 {
-                    num++;
+                    spaceCount++;
                 }
                 else if (!IsSafe(ch))
                 {
-                    num2++;
+                    unsafeCount++;
                 }
             }
             // When nothing needs changing and no copy is required, the input array itself is
             // returned, not a copy.
-            if ((!alwaysCreateReturnValue && (num == 0)) && (num2 == 0))
+            if ((!alwaysCreateReturnValue && (spaceCount == 0)) && (unsafeCount == 0))
             {
                 return bytes;
             }
             // A space stays one byte ('+'), while each escaped byte grows to three ("%xx"). For
             // example, 3 bytes with 1 space and 2 escaped bytes give 3 + 2 × 2 = 7.
-            byte[] buffer = new byte[count + (num2 * 2)];
-            int num4 = 0;
+            byte[] buffer = new byte[count + (unsafeCount * 2)];
+            int pos = 0;
             for (int j = 0; j < count; j++)
             {
                 byte b = bytes[offset + j];
-                char ch2 = (char)b;
-                if (IsSafe(ch2))
+                char ch = (char)b;
+                if (IsSafe(ch))
                 {
-                    buffer[num4++] = b;
+                    buffer[pos++] = b;
                 }
-                else if (ch2 == ' ')
+                else if (ch == ' ')
                 {
-                    buffer[num4++] = 0x2b;
+                    buffer[pos++] = 0x2b;
                 }
                 else
                 {
-                    buffer[num4++] = 0x25;
-                    buffer[num4++] = (byte)IntToHex((b >> 4) & 15);
-                    buffer[num4++] = (byte)IntToHex(b & 15);
+                    buffer[pos++] = 0x25;
+                    buffer[pos++] = (byte)IntToHex((b >> 4) & 15);
+                    buffer[pos++] = (byte)IntToHex(b & 15);
                 }
             }
             return buffer;
@@ -817,7 +814,7 @@ namespace Talsarix.WebClient.Http
             // The whole request, file included, is built in memory first, so memory use grows with
             // the file size.
             System.IO.Stream postDataStream = new System.IO.MemoryStream();
-            System.Net.HttpWebRequest httpWebRequest_ = HttpWebRequestUtil.CreateWebRequest(cookieContainer, serviceUrl);
+            System.Net.HttpWebRequest httpWebRequest = HttpWebRequestUtil.CreateWebRequest(cookieContainer, serviceUrl);
 
             System.Text.Encoding encodingObj = System.Text.Encoding.GetEncoding(encode);
             string boundaryString = "---------------" + System.DateTime.Now.Ticks.ToString("x"); // 分割符
@@ -825,8 +822,8 @@ namespace Talsarix.WebClient.Http
             byte[] endBoundary = System.Text.Encoding.ASCII.GetBytes((nameValues.Count == 0 ? "\r\n" : "") + "--" + boundaryString + "--\r\n");
 
             //设置属性
-            httpWebRequest_.Method = "POST";
-            httpWebRequest_.ContentType = "multipart/form-data; boundary=" + boundaryString;
+            httpWebRequest.Method = "POST";
+            httpWebRequest.ContentType = "multipart/form-data; boundary=" + boundaryString;
 
             // The file part's headers follow the opening boundary. The file bytes follow
             // immediately after the blank line.
@@ -864,33 +861,32 @@ namespace Talsarix.WebClient.Http
 
             postDataStream.Write(endBoundary, 0, endBoundary.Length);
             // ContentLength has to be set before GetRequestStream is called.
-            httpWebRequest_.ContentLength = postDataStream.Length;
+            httpWebRequest.ContentLength = postDataStream.Length;
 
             //设置请求数据
-            System.IO.Stream postStream = httpWebRequest_.GetRequestStream();
+            System.IO.Stream postStream = httpWebRequest.GetRequestStream();
             // The buffer must be rewound before reading, or Read returns nothing after the writes
             // above.
             postDataStream.Position = 0;
-            byte[] formData;
-            formData = new byte[postDataStream.Length];
+            byte[] formData = new byte[postDataStream.Length];
             postDataStream.Read(formData, 0, formData.Length);
             postDataStream.Close();
 
             // 提交请求数据  
             postStream.Write(formData, 0, formData.Length);
             postStream.Close();
-            System.Net.HttpWebResponse response_ = (System.Net.HttpWebResponse)httpWebRequest_.GetResponse();
+            System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)httpWebRequest.GetResponse();
 
             // The reply is decoded with the configured encoding, unlike InvokeMethod_, which
             // always uses UTF-8.
-            System.Text.Encoding responseEncoding_ = System.Text.Encoding.GetEncoding(encode);
-            using (System.IO.StreamReader readStream = new System.IO.StreamReader(response_.GetResponseStream(), responseEncoding_))
+            System.Text.Encoding responseEncoding = System.Text.Encoding.GetEncoding(encode);
+            using (System.IO.StreamReader readStream = new System.IO.StreamReader(response.GetResponseStream(), responseEncoding))
             {
                 returnString = readStream.ReadToEnd();
 
             }
-            response_.Close();
-            httpWebRequest_.Abort();
+            response.Close();
+            httpWebRequest.Abort();
             return returnString;
         }
     }
