@@ -64,7 +64,7 @@ namespace PelraVio
 
                     AutoUpdater.ServerUrl = serverUrl;
                     AutoUpdater.Culture = Culture;
-                    AutoUpdater.Start(strAutoUpdateUrl, checkNewVersion, (WebConnect)ActionBaseHandler.ThisActionHandler.WebConnect);
+                    AutoUpdater.Start(strAutoUpdateUrl, checkNewVersion, ActionBaseHandler.ThisActionHandler.WebConnect);
                 }
             }
             catch (Exception ex)

@@ -34,7 +34,7 @@ namespace PelraVio
                 {
                     // The typed property threw, so the call goes through IDispatch.Invoke by
                     // DISPID with an empty parameter list; flag 2 is DISPATCH_PROPERTYGET.
-                    IDispatch o = (IDispatch)((NetOffice.COMObject)(obj)).UnderlyingObject;
+                    IDispatch o = (IDispatch)obj.UnderlyingObject;
                     Guid iid = Guid.Empty;
                     DISPPARAMS p = new DISPPARAMS();
                     EXCEPINFO excepInfo = new EXCEPINFO();
@@ -64,7 +64,7 @@ namespace PelraVio
                 }
                 catch 
                 {
-                    IDispatch o = (IDispatch)((NetOffice.COMObject)(obj)).UnderlyingObject;
+                    IDispatch o = (IDispatch)obj.UnderlyingObject;
                     Guid iid = Guid.Empty;
                     DISPPARAMS p = new DISPPARAMS();
                     EXCEPINFO excepInfo = new EXCEPINFO();
@@ -91,7 +91,7 @@ namespace PelraVio
                 }
                 catch 
                 {
-                    IDispatch o = (IDispatch)((NetOffice.COMObject)(obj)).UnderlyingObject;
+                    IDispatch o = (IDispatch)obj.UnderlyingObject;
                     Guid iid = Guid.Empty;
                     DISPPARAMS p = new DISPPARAMS();
                     EXCEPINFO excepInfo = new EXCEPINFO();
@@ -118,7 +118,7 @@ namespace PelraVio
                 }
                 catch 
                 {
-                    IDispatch o = (IDispatch)((NetOffice.COMObject)(obj)).UnderlyingObject;
+                    IDispatch o = (IDispatch)obj.UnderlyingObject;
                     Guid iid = Guid.Empty;
                     DISPPARAMS p = new DISPPARAMS();
                     EXCEPINFO excepInfo = new EXCEPINFO();

@@ -1089,7 +1089,7 @@ namespace PelraVio
                 Table table = ctx.MergedTable ?? ctx.DataTableEx;
                 // In WPS Office the table is always rebuilt in full, never just refilled with
                 // data.
-                if (((NetOffice.PowerPointApi._Application)this.Application).Path.ToLower().Contains("wps office"))
+                if (this.Application.Path.ToLower().Contains("wps office"))
                 {
                     refreshFormat = true;
                 }
@@ -1844,7 +1844,7 @@ namespace PelraVio
         public override bool IsWps()
         {
             // WPS Office is detected by its install path.
-            if (((NetOffice.PowerPointApi._Application)this.Application).Path.ToLower().Contains("wps office"))
+            if (this.Application.Path.ToLower().Contains("wps office"))
             {
                 return true;
             }

@@ -263,7 +263,7 @@ namespace PelraVio
         public void Application_PresentationSaveEvent(Presentation Pres)
         {
             ActionBaseHandler handler = ActionBaseHandler.ThisActionHandler;
-            if (!((WebConnect)handler.WebConnect).hasLogging)
+            if (!handler.WebConnect.hasLogging)
                 return;
 
             if (!handler.CheckFileFormat())
@@ -277,7 +277,7 @@ namespace PelraVio
         public void Application_PresentationBeforeSaveEvent(Presentation Pres, ref bool Cancel)
         {
             ActionBaseHandler handler = ActionBaseHandler.ThisActionHandler;
-            if (!((WebConnect)handler.WebConnect).hasLogging)
+            if (!handler.WebConnect.hasLogging)
                 return;
 
             if (string.IsNullOrEmpty(handler.CurrentDoc.RemoteFileNodeId))

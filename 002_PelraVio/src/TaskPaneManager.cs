@@ -125,7 +125,7 @@ namespace PelraVio
             }
             foreach (Tuple<CustomTaskPane, COMObject, COMObject> t in removeList)
             {
-                ((COMObject)t.Item1).OnDispose -= Cancel_OnDispose;
+                t.Item1.OnDispose -= Cancel_OnDispose;
                 t.Item3.OnDispose -= Cancel_OnDispose;
                 try
                 {
@@ -155,8 +155,8 @@ namespace PelraVio
                     _paneList.Add(Tuple.Create(_pane, (parentWindow as NetOffice.PowerPointApi.DocumentWindow).Presentation as COMObject, parentWindow as COMObject));
                 }
                 OnCreatePane(_pane);
-                ((COMObject)_pane).OnDispose += Cancel_OnDispose;
-                ((COMObject)doc).OnDispose += Cancel_OnDispose;
+                _pane.OnDispose += Cancel_OnDispose;
+                doc.OnDispose += Cancel_OnDispose;
             }
             
             return _pane;

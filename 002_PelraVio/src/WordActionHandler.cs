@@ -297,7 +297,7 @@ namespace PelraVio
             Application.WindowSelectionChangeEvent += Application_WindowSelectionChangeEvent;
             _taskPaneMgr = new TaskPaneManager(WordAddin, false);
             _taskPaneMgr.CreatePaneEvent += _taskPaneMgr_CreatePaneEvent;
-            this.catalogService = new CatalogService((Talsarix.WebClient.WebConnect)WebConnect);
+            this.catalogService = new CatalogService(WebConnect);
         }
 
         internal void OnStartupComplete()
@@ -363,7 +363,7 @@ namespace PelraVio
 
         void _taskPaneMgr_CreatePaneEvent(object sender, TaskPaneEvent e)
         {
-            CustomTaskPane pane = e.Pane as CustomTaskPane;
+            CustomTaskPane pane = e.Pane;
             pane.DockPosition = MsoCTPDockPosition.msoCTPDockPositionRight;
             pane.Visible = false;
             pane.Width = 285;
@@ -588,7 +588,7 @@ namespace PelraVio
                     oChart.ChartData.Activate();
                 }
                 NetOffice.ExcelApi.Workbook oWorkbook = (NetOffice.ExcelApi.Workbook)oChart.ChartData.Workbook;
-                NetOffice.ExcelApi.Worksheet oWs = (NetOffice.ExcelApi.Worksheet)oWorkbook.Sheets[(object)1];
+                NetOffice.ExcelApi.Worksheet oWs = (NetOffice.ExcelApi.Worksheet)oWorkbook.Sheets[1];
                 oWorkbook.Application.Visible = false;
                 try
                 {
@@ -640,7 +640,7 @@ namespace PelraVio
         private void ClearImage(object refreshObj, AsyncTreeNode refreshNode)
         {
             string blankFile = null;
-            DashboardService dashService = new DashboardService((Talsarix.WebClient.WebConnect)WebConnect);
+            DashboardService dashService = new DashboardService(WebConnect);
             try
             {
                 // The blank image takes the dashboard's chart size. If the query fails, the catch
@@ -1245,7 +1245,7 @@ namespace PelraVio
                 chart.ChartData.ActivateChartDataWindow();
             }
             NetOffice.ExcelApi.Workbook oWorkbook = (NetOffice.ExcelApi.Workbook)chart.ChartData.Workbook;
-            NetOffice.ExcelApi.Worksheet oWs = (NetOffice.ExcelApi.Worksheet)oWorkbook.Sheets[(object)1];
+            NetOffice.ExcelApi.Worksheet oWs = (NetOffice.ExcelApi.Worksheet)oWorkbook.Sheets[1];
             oWs.Application.Visible = false;
             try
             {
@@ -2282,7 +2282,7 @@ namespace PelraVio
             }
             else if (ctx.ResNode.DisplayType == ReportDisplayType.Cell)
             {
-                tagModel = new ContentControlTag<ContentControlModels.ContentControlNode> { BookmarkName = bookmarkName, ContentControl = new ContentControlModels.CellContentControl((ctx)) };
+                tagModel = new ContentControlTag<ContentControlModels.ContentControlNode> { BookmarkName = bookmarkName, ContentControl = new ContentControlModels.CellContentControl(ctx) };
             }
             else if (ctx.ResNode.DisplayType == ReportDisplayType.Param)
             {
