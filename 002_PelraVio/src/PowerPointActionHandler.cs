@@ -1202,7 +1202,7 @@ namespace PelraVio
             {
                 // HasChart -1 is msoTrue, meaning a native chart. Any other value is handled as an
                 // embedded OLE chart.
-                if ((int)shape.HasChart == -1)
+                if (shape.HasChart == MsoTriState.msoTrue)
                 {
                     refreshChart(ComUtil.GetChart(this, shape), false, ctx);
                 }
@@ -1542,7 +1542,7 @@ namespace PelraVio
 
         private void ClearChart(Shape shape)
         {
-            if ((int)ComUtil.HasChart(this, shape) == -1)
+            if (ComUtil.HasChart(this, shape) == MsoTriState.msoTrue)
             {
                 Chart chart1 = ComUtil.GetChart(this, shape);
 

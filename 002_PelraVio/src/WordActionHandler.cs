@@ -574,7 +574,7 @@ namespace PelraVio
             InlineShape oShape = range.InlineShapes[1];
             // HasChart returns -1 (COM true) for a native chart. Any other shape is treated as an
             // MSGraph OLE chart.
-            if ((int)ComUtil.HasChart(this, oShape) == -1)
+            if (ComUtil.HasChart(this, oShape) == MsoTriState.msoTrue)
             {
                 Chart oChart = ComUtil.GetChart(this, oShape);
                 // Word 2013 and later (15+) use ActivateChartDataWindow. Older versions open the
@@ -795,7 +795,7 @@ namespace PelraVio
                     if (oBookmark.Range.InlineShapes.Count == 0)
                         return;
                     // A shape without a native chart is an MSGraph OLE chart.
-                    if ((int)ComUtil.HasChart(this, oBookmark.Range.InlineShapes[1]) != -1)
+                    if (ComUtil.HasChart(this, oBookmark.Range.InlineShapes[1]) != MsoTriState.msoTrue)
                     {
                         InlineShape shape = oBookmark.Range.InlineShapes[1];
                         shape.OLEFormat.Activate();
@@ -1176,7 +1176,7 @@ namespace PelraVio
                 shape.Width = Application.InchesToPoints(6.2f);
                 shape.Height = Application.InchesToPoints(3.5f);
                 Chart chart = ComUtil.GetChart(this, shape);
-                if ((int)ComUtil.HasChart(this, shape) == -1)
+                if (ComUtil.HasChart(this, shape) == MsoTriState.msoTrue)
                 {
                     FillOfficeChartData_Excel(chart, (ctx.MergedTable != null) ? ctx.MergedTable : ctx.DataTable, ctx.GetChartFieldsIndex(), true);
                 }
@@ -1196,7 +1196,7 @@ namespace PelraVio
                 shape.Width = Application.InchesToPoints(6.2f);
                 shape.Height = Application.InchesToPoints(3.5f);
                 Chart chart = ComUtil.GetChart(this, shape);
-                if ((int)ComUtil.HasChart(this, shape) == -1)
+                if (ComUtil.HasChart(this, shape) == MsoTriState.msoTrue)
                 {
                     FillOfficeChartData_Excel(chart, ctx.DataTable, ctx.GetChartFieldsIndex(), true);
                 }
@@ -2186,7 +2186,7 @@ namespace PelraVio
         public override bool CheckFileFormat()
         {
             // Only documents whose SaveFormat is 12 or 16 pass the check.
-            if (Application.ActiveDocument.SaveFormat == 12 || Application.ActiveDocument.SaveFormat == 16)
+            if (Application.ActiveDocument.SaveFormat == (int)WdSaveFormat.wdFormatXMLDocument || Application.ActiveDocument.SaveFormat == (int)WdSaveFormat.wdFormatDocumentDefault)
             {
                 return true;
 
