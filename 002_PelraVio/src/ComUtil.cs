@@ -19,119 +19,119 @@ namespace PelraVio
         /// 根据图表,使用不同版本的word获取chart对象
         /// </summary>
         /// 
-        public static NetOffice.WordApi.Chart GetChart(WordActionHandler h, InlineShape obj)
+        public static NetOffice.WordApi.Chart GetChart(WordActionHandler handler, InlineShape shape)
         {
             // Only version 12 gets the fallback; every other version reads the typed Chart
             // property directly and lets any failure propagate.
-            if(h.ApplicationVersion == 12)
+            if(handler.ApplicationVersion == 12)
             {
                 NetOffice.WordApi.Chart chart;
                 try
                 {
-                    chart = obj.Chart;
+                    chart = shape.Chart;
                 }
                 catch 
                 {
                     // The typed property threw, so the call goes through IDispatch.Invoke by
                     // DISPID with an empty parameter list; flag 2 is DISPATCH_PROPERTYGET.
-                    IDispatch o = (IDispatch)obj.UnderlyingObject;
+                    IDispatch dispatch = (IDispatch)shape.UnderlyingObject;
                     Guid iid = Guid.Empty;
-                    DISPPARAMS p = new DISPPARAMS();
+                    DISPPARAMS dispParams = new DISPPARAMS();
                     EXCEPINFO excepInfo = new EXCEPINFO();
-                    object obj1;
+                    object result;
                     // DISPID 149 is the one this code uses for the Chart property of a Word
                     // InlineShape; if Invoke fails too, that exception reaches the caller.
-                    o.Invoke(149, ref iid, 0, 2, ref p, out obj1, ref excepInfo, null);
-                    chart = new NetOffice.WordApi.Chart(new NetOffice.COMObject(obj1));
+                    dispatch.Invoke(149, ref iid, 0, 2, ref dispParams, out result, ref excepInfo, null);
+                    chart = new NetOffice.WordApi.Chart(new NetOffice.COMObject(result));
                 }
                 return chart;
             }
             else
-                return obj.Chart;
+                return shape.Chart;
         }
 
         /// <summary>
         /// Same version-12 fallback as GetChart, reading the HasChart flag instead of the chart.
         /// </summary>
-        public static MsoTriState HasChart(WordActionHandler h, InlineShape obj)
+        public static MsoTriState HasChart(WordActionHandler handler, InlineShape shape)
         {
-            if(h.ApplicationVersion == 12)
+            if(handler.ApplicationVersion == 12)
             {
-                MsoTriState match;
+                MsoTriState hasChart;
                 try
                 {
-                    match = obj.HasChart;
+                    hasChart = shape.HasChart;
                 }
                 catch 
                 {
-                    IDispatch o = (IDispatch)obj.UnderlyingObject;
+                    IDispatch dispatch = (IDispatch)shape.UnderlyingObject;
                     Guid iid = Guid.Empty;
-                    DISPPARAMS p = new DISPPARAMS();
+                    DISPPARAMS dispParams = new DISPPARAMS();
                     EXCEPINFO excepInfo = new EXCEPINFO();
-                    object obj1;
+                    object result;
                     // DISPID 148 is used here for HasChart; the returned VARIANT is cast straight
                     // to MsoTriState.
-                    o.Invoke(148, ref iid, 0, 2, ref p, out obj1, ref excepInfo, null);
-                    match = (MsoTriState)obj1;
+                    dispatch.Invoke(148, ref iid, 0, 2, ref dispParams, out result, ref excepInfo, null);
+                    hasChart = (MsoTriState)result;
                 }
-                return match;
+                return hasChart;
             }
             else
-                return obj.HasChart;
+                return shape.HasChart;
         }
 
-        public static NetOffice.PowerPointApi.Chart GetChart(PowerPointActionHandler h, NetOffice.PowerPointApi.Shape obj)
+        public static NetOffice.PowerPointApi.Chart GetChart(PowerPointActionHandler handler, NetOffice.PowerPointApi.Shape shape)
         {
-            if(h.ApplicationVersion == 12)
+            if(handler.ApplicationVersion == 12)
             {
                 NetOffice.PowerPointApi.Chart chart;
                 try
                 {
-                    chart = obj.Chart;
+                    chart = shape.Chart;
                 }
                 catch 
                 {
-                    IDispatch o = (IDispatch)obj.UnderlyingObject;
+                    IDispatch dispatch = (IDispatch)shape.UnderlyingObject;
                     Guid iid = Guid.Empty;
-                    DISPPARAMS p = new DISPPARAMS();
+                    DISPPARAMS dispParams = new DISPPARAMS();
                     EXCEPINFO excepInfo = new EXCEPINFO();
-                    object obj1;
+                    object result;
                     // PowerPoint Shape uses DISPID 2021 for Chart, not the Word value, so the two
                     // overloads cannot share a constant.
-                    o.Invoke(2021, ref iid, 0, 2, ref p, out obj1, ref excepInfo, null);
-                    chart = new NetOffice.PowerPointApi.Chart(new NetOffice.COMObject(obj1));
+                    dispatch.Invoke(2021, ref iid, 0, 2, ref dispParams, out result, ref excepInfo, null);
+                    chart = new NetOffice.PowerPointApi.Chart(new NetOffice.COMObject(result));
                 }
                 return chart;
             }
             else
-                return obj.Chart;
+                return shape.Chart;
         }
 
-        public static MsoTriState HasChart(PowerPointActionHandler h, NetOffice.PowerPointApi.Shape obj)
+        public static MsoTriState HasChart(PowerPointActionHandler handler, NetOffice.PowerPointApi.Shape shape)
         {
-            if(h.ApplicationVersion == 12)
+            if(handler.ApplicationVersion == 12)
             {
-                MsoTriState match;
+                MsoTriState hasChart;
                 try
                 {
-                    match = obj.HasChart;
+                    hasChart = shape.HasChart;
                 }
                 catch 
                 {
-                    IDispatch o = (IDispatch)obj.UnderlyingObject;
+                    IDispatch dispatch = (IDispatch)shape.UnderlyingObject;
                     Guid iid = Guid.Empty;
-                    DISPPARAMS p = new DISPPARAMS();
+                    DISPPARAMS dispParams = new DISPPARAMS();
                     EXCEPINFO excepInfo = new EXCEPINFO();
-                    object obj1;
+                    object result;
                     // PowerPoint Shape uses DISPID 2020 for HasChart, next to 2021 for Chart, as
                     // the Word overloads pair 148 and 149.
-                    o.Invoke(2020, ref iid, 0, 2, ref p, out obj1, ref excepInfo, null);
-                    match = (MsoTriState)obj1;
+                    dispatch.Invoke(2020, ref iid, 0, 2, ref dispParams, out result, ref excepInfo, null);
+                    hasChart = (MsoTriState)result;
                 }
-                return match;
+                return hasChart;
             }
             else
-                return obj.HasChart;
+                return shape.HasChart;
         }
 
     }
