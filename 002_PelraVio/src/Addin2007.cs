@@ -30,33 +30,32 @@ namespace PelraVio
             if (this.AddinType == PluginType.WORD)
             {
                 WordAddin wordAddin = (WordAddin)addin;
-                WordActionHandler di = new WordActionHandler(); 
-                di.CustomTaskPanes = wordAddin.TaskPanes;
-                di.Application = (NetOffice.WordApi.Application)Application;
-                di.WordAddin = wordAddin; 
-                actionHandler = di;
+                WordActionHandler handler = new WordActionHandler(); 
+                handler.CustomTaskPanes = wordAddin.TaskPanes;
+                handler.Application = (NetOffice.WordApi.Application)Application;
+                handler.WordAddin = wordAddin; 
+                actionHandler = handler;
                 // The task panes, application and add-in are assigned before Init is called,
                 // presumably because Init relies on them. The version is parsed with 9 passed as
                 // the second argument.
                 actionHandler.ApplicationVersion = ConvertUtil.GetApplicationVersion(wordAddin.Application.Version, 9);
                 actionHandler.ApplicationBuild = ConvertUtil.GetBuildVesion(wordAddin.Application.Build);
-                di.Init();
+                handler.Init();
                 // When the handler raises a UI update, the ribbon is invalidated so that Office
                 // queries the enabled and pressed states again.
                 actionHandler.UpdateUIEvent += new EventHandler<EventArgs>(actionHandler_UpdateUIEvent);
             }
             else if (this.AddinType == PluginType.PPT)
             {
-                // The local variable is named wordAddin but holds the PowerPoint add-in.
-                PowerPointAddin wordAddin = (PowerPointAddin)addin;
-                PowerPointActionHandler di = new PowerPointActionHandler(); 
-                di.CustomTaskPanes = wordAddin.TaskPanes;
-                di.Application = (NetOffice.PowerPointApi.Application)Application;
-                di.Addin = wordAddin;
-                actionHandler = di;
-                actionHandler.ApplicationVersion = ConvertUtil.GetApplicationVersion(wordAddin.Application.Version, 9);
-                actionHandler.ApplicationBuild = ConvertUtil.GetBuildVesion(wordAddin.Application.Build);
-                di.Init();
+                PowerPointAddin powerPointAddin = (PowerPointAddin)addin;
+                PowerPointActionHandler handler = new PowerPointActionHandler(); 
+                handler.CustomTaskPanes = powerPointAddin.TaskPanes;
+                handler.Application = (NetOffice.PowerPointApi.Application)Application;
+                handler.Addin = powerPointAddin;
+                actionHandler = handler;
+                actionHandler.ApplicationVersion = ConvertUtil.GetApplicationVersion(powerPointAddin.Application.Version, 9);
+                actionHandler.ApplicationBuild = ConvertUtil.GetBuildVesion(powerPointAddin.Application.Build);
+                handler.Init();
                 actionHandler.UpdateUIEvent += new EventHandler<EventArgs>(actionHandler_UpdateUIEvent);
             }
         }
