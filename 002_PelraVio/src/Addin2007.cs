@@ -114,22 +114,22 @@ namespace PelraVio
                 case "PelraVio2007.refreshBtn":
                 case "PelraVio2007.webPageConfig":
                 case "PelraVio2007.syncBtn":
-                    return hasContent && actionHandler.WebConnect.hasLogging ? true : false;
+                    return hasContent && actionHandler.WebConnect.hasLogging;
                 case "PelraVio2007.loginBtn":
                     return !actionHandler.WebConnect.hasLogging;
                 case "PelraVio2007.logoutBtn":
                     return actionHandler.WebConnect.hasLogging;
                 case "PelraVio2007.save":
                 case "PelraVio2007.saveas":
-                    return hasContent && actionHandler.WebConnect.hasLogging ? true : false;
+                    return hasContent && actionHandler.WebConnect.hasLogging;
                 case "PelraVio2007.clearBtn":
-                    return hasContent && actionHandler.WebConnect.hasLogging ? true : false; 
+                    return hasContent && actionHandler.WebConnect.hasLogging; 
                 case "PelraVio2007.staticBtn":
-                    return hasContent && actionHandler.WebConnect.hasLogging ? true : false; 
+                    return hasContent && actionHandler.WebConnect.hasLogging; 
                 case "PelraVio2007.open":
                     return actionHandler.WebConnect.hasLogging ;
                 case "PelraVio2007.panelBtn":
-                    return hasContent && actionHandler.WebConnect.hasLogging ? true : false;
+                    return hasContent && actionHandler.WebConnect.hasLogging;
                 case "PelraVio2007.configBtn":
                     return true;
                 case "PelraVio2007.helpBtn":
