@@ -214,9 +214,7 @@ namespace PelraVio
         public override void OnAction(IRibbonControl control)
         {
 
-            string id = control.Id; 
-
-            switch (id)
+            switch (control.Id)
             {
                 case "PelraVio2007.loginBtn":
                     actionHandler.doLogin();
@@ -290,8 +288,7 @@ namespace PelraVio
             {
                 // The parameter-panel toggle shows as unpressed whenever there is no document or
                 // no login, regardless of the stored flag.
-                bool  hasContent = HasContent();
-                if (!hasContent ||!actionHandler.WebConnect.hasLogging)
+                if (!HasContent() ||!actionHandler.WebConnect.hasLogging)
                 {
                     return false;
                 }

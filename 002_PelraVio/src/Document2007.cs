@@ -103,8 +103,7 @@ namespace PelraVio
             {
                 if (part.BuiltIn == false && part.SelectSingleNode(path) != null)
                 {
-                    string xml = part.SelectSingleNode(path).XML;
-                    return xml;
+                    return part.SelectSingleNode(path).XML;
                 }
             }
             return null;

@@ -486,8 +486,7 @@ namespace PelraVio
                         ContentControlNode ctrl = node.ReadFromJson(tagvalue, ref parentNode);
                         // Shapes whose tags carry a GUID already seen in this pass get a new GUID,
                         // so every node in the pane has a different one.
-                        bool ret=!bookmarkNameSet.Add(ctrl.GUID);
-                        if(ret)
+                        if(!bookmarkNameSet.Add(ctrl.GUID))
                         {
                             //发生重复
                             ctrl.GUID=node.GUID = Guid.NewGuid().ToString(); 
@@ -1208,16 +1207,13 @@ namespace PelraVio
                 }
                 else
                 {
-                    var chart = ChartUtil.GetChart(shape.OLEFormat);
-                    refreshChart(chart, false, ctx);
+                    refreshChart(ChartUtil.GetChart(shape.OLEFormat), false, ctx);
                 }
             }
             else if (node.DisplayType == ReportDisplayType.CellValue || node.DisplayType == ReportDisplayType.Param)
             {
                 Table table = ctx.MergedTable ?? ctx.DataTableEx;
-                string value = getRuleValue(table, node.Rule);
-
-                shape.TextFrame.TextRange.Text = value;
+                shape.TextFrame.TextRange.Text = getRuleValue(table, node.Rule);
             }
             else if (node.DisplayType == ReportDisplayType.LocalExcelFile)
             {

@@ -152,8 +152,7 @@ namespace PelraVio
                     if (taskPane != null)
                     {
                         TaskPaneInstances.Add(taskPane);
-                        var OnConnectionParameters = new object[] { };
-                        taskPane.OnConnection(Application, OnConnectionParameters);
+                        taskPane.OnConnection(Application, new object[] { });
                     }
                     return customTaskPane;
                 }
@@ -187,8 +186,7 @@ namespace PelraVio
                         if (taskPane != null)
                         {
                             TaskPaneInstances.Add(taskPane);
-                            var OnConnectionParameters = new object[] { };
-                            taskPane.OnConnection(Application, OnConnectionParameters);
+                            taskPane.OnConnection(Application, new object[] { });
                         }
                         foreach (var changedPropertyEntry in entry.ChangedProperties)
                         {

@@ -2060,8 +2060,7 @@ namespace PelraVio
 
         private CustomTaskPane InstallPane(Window window)
         {
-            CustomTaskPane pane = this._taskPaneMgr.GetPane(window);
-            return pane;
+            return this._taskPaneMgr.GetPane(window);
         }
 
 

@@ -180,10 +180,9 @@ namespace PelraVio
                 if (addIn != null)
                 {
                     this.TaskPaneInstances.Add(addIn);
-                    object[] náLst = new object[] { };
                     // Pane content that implements ITaskPane gets the same connection call as an
                     // add-in.
-                    addIn.OnConnection(Application, náLst);
+                    addIn.OnConnection(Application, new object[] { });
                 }
                 return taskPane;
             }
