@@ -130,22 +130,22 @@ namespace PelraVio
 
     internal Bitmap GetMsoImage(string id, Size size)
     {
-        List<Tuple<Size, Bitmap>> item;
+        List<Tuple<Size, Bitmap>> sizedImages;
         // Bitmaps are cached per image id, with one entry per requested size. A repeated request
         // returns the same Bitmap instance.
-        if (!imageCache.TryGetValue(id, out item))
+        if (!imageCache.TryGetValue(id, out sizedImages))
         {
-            item = new List<Tuple<Size, Bitmap>>();
-            imageCache.Add(id, item);
+            sizedImages = new List<Tuple<Size, Bitmap>>();
+            imageCache.Add(id, sizedImages);
         }
         int i = 0;
-        for (; i < item.Count; i++)
+        for (; i < sizedImages.Count; i++)
         {
-            if (item[i].Item1 == size)
+            if (sizedImages[i].Item1 == size)
                 break;
         }
-        if (i != item.Count)
-            return item[i].Item2;
+        if (i != sizedImages.Count)
+            return sizedImages[i].Item2;
 
         //调用office接口
         var pdsp = NetOffice.Invoker.SingleMethodReturn(Application.CommandBars, "GetImageMso", new object[] { id, size.Width, size.Height });
@@ -154,7 +154,7 @@ namespace PelraVio
         if (pdsp != null)
         {
             var img = OleCreateConverter.PictureDispToImage(pdsp as IPictureDisp);
-            item.Add(Tuple.Create(size, img));
+            sizedImages.Add(Tuple.Create(size, img));
             // The Bitmap is already converted, so the COM picture can be released here.
             Marshal.ReleaseComObject(pdsp);
             return img;
@@ -187,9 +187,9 @@ namespace PelraVio
                 return taskPane;
             }
         }
-        catch (Exception rex)
+        catch (Exception ex)
         {
-            ExceptionUtil.Application_ThreadException(this, new ThreadExceptionEventArgs(rex));
+            ExceptionUtil.Application_ThreadException(this, new ThreadExceptionEventArgs(ex));
         }
         return null;
     }
@@ -477,36 +477,36 @@ namespace PelraVio
         double version = 9.0;
     private string ReadRessourceFile(string fileName)
     {
-        System.IO.Stream stream1 = this.Type.Assembly.GetManifestResourceStream(fileName);
-        if (stream1 == null)
+        System.IO.Stream stream = this.Type.Assembly.GetManifestResourceStream(fileName);
+        if (stream == null)
         {
             throw new IOException("Error accessing resource Stream.");
         }
-        StreamReader reader1 = new StreamReader(stream1);
-        if (reader1 == null)
+        StreamReader reader = new StreamReader(stream);
+        if (reader == null)
         {
             throw new IOException("Error accessing resource File.");
         }
-        string text1 = reader1.ReadToEnd();
-        stream1.Close();
-        reader1.Close();
-        return text1;
+        string contents = reader.ReadToEnd();
+        stream.Close();
+        reader.Close();
+        return contents;
     }
 
     public override string GetCustomUI(string RibbonID)
     {
-        string text1 = null;
+        string resourceName = null;
         if (version >= 15)
-            text1= "RibbonUI2013.xml";
+            resourceName= "RibbonUI2013.xml";
         else
-            text1 = "RibbonUI.xml";
+            resourceName = "RibbonUI.xml";
 
         if (CurrentCultureInfo != null)
         {
             string localeName = CurrentCultureInfo.Name;
             // The locale replaces the extension, so "RibbonUI2013.xml" with zh-Hant becomes
             // "RibbonUI2013.zh-Hant.xml".
-            text1 = text1.Substring(0, text1.LastIndexOf('.') + 1) + localeName + ".xml";
+            resourceName = resourceName.Substring(0, resourceName.LastIndexOf('.') + 1) + localeName + ".xml";
         }
         try
         {
@@ -514,17 +514,17 @@ namespace PelraVio
             // A null resolver stops external DTDs and entities from being fetched while the ribbon
             // file loads.
             xmlDoc.XmlResolver = null;
-            text1 = ResourceService.GetFilePath(text1);
+            resourceName = ResourceService.GetFilePath(resourceName);
             // Word 2010 and later load the file unchanged. Word 2007 (12) only accepts the 2006
             // customUI namespace and has no context menu support, so the file is rewritten before
             // loading.
             if (version > 12)
             {
-                xmlDoc.Load(text1);
+                xmlDoc.Load(resourceName);
             }
             else
             {
-                string xml = File.ReadAllText(text1, System.Text.Encoding.UTF8);
+                string xml = File.ReadAllText(resourceName, System.Text.Encoding.UTF8);
                 xml = xml.Replace("http://schemas.microsoft.com/office/2009/07/customui",
                     "http://schemas.microsoft.com/office/2006/01/customui");
                 // The file must contain a contextMenus block. If it does not, start is -1,
@@ -604,10 +604,10 @@ namespace PelraVio
                 "//ns:group|//ns:button|//ns:toggleButton|//ns:checkBox|//ns:gallery|//ns:comboBox|//ns:menu|//ns:menuSeparator", nsmgr);
         if (nodeList != null)
         {
-            foreach (XmlElement wrk in nodeList)
+            foreach (XmlElement element in nodeList)
             {
-                string id = wrk.GetAttribute("id");
-                ParseElement(createUI, wrk, id);
+                string id = element.GetAttribute("id");
+                ParseElement(createUI, element, id);
             }
         }
     }
