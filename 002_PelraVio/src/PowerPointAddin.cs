@@ -445,9 +445,9 @@ namespace PelraVio
                 {
                     customUI = System.IO.File.ReadAllText(resourceName, System.Text.Encoding.UTF8);
                     customUI = customUI.Replace(@"http://schemas.microsoft.com/office/2009/07/customui", @"http://schemas.microsoft.com/office/2006/01/customui");
-                    var idx = customUI.LastIndexOf("<contextMenus>");
-                    var idx2 = customUI.LastIndexOf("</contextMenus>") + "</contextMenus>".Length;
-                    customUI = customUI.Substring(0, idx) + customUI.Substring(idx2);
+                    var start = customUI.LastIndexOf("<contextMenus>");
+                    var end = customUI.LastIndexOf("</contextMenus>") + "</contextMenus>".Length;
+                    customUI = customUI.Substring(0, start) + customUI.Substring(end);
                     doc.LoadXml(customUI);
                 }
                 ParseCustomUIStrings(doc, true);
@@ -488,15 +488,15 @@ namespace PelraVio
             _customUIDict.Clear();
             XmlNamespaceManager nsMgr = new XmlNamespaceManager(doc.NameTable);
             nsMgr.AddNamespace("ns", doc.DocumentElement.NamespaceURI);
-            XmlNodeList attrList = doc.DocumentElement.SelectNodes(
+            XmlNodeList nodeList = doc.DocumentElement.SelectNodes(
                 "//ns:group|//ns:button|//ns:toggleButton|//ns:checkBox|//ns:gallery|//ns:comboBox|//ns:menu|"
                 + "//ns:menuSeparator", nsMgr);
-            if (attrList != null)
+            if (nodeList != null)
             {
-                foreach (XmlElement er in attrList)
+                foreach (XmlElement element in nodeList)
                 {
-                    var id = er.GetAttribute("id");
-                    ParseElement(createUI, er, id);
+                    var id = element.GetAttribute("id");
+                    ParseElement(createUI, element, id);
                 }
             }
         }
@@ -562,27 +562,27 @@ namespace PelraVio
         }
         public string OnGetLabel(NetOffice.OfficeApi.IRibbonControl control)
         {
-            string title = string.Empty;
-            _customUIDict.TryGetValue(control.Id + ".label", out title);
-            return title;
+            string label = string.Empty;
+            _customUIDict.TryGetValue(control.Id + ".label", out label);
+            return label;
         }
         public string OnGetScreentip(NetOffice.OfficeApi.IRibbonControl control)
         {
-            string title = string.Empty;
-            _customUIDict.TryGetValue(control.Id + ".screentip", out title);
-            return title;
+            string screentip = string.Empty;
+            _customUIDict.TryGetValue(control.Id + ".screentip", out screentip);
+            return screentip;
         }
         public string OnGetSupertip(NetOffice.OfficeApi.IRibbonControl control)
         {
-            string title = string.Empty;
-            _customUIDict.TryGetValue(control.Id + ".supertip", out title);
-            return title;
+            string supertip = string.Empty;
+            _customUIDict.TryGetValue(control.Id + ".supertip", out supertip);
+            return supertip;
         }
         public string OnGetDescription(NetOffice.OfficeApi.IRibbonControl control)
         {
-            string title = string.Empty;
-            _customUIDict.TryGetValue(control.Id + ".description", out title);
-            return title;
+            string description = string.Empty;
+            _customUIDict.TryGetValue(control.Id + ".description", out description);
+            return description;
         }
         #endregion
     }
