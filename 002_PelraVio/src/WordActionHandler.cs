@@ -330,28 +330,28 @@ namespace PelraVio
             }
             else if (_docList.Count > Application.Documents.Count)
             {
-                List<Document> PaneList = new List<Document>();
+                List<Document> documents = new List<Document>();
                 int i = 0;
                 for (i = 0; i < Application.Documents.Count; i++)
                 {
-                    PaneList.Add(Application.Documents[i + 1]);
+                    documents.Add(Application.Documents[i + 1]);
                 }
                 // A cached document that no longer appears in the current collection has been
                 // closed, and its task pane is closed with it.
                 foreach (var item in _docList)
                 {
                     i = 0;
-                    for (; i < PaneList.Count; i++)
+                    for (; i < documents.Count; i++)
                     {
-                        if (item == PaneList[i])
+                        if (item == documents[i])
                             break;
                     }
-                    if (i == PaneList.Count)
+                    if (i == documents.Count)
                     {
                         this._taskPaneMgr.CloseByDocument(item);
                     }
                 }
-                this._docList = PaneList;
+                this._docList = documents;
                 this.OnUpateUI();
             }
             // WPS needs the pane shown again after a document change.
@@ -368,8 +368,8 @@ namespace PelraVio
             pane.Visible = false;
             pane.Width = 285;
             pane.VisibleStateChangeEvent += PaneVisibleStateChangeEvent;
-            TaskPaneControl contronl = pane.ContentControl as TaskPaneControl;
-            WordAddInBase.Resource.ResourcePane resourcePane = contronl.ResourcePane;
+            TaskPaneControl control = pane.ContentControl as TaskPaneControl;
+            WordAddInBase.Resource.ResourcePane resourcePane = control.ResourcePane;
             resourcePane.addInStatus = WebConnect;
             RegistCallbackEvent(resourcePane);
         }
@@ -440,9 +440,9 @@ namespace PelraVio
             }
             else
             {
-                CustomTaskPane cPane2 = this.InstallPane(this.Application.ActiveWindow);
+                CustomTaskPane cPane = this.InstallPane(this.Application.ActiveWindow);
                 getResourcePane().InitTree();
-                cPane2.Visible = true;
+                cPane.Visible = true;
             }
             
             IsCustomTaskPaneVisible = true;
@@ -470,10 +470,10 @@ namespace PelraVio
                         // end-of-cell mark "\x07".
                         if (nRow == 1 && nCol == 1)
                         {
-                            Range range1 = table.Cell(nRow, nCol).Range;
-                            if (range1.Text != string.Empty && range1.Text != "\x07")
+                            Range cellRange = table.Cell(nRow, nCol).Range;
+                            if (cellRange.Text != string.Empty && cellRange.Text != "\x07")
                             {
-                                range1.Text = string.Empty;
+                                cellRange.Text = string.Empty;
                             }
                         }
                         else
@@ -625,10 +625,10 @@ namespace PelraVio
             else  // 非 Excel 图表
             {
 				//清空OLE图表数据
-                PelraVio.OLE.Chart.Chart _chart = ChartUtil.GetChart(oShape.OLEFormat);
-                _chart.Application.DataSheet.Cells.Clear();
-                _chart.Application.Update();                
-                _chart.Application.Quit();
+                PelraVio.OLE.Chart.Chart chart = ChartUtil.GetChart(oShape.OLEFormat);
+                chart.Application.DataSheet.Cells.Clear();
+                chart.Application.Update();                
+                chart.Application.Quit();
             }
         }
 
@@ -675,15 +675,15 @@ namespace PelraVio
         /// <summary>
         /// 删除报表对象
         /// </summary>
-        /// <param name="temp">要删除的报表对应的结点</param>
-        protected override void OnDeleteReport(AsyncTreeNode temp)
+        /// <param name="node">要删除的报表对应的结点</param>
+        protected override void OnDeleteReport(AsyncTreeNode node)
         {
-            string bookmarkName = temp.BookmarkName;
+            string bookmarkName = node.BookmarkName;
             if (Application.ActiveDocument.Bookmarks.Exists(bookmarkName))
             {
                 Bookmark oBookmark = Application.ActiveDocument.Bookmarks[bookmarkName];
                 Range bookmarkRange = oBookmark.Range;
-                if (temp.DisplayType == ReportDisplayType.Table)
+                if (node.DisplayType == ReportDisplayType.Table)
                 {
                     if (bookmarkRange.Tables.Count > 0)
                     {
@@ -694,7 +694,7 @@ namespace PelraVio
                         }
                     }
                 }
-                else if (temp.DisplayType == ReportDisplayType.Chart || temp.DisplayType == ReportDisplayType.Image)
+                else if (node.DisplayType == ReportDisplayType.Chart || node.DisplayType == ReportDisplayType.Image)
                 {
                     if (bookmarkRange.InlineShapes.Count > 0)
                     {
@@ -704,11 +704,11 @@ namespace PelraVio
                         }
                     }
                 }
-                else if (temp.DisplayType == ReportDisplayType.Cell || temp.DisplayType == ReportDisplayType.Param)
+                else if (node.DisplayType == ReportDisplayType.Cell || node.DisplayType == ReportDisplayType.Param)
                 {
                     oBookmark.Range.Text = "";
                 }
-                else if(temp.DisplayType == ReportDisplayType.PdfFile)
+                else if(node.DisplayType == ReportDisplayType.PdfFile)
                 {
                     oBookmark.Range.Delete();
                 }
@@ -799,8 +799,8 @@ namespace PelraVio
                     {
                         InlineShape shape = oBookmark.Range.InlineShapes[1];
                         shape.OLEFormat.Activate();
-                        PelraVio.OLE.Chart.Chart _chart = ChartUtil.GetChart(shape.OLEFormat);
-                        this.refreshChart(_chart, refreshFormat, ctx);
+                        PelraVio.OLE.Chart.Chart chart = ChartUtil.GetChart(shape.OLEFormat);
+                        this.refreshChart(chart, refreshFormat, ctx);
                         return;
                     }
                     this.refreshChart(oBookmark.Range.InlineShapes[1], refreshFormat, ctx);
@@ -1290,9 +1290,9 @@ namespace PelraVio
             InlineShape shape = range.InlineShapes.AddOLEObject(className);
             shape.Width = Application.InchesToPoints(6.2f);
             shape.Height = Application.InchesToPoints(3.5f);
-            PelraVio.OLE.Chart.Chart _chart = ChartUtil.GetChart(shape.OLEFormat);
+            PelraVio.OLE.Chart.Chart chart = ChartUtil.GetChart(shape.OLEFormat);
 
-            this.refreshChart(_chart, true,ctx);
+            this.refreshChart(chart, true,ctx);
             shape.OLEFormat.Activate();
             object oBookmarkContain = shape.Range;
             ctx.BookmarkName = GetBookmakrName(ctx.BookmarkName);      
@@ -1584,10 +1584,10 @@ namespace PelraVio
         {
             // The table has one row per data row plus one row per header level, and one column per
             // entry in multiHeads. Example: 10 data rows with 3 header levels gives 13 rows.
-            int width = cellData.GetLength(0) + multiHeads[0].Length;
+            int rowCount = cellData.GetLength(0) + multiHeads[0].Length;
             int headLength = multiHeads[0].Length;
             int colLength = multiHeads.Count;
-            Table newTable = range.Tables.Add(range, width, colLength);
+            Table newTable = range.Tables.Add(range, rowCount, colLength);
             try
             {
                 newTable.AllowAutoFit = true;
@@ -1935,7 +1935,7 @@ namespace PelraVio
                         WdContentControlType.wdContentControlBuildingBlockGallery, range);
                 ctrl.BuildingBlockType = WdBuildingBlockTypes.wdTypeTables;
             }
-            String htmlPath = null;
+            String wordFile = null;
             // Convert xls/xlsx/rtf/doc/docx to word fragment
             try
             {
@@ -1944,7 +1944,7 @@ namespace PelraVio
                 {
                     ctx.ReInitWordFile(ctx.WorkBook.GetSheetIndex(ctx.RefreshNode.SheetName));
                 }
-                htmlPath = ctx.WordFile;
+                wordFile = ctx.WordFile;
             }
             catch (Exception)
             {
@@ -1954,11 +1954,11 @@ namespace PelraVio
                     ctrl.Delete();
                 throw;
             }
-            if (htmlPath != null)
+            if (wordFile != null)
             {
                 // The source file is opened in Word and saved as Word XML to get an XML string
                 // that InsertXML accepts. The temporary file is deleted afterwards.
-                NetOffice.WordApi.Document doc = this.Application.Documents.Open(htmlPath);
+                NetOffice.WordApi.Document doc = this.Application.Documents.Open(wordFile);
                 string path = AddinSettings.Instance.GetTempFilePath(Path.GetTempFileName() + ".xml");
                 doc.SaveAs(path, NetOffice.WordApi.Enums.WdSaveFormat.wdFormatXML);
                 doc.Close();
@@ -2207,27 +2207,27 @@ namespace PelraVio
                 if (node == null || node.Nodes == null) continue;
                 for (int j = 0; j < node.Nodes.Count; j++)
                 {
-                    AsyncTreeNode temp = node.Nodes[j] as AsyncTreeNode;
-                    if (temp != null && !string.IsNullOrEmpty(temp.BookmarkName))
+                    AsyncTreeNode child = node.Nodes[j] as AsyncTreeNode;
+                    if (child != null && !string.IsNullOrEmpty(child.BookmarkName))
                     {
-                        if (!Application.ActiveDocument.Bookmarks.Exists(temp.BookmarkName))
+                        if (!Application.ActiveDocument.Bookmarks.Exists(child.BookmarkName))
                         {
                             if (ApplicationVersion >= 12)
                             {
-                                IList<ContentControl> ctrls = SelectContentControlsByBookname(temp.BookmarkName);
+                                IList<ContentControl> ctrls = SelectContentControlsByBookname(child.BookmarkName);
                                 if(ctrls == null || ctrls.Count == 0)
                                 {
                                     // j is stepped back after a removal so the next sibling, which
                                     // moves into this slot, is not skipped. The outer loop does
                                     // the same with i for top-level nodes left empty.
                                     j--;
-                                    temp.Remove();
+                                    child.Remove();
                                 }
                             }
                             else
                             {
                                 j--;
-                                temp.Remove();
+                                child.Remove();
                             }
                         }
                     }
@@ -2264,12 +2264,12 @@ namespace PelraVio
             // A tag that is not JSON is a plain bookmark name, as the data-only refresh writes it.
             // A tag that deserializes to null yields an empty bookmark name, so callers can
             // compare it without a null check.
-            ContentControlTag obj = ContentControlTag.IsCanParse(ctrl.Tag) ? Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ContentControlModels.ContentControlNode>>(ctrl.Tag) : new ContentControlTag { BookmarkName = ctrl.Tag ?? "" };
-            if (obj == null)
+            ContentControlTag tagModel = ContentControlTag.IsCanParse(ctrl.Tag) ? Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ContentControlModels.ContentControlNode>>(ctrl.Tag) : new ContentControlTag { BookmarkName = ctrl.Tag ?? "" };
+            if (tagModel == null)
             {
-                obj = new ContentControlTag { BookmarkName = "" };
+                tagModel = new ContentControlTag { BookmarkName = "" };
             }
-            return obj;
+            return tagModel;
         }
 
         public void SetContentControlTag(ContentControl ctrl, OperationContex ctx, String bookmarkName)
