@@ -1062,12 +1062,12 @@ namespace PelraVio
             // A copy of the shapes is walked: a refresh may delete a shape and add its replacement.
             foreach (Shape shape in GetShapes(ctx.RefreshNode.BookmarkName).Cast<Shape>().ToList())
             {
-                RefreshSharpByData(ctx, shape, refreshFormat);
+                RefreshShapeByData(ctx, shape, refreshFormat);
             }
 
         }
 
-        private void RefreshSharpByData(OperationContex ctx, Shape shape, bool refreshFormat)
+        private void RefreshShapeByData(OperationContex ctx, Shape shape, bool refreshFormat)
         {
             AsyncTreeNode node = ctx.RefreshNode;
 
@@ -1532,7 +1532,7 @@ namespace PelraVio
             // A copy of the shapes is walked: clearing a picture deletes it and adds a blank one.
             foreach (Shape shape in GetShapes(reportNode.BookmarkName).Cast<Shape>().ToList())
             {
-                ClearSharpData(shape, reportNode);
+                ClearShapeData(shape, reportNode);
             }
         }
 
@@ -1596,7 +1596,7 @@ namespace PelraVio
 
         }
 
-        private void ClearSharpData(Shape shape, AsyncTreeNode reportNode)
+        private void ClearShapeData(Shape shape, AsyncTreeNode reportNode)
         {
 
             switch (reportNode.DisplayType)
