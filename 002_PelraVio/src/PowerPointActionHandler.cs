@@ -199,8 +199,8 @@ namespace PelraVio
             {
                 try
                 {
-                    Document2007 dd2 = dd as Document2007;
-                    NetOffice.PowerPointApi.DocumentWindow dwin = dd2.Window as NetOffice.PowerPointApi.DocumentWindow;
+                    Document2007 docData = dd as Document2007;
+                    NetOffice.PowerPointApi.DocumentWindow dwin = docData.Window as NetOffice.PowerPointApi.DocumentWindow;
                     // com对象可访问性测试
                     if (dwin == window && dwin.Caption != null)
                     {
@@ -240,11 +240,11 @@ namespace PelraVio
             {
                 try
                 {
-                    Document2007 dd2 = dd as Document2007;
-                    NetOffice.PowerPointApi.DocumentWindow dwin = dd2.Window as NetOffice.PowerPointApi.DocumentWindow;
+                    Document2007 docData = dd as Document2007;
+                    NetOffice.PowerPointApi.DocumentWindow dwin = docData.Window as NetOffice.PowerPointApi.DocumentWindow;
                     // com对象可访问性测试
-                    string tmp = dwin.Caption;
-                    if (dd2.RemoteFileNodeId == resId)
+                    string caption = dwin.Caption;
+                    if (docData.RemoteFileNodeId == resId)
                     {
                         dwin.Activate();
                         return true;
@@ -460,7 +460,7 @@ namespace PelraVio
 
         public override void OnSync()
         {
-            HashSet<string> bookmarkNameSet = new HashSet<string>();
+            HashSet<string> guids = new HashSet<string>();
             ResourcePane resourcePane = getResourcePane();
             Slides slides = Application.ActivePresentation.Slides;
             foreach (Slide slide in slides)
@@ -486,7 +486,7 @@ namespace PelraVio
                         ContentControlNode ctrl = node.ReadFromJson(tagvalue, ref parentNode);
                         // Shapes whose tags carry a GUID already seen in this pass get a new GUID,
                         // so every node in the pane has a different one.
-                        if(!bookmarkNameSet.Add(ctrl.GUID))
+                        if(!guids.Add(ctrl.GUID))
                         {
                             //发生重复
                             ctrl.GUID=node.GUID = Guid.NewGuid().ToString(); 
@@ -593,7 +593,7 @@ namespace PelraVio
 
             string fileName = ctx.GetImageFile(ctx.ChartIndex);
 
-            Presentation pp2 = Application.ActivePresentation;
+            Presentation pp = Application.ActivePresentation;
 
             if (ctx.InsertCount > 0)
             {
@@ -624,14 +624,14 @@ namespace PelraVio
 
         private Shape generateMultiHeadTable(CellData[][] cellData, ReportField[] fields, List<MultiHead[]> multiHeads)
         {
-            Presentation pp2 = Application.ActivePresentation;
+            Presentation pp = Application.ActivePresentation;
             Selection ss = Application.ActiveWindow.Selection;
             Shapes shps = ss.SlideRange.Shapes;
 
             // The table height is the data rows plus the header depth; multiHeads[0].Length is the
             // header depth. multiHeads holds one array per column, and each array is indexed by
             // header level.
-            Shape shp = shps.AddTable(cellData.GetLength(0) + multiHeads[0].Length, fields.Length, 40, 120, pp2.PageSetup.SlideWidth - 100, 300);
+            Shape shp = shps.AddTable(cellData.GetLength(0) + multiHeads[0].Length, fields.Length, 40, 120, pp.PageSetup.SlideWidth - 100, 300);
             NetOffice.PowerPointApi.Table tb = shp.Table;
             try
             {
@@ -640,8 +640,8 @@ namespace PelraVio
                 {
                     for (int j = 0; j < fields.Length; ++j)
                     {
-                        TextFrame tf2 = tb.Cell(i + multiHeads[0].Length + 1, j + 1).Shape.TextFrame;
-                        tf2.TextRange.Text = cellData[i][j].displayValue;
+                        TextFrame tf = tb.Cell(i + multiHeads[0].Length + 1, j + 1).Shape.TextFrame;
+                        tf.TextRange.Text = cellData[i][j].displayValue;
 
                     }
                 }
@@ -830,40 +830,40 @@ namespace PelraVio
             Table table = ctx.MergedTable ?? ctx.DataTableEx;
 
             // Spreadsheet error texts found in header cells are shown as empty.
-            String[] strs = { "#N/A", "#DIV/0!", "#NAME?", "#NULL!", "#NUM!", "#REF!", "#VALUE!" };
+            String[] errorTexts = { "#N/A", "#DIV/0!", "#NAME?", "#NULL!", "#NUM!", "#REF!", "#VALUE!" };
             for (int i = 1; i <= maxRow; i++)
             {
                 for (int j = 1; j <= maxCol; j++)
                 {
-                    NetOffice.PowerPointApi.TextFrame textFrame1 = tb.Cell(i, j).Shape.TextFrame;
+                    NetOffice.PowerPointApi.TextFrame textFrame = tb.Cell(i, j).Shape.TextFrame;
                     if (i <= table.HeadRowCount)
                     {
-                        textFrame1.TextRange.Text = table.Cell(i, j).Text ?? string.Empty;
-                        for (int k = 0; k < strs.Length; k++)
+                        textFrame.TextRange.Text = table.Cell(i, j).Text ?? string.Empty;
+                        for (int k = 0; k < errorTexts.Length; k++)
                         {
-                            if (textFrame1.TextRange.Text == strs[k])
+                            if (textFrame.TextRange.Text == errorTexts[k])
                             {
-                                textFrame1.TextRange.Text = "";
+                                textFrame.TextRange.Text = "";
                                 break;
 
                             }
                         }
-                        textFrame1.TextRange.Font.Bold = MsoTriState.msoCTrue;
-                        textFrame1.HorizontalAnchor = MsoHorizontalAnchor.msoAnchorCenter;
-                        textFrame1.VerticalAnchor = MsoVerticalAnchor.msoAnchorMiddle;
+                        textFrame.TextRange.Font.Bold = MsoTriState.msoCTrue;
+                        textFrame.HorizontalAnchor = MsoHorizontalAnchor.msoAnchorCenter;
+                        textFrame.VerticalAnchor = MsoVerticalAnchor.msoAnchorMiddle;
                         // Header rows below the first copy the font colour and fill of row 1 in
                         // the same column, so a multi-row header looks like one block.
                         if (i > 1)
                         {
                             NetOffice.PowerPointApi.TextFrame textFrameHead = tb.Cell(1, j).Shape.TextFrame;
-                            textFrame1.TextRange.Font.Color.RGB = textFrameHead.TextRange.Font.Color.RGB;
+                            textFrame.TextRange.Font.Color.RGB = textFrameHead.TextRange.Font.Color.RGB;
                             tb.Cell(i, j).Shape.Fill.BackColor = tb.Cell(1, j).Shape.Fill.BackColor;
                             tb.Cell(i, j).Shape.Fill.ForeColor = tb.Cell(1, j).Shape.Fill.ForeColor;
                         }
                     }
                     else
                     {
-                        textFrame1.TextRange.Text = table.Cell(i, j).Text ?? string.Empty;
+                        textFrame.TextRange.Text = table.Cell(i, j).Text ?? string.Empty;
                     }
                 }
 
@@ -1100,14 +1100,14 @@ namespace PelraVio
                     // The old table is deleted and a new one is built at the fixed position. The
                     // two locals hold the old width and height, which become the new table's size.
                     Slide slide = (Slide)shape.Parent;
-                    float top = shape.Width;
-                    float left = shape.Height;
+                    float width = shape.Width;
+                    float height = shape.Height;
 
                     int maxRow = Math.Min(table.RowCount, 75);
                     int maxCol = Math.Min(table.ColCount, 75);
                     shape.Delete();
-                    Shape tempShape = slide.Shapes.AddTable(maxRow, maxCol, 40, 120, top, left);
-                    FillTable(ctx, tempShape);
+                    Shape newShape = slide.Shapes.AddTable(maxRow, maxCol, 40, 120, width, height);
+                    FillTable(ctx, newShape);
                 }
                 else//仅需刷新数据
                 {
@@ -1115,9 +1115,9 @@ namespace PelraVio
                     NetOffice.PowerPointApi.Table tb = shape.Table;
                     if (tb.Rows.Count < maxRow)
                     {
-                        int tempRow = tb.Rows.Count;
+                        int rowCount = tb.Rows.Count;
 
-                        for (var i = 0; i < maxRow - tempRow; i++)
+                        for (var i = 0; i < maxRow - rowCount; i++)
                         {
                             tb.Rows.Add();
                         }
@@ -1343,11 +1343,11 @@ namespace PelraVio
             Shape shp = shps.AddOLEObject(40, 120, pp.PageSetup.SlideWidth - 100, 300, classCode,
                 null, MsoTriState.msoFalse, null, 0, null, MsoTriState.msoTrue);
 
-            OLE.Chart.Chart chart2 = ChartUtil.GetChart(shp.OLEFormat);
-            chart2.ChartType = PelraVio.OLE.Chart.XlChartType.xlLine;
+            OLE.Chart.Chart chart = ChartUtil.GetChart(shp.OLEFormat);
+            chart.ChartType = PelraVio.OLE.Chart.XlChartType.xlLine;
 
 
-            refreshChart(chart2, true, ctx);
+            refreshChart(chart, true, ctx);
             bookmarkName = GetBookmakrName(bookmarkName);
             shp.Name = bookmarkName;
             return bookmarkName;
@@ -1540,20 +1540,20 @@ namespace PelraVio
         {
             if (ComUtil.HasChart(this, shape) == MsoTriState.msoTrue)
             {
-                Chart chart1 = ComUtil.GetChart(this, shape);
+                Chart chart = ComUtil.GetChart(this, shape);
 
                 // Version 15 and later open the chart data with ActivateChartDataWindow; earlier
                 // versions use Activate.
                 if (ApplicationVersion >= 15)
                 {
-                    chart1.ChartData.ActivateChartDataWindow();
+                    chart.ChartData.ActivateChartDataWindow();
                 }
                 else
                 {
-                    chart1.ChartData.Activate();
+                    chart.ChartData.Activate();
                 }
 
-                var workbook = (Workbook)chart1.ChartData.Workbook;
+                var workbook = (Workbook)chart.ChartData.Workbook;
                 var worksheet = (Worksheet)workbook.Sheets[1];
                 workbook.Application.Visible = false;
 
@@ -1562,23 +1562,23 @@ namespace PelraVio
                     // Only rows 2 to 65535 in columns A to Z are cleared, so the header row in row
                     // 1 stays.
                     worksheet.Cells.Range(worksheet.Cells[2, 1], worksheet.Cells[65535, 26]).Clear();
-                    chart1.Refresh();
+                    chart.Refresh();
 
                     workbook.Close();
                     if (ApplicationVersion >= 15)
                     {
-                        chart1.ChartData.ActivateChartDataWindow();
+                        chart.ChartData.ActivateChartDataWindow();
                     }
                     else
                     {
-                        chart1.ChartData.Activate();
+                        chart.ChartData.Activate();
                     }
-                    workbook = (Workbook)chart1.ChartData.Workbook;
+                    workbook = (Workbook)chart.ChartData.Workbook;
                     workbook.Close();
                 }
                 finally
                 {
-                    chart1.Refresh();
+                    chart.Refresh();
                     if (ApplicationVersion < 15)
                     {
                         Application.Activate();
@@ -1790,9 +1790,9 @@ namespace PelraVio
             // Only a presentation already saved to disk is checked; an unsaved one always passes.
             if (File.Exists(Application.ActivePresentation.FullName))
             {
-                string CurVersion = System.IO.Path.GetExtension(Application.ActivePresentation.FullName);
-                CurVersion = CurVersion.ToLower();
-                if (CurVersion != ".pptx")
+                string extension = System.IO.Path.GetExtension(Application.ActivePresentation.FullName);
+                extension = extension.ToLower();
+                if (extension != ".pptx")
                 {
 
                     MessageBox.Show(Resources.CheckFileFormat_MustBePPT, StringResource.SystemTip);
