@@ -185,28 +185,28 @@ namespace PelraVio.OpenXml
         /// When run properties are passed in, that instance is appended directly. The caller must
         /// not pass one that already has a parent.
         /// </summary>
-        public static Run CreateRun(string text,RunProperties runProperties1=null)
+        public static Run CreateRun(string text,RunProperties runProperties=null)
         {
-            Run run12 = new Run();
+            Run run = new Run();
 
-            Text text12 = new Text();
-            text12.Text = text;
+            Text runText = new Text();
+            runText.Text = text;
 
             // The default font hint marks the run as East Asian text so that CJK characters pick
             // the East Asian font.
-            if (runProperties1==null)
+            if (runProperties==null)
             {
-                runProperties1 = new RunProperties();
+                runProperties = new RunProperties();
                 RunFonts runFonts = new RunFonts() { Hint = FontTypeHintValues.EastAsia };
 
-                runProperties1.Append(runFonts);
+                runProperties.Append(runFonts);
             }
 
             // Run properties must come before the text in a run, so the append order matters.
-            run12.Append(runProperties1);
-            run12.Append(text12);
+            run.Append(runProperties);
+            run.Append(runText);
 
-            return run12;
+            return run;
         }
         #endregion CreateRun
 
@@ -313,8 +313,8 @@ namespace PelraVio.OpenXml
         {
             // The image is decoded only to detect its format. The part data is fed from a second
             // stream over the same bytes.
-            MemoryStream ms0 = new MemoryStream(Convert.FromBase64String(imageBase64Data));
-            Image img=Image.FromStream(ms0);
+            MemoryStream imageStream = new MemoryStream(Convert.FromBase64String(imageBase64Data));
+            Image img=Image.FromStream(imageStream);
 
             // PNG is the fallback when the format matches none of the listed types.
             ImagePartType type=ImagePartType.Png;
@@ -359,8 +359,8 @@ namespace PelraVio.OpenXml
             // match the bytes that are fed in.
             ImagePart imagePart = mainPart.AddImagePart(type);
 
-            MemoryStream ms1 = new MemoryStream(Convert.FromBase64String(imageBase64Data));
-            imagePart.FeedData(ms1);
+            MemoryStream dataStream = new MemoryStream(Convert.FromBase64String(imageBase64Data));
+            imagePart.FeedData(dataStream);
 
             // Converts points to EMUs: 914400 EMUs per inch and 72 points per inch, so 1 point is
             // 12700 EMUs. A 100-point width gives 100 * 914400 / 72 = 1270000. The product is
