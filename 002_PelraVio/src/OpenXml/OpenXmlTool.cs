@@ -848,23 +848,23 @@ namespace PelraVio.OpenXml
                                     cell = TableUtil.CreateCellCenter(celldata.GetDisplayValue(), false);
                                     if (celldata.CellStyle is ICellStyle)
                                     {
-                                        var icell = celldata.CellStyle as ICellStyle;
+                                        var cellStyle = celldata.CellStyle as ICellStyle;
 
                                         var tcp = cell.GetFirstChild<TableCellProperties>();
 
                                         var tableCellBorders1 = new TableCellBorders();
                                         tcp.TableCellBorders = tableCellBorders1;
 
-                                        SetBorder<BottomBorder>(icell.BorderBottom, tableCellBorders1);
-                                        SetBorder<LeftBorder>(icell.BorderLeft, tableCellBorders1);
-                                        SetBorder<TopBorder>(icell.BorderTop, tableCellBorders1);
-                                        SetBorder<RightBorder>(icell.BorderRight, tableCellBorders1);
+                                        SetBorder<BottomBorder>(cellStyle.BorderBottom, tableCellBorders1);
+                                        SetBorder<LeftBorder>(cellStyle.BorderLeft, tableCellBorders1);
+                                        SetBorder<TopBorder>(cellStyle.BorderTop, tableCellBorders1);
+                                        SetBorder<RightBorder>(cellStyle.BorderRight, tableCellBorders1);
                                         // Automatic fill is skipped so that cells with no fill get
                                         // no shading. An HSSF triplet gives the RGB hex directly,
                                         // for example 255,0,0 gives "FF0000".
-                                        if (icell.FillForegroundColorColor is NPOI.HSSF.Util.HSSFColor && icell.FillForegroundColorColor != NPOI.HSSF.Util.HSSFColor.Automatic.GetInstance())
+                                        if (cellStyle.FillForegroundColorColor is NPOI.HSSF.Util.HSSFColor && cellStyle.FillForegroundColorColor != NPOI.HSSF.Util.HSSFColor.Automatic.GetInstance())
                                         {
-                                            var color = icell.FillForegroundColorColor as NPOI.HSSF.Util.HSSFColor;
+                                            var color = cellStyle.FillForegroundColorColor as NPOI.HSSF.Util.HSSFColor;
                                             var colors = color.GetTriplet();
                                             string fillcolor = string.Format("{0:X2}{1:X2}{2:X2}", colors[0], colors[1], colors[2]);
 
@@ -875,9 +875,9 @@ namespace PelraVio.OpenXml
                                                 Fill = fillcolor
                                             };
                                         }
-                                        if (icell.FillForegroundColorColor is NPOI.XSSF.UserModel.XSSFColor)
+                                        if (cellStyle.FillForegroundColorColor is NPOI.XSSF.UserModel.XSSFColor)
                                         {
-                                            var color = icell.FillForegroundColorColor as NPOI.XSSF.UserModel.XSSFColor;
+                                            var color = cellStyle.FillForegroundColorColor as NPOI.XSSF.UserModel.XSSFColor;
                                             var colors = color.GetARgb();
                                             // GetARgb returns alpha first, so bytes 1 to 3 are the
                                             // RGB values.
