@@ -368,9 +368,9 @@ namespace PelraVio
 
         public ResourcePane SetPane(DocumentWindow win)
         {
-            bool toreg;
-            ResourcePane resourcePane = TaskPane.SetResoucePane(win, WebConnect, out toreg);
-            if (!toreg)
+            bool registered;
+            ResourcePane resourcePane = TaskPane.SetResoucePane(win, WebConnect, out registered);
+            if (!registered)
             {
                 RegistCallbackEvent(resourcePane);
                 // A window's new resource pane loads its trees, as the pane of each window does after 2007.

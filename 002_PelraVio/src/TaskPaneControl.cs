@@ -40,13 +40,13 @@ namespace PelraVio
         }
 
         /// <summary>
-        /// Shows the resource pane of window, making one if the window has none. toreg is true when
+        /// Shows the resource pane of window, making one if the window has none. registered is true when
         /// the pane's events are already wired: the pane was shown before, or it is the pane made with
         /// the control, which the handler wires when the task pane is created.
         /// </summary>
-        public ResourcePane SetResoucePane(NetOffice.PowerPointApi.DocumentWindow window, WebConnect addInStatus, out bool toreg)
+        public ResourcePane SetResoucePane(NetOffice.PowerPointApi.DocumentWindow window, WebConnect addInStatus, out bool registered)
         {
-            toreg = true;
+            registered = true;
             Tuple<NetOffice.PowerPointApi.DocumentWindow, ResourcePane> item = _windowPanes.Find(t => t.Item1 == window);
             if (item == null)
             {
@@ -55,7 +55,7 @@ namespace PelraVio
                 {
                     pane = AddResourcePane();
                     pane.addInStatus = addInStatus;
-                    toreg = false;
+                    registered = false;
                 }
                 item = Tuple.Create(window, pane);
                 _windowPanes.Add(item);
