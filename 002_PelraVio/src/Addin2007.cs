@@ -30,33 +30,32 @@ namespace PelraVio
             if (this.AddinType == PluginType.WORD)
             {
                 WordAddin wordAddin = (WordAddin)addin;
-                WordActionHandler di = new WordActionHandler(); 
-                di.CustomTaskPanes = wordAddin.TaskPanes;
-                di.Application = (NetOffice.WordApi.Application)Application;
-                di.WordAddin = wordAddin; 
-                actionHandler = di;
+                WordActionHandler handler = new WordActionHandler(); 
+                handler.CustomTaskPanes = wordAddin.TaskPanes;
+                handler.Application = (NetOffice.WordApi.Application)Application;
+                handler.WordAddin = wordAddin; 
+                actionHandler = handler;
                 // The task panes, application and add-in are assigned before Init is called,
                 // presumably because Init relies on them. The version is parsed with 9 passed as
                 // the second argument.
                 actionHandler.ApplicationVersion = ConvertUtil.GetApplicationVersion(wordAddin.Application.Version, 9);
                 actionHandler.ApplicationBuild = ConvertUtil.GetBuildVesion(wordAddin.Application.Build);
-                di.Init();
+                handler.Init();
                 // When the handler raises a UI update, the ribbon is invalidated so that Office
                 // queries the enabled and pressed states again.
                 actionHandler.UpdateUIEvent += new EventHandler<EventArgs>(actionHandler_UpdateUIEvent);
             }
             else if (this.AddinType == PluginType.PPT)
             {
-                // The local variable is named wordAddin but holds the PowerPoint add-in.
-                PowerPointAddin wordAddin = (PowerPointAddin)addin;
-                PowerPointActionHandler di = new PowerPointActionHandler(); 
-                di.CustomTaskPanes = wordAddin.TaskPanes;
-                di.Application = (NetOffice.PowerPointApi.Application)Application;
-                di.Addin = wordAddin;
-                actionHandler = di;
-                actionHandler.ApplicationVersion = ConvertUtil.GetApplicationVersion(wordAddin.Application.Version, 9);
-                actionHandler.ApplicationBuild = ConvertUtil.GetBuildVesion(wordAddin.Application.Build);
-                di.Init();
+                PowerPointAddin powerPointAddin = (PowerPointAddin)addin;
+                PowerPointActionHandler handler = new PowerPointActionHandler(); 
+                handler.CustomTaskPanes = powerPointAddin.TaskPanes;
+                handler.Application = (NetOffice.PowerPointApi.Application)Application;
+                handler.Addin = powerPointAddin;
+                actionHandler = handler;
+                actionHandler.ApplicationVersion = ConvertUtil.GetApplicationVersion(powerPointAddin.Application.Version, 9);
+                actionHandler.ApplicationBuild = ConvertUtil.GetBuildVesion(powerPointAddin.Application.Build);
+                handler.Init();
                 actionHandler.UpdateUIEvent += new EventHandler<EventArgs>(actionHandler_UpdateUIEvent);
             }
         }
@@ -115,22 +114,22 @@ namespace PelraVio
                 case "PelraVio2007.refreshBtn":
                 case "PelraVio2007.webPageConfig":
                 case "PelraVio2007.syncBtn":
-                    return hasContent && actionHandler.WebConnect.hasLogging ? true : false;
+                    return hasContent && actionHandler.WebConnect.hasLogging;
                 case "PelraVio2007.loginBtn":
                     return !actionHandler.WebConnect.hasLogging;
                 case "PelraVio2007.logoutBtn":
                     return actionHandler.WebConnect.hasLogging;
                 case "PelraVio2007.save":
                 case "PelraVio2007.saveas":
-                    return hasContent && actionHandler.WebConnect.hasLogging ? true : false;
+                    return hasContent && actionHandler.WebConnect.hasLogging;
                 case "PelraVio2007.clearBtn":
-                    return hasContent && actionHandler.WebConnect.hasLogging ? true : false; 
+                    return hasContent && actionHandler.WebConnect.hasLogging; 
                 case "PelraVio2007.staticBtn":
-                    return hasContent && actionHandler.WebConnect.hasLogging ? true : false; 
+                    return hasContent && actionHandler.WebConnect.hasLogging; 
                 case "PelraVio2007.open":
                     return actionHandler.WebConnect.hasLogging ;
                 case "PelraVio2007.panelBtn":
-                    return hasContent && actionHandler.WebConnect.hasLogging ? true : false;
+                    return hasContent && actionHandler.WebConnect.hasLogging;
                 case "PelraVio2007.configBtn":
                     return true;
                 case "PelraVio2007.helpBtn":
@@ -215,9 +214,7 @@ namespace PelraVio
         public override void OnAction(IRibbonControl control)
         {
 
-            string id = control.Id; 
-
-            switch (id)
+            switch (control.Id)
             {
                 case "PelraVio2007.loginBtn":
                     actionHandler.doLogin();
@@ -291,8 +288,7 @@ namespace PelraVio
             {
                 // The parameter-panel toggle shows as unpressed whenever there is no document or
                 // no login, regardless of the stored flag.
-                bool  hasContent = HasContent();
-                if (!hasContent ||!actionHandler.WebConnect.hasLogging)
+                if (!HasContent() ||!actionHandler.WebConnect.hasLogging)
                 {
                     return false;
                 }
