@@ -470,11 +470,11 @@ namespace WordAddInBase.Tree
         /// Attributes without a HasAttribute or null check are required; a missing one throws
         /// NullReferenceException.
         /// </summary>
-        public void ReadFromXml(XmlElement @var)
+        public void ReadFromXml(XmlElement xmlElement)
         {
-            if (@var.HasAttribute("guid"))
+            if (xmlElement.HasAttribute("guid"))
             {
-                GUID = @var.Attributes["guid"].Value;
+                GUID = xmlElement.Attributes["guid"].Value;
             }
             else
             {
@@ -485,69 +485,69 @@ namespace WordAddInBase.Tree
 
             // Text and NodeAlias are set again just below, so only the later assignments take
             // effect.
-            Text = NodeAlias = @var.Attributes["nodeAlias"].Value;
-            ImageKey = SelectedImageKey = @var.Attributes["nodeType"].Value;
-            Text = @var.Attributes["nodeText"].Value;
-            NodeAlias = @var.Attributes["nodeAlias"].Value;
-            NodeId = @var.Attributes["nodeId"].Value;
-            NodeType = @var.Attributes["nodeType"].Value;
-            ImportCount = Convert.ToInt32(@var.Attributes["importCount"].Value);
-            NodeChecked = Convert.ToBoolean(@var.Attributes["nodeChecked"].Value);
-            NodeDesc = @var.Attributes["nodeDesc"].Value;
-            if (@var.HasAttribute("sheetName"))
+            Text = NodeAlias = xmlElement.Attributes["nodeAlias"].Value;
+            ImageKey = SelectedImageKey = xmlElement.Attributes["nodeType"].Value;
+            Text = xmlElement.Attributes["nodeText"].Value;
+            NodeAlias = xmlElement.Attributes["nodeAlias"].Value;
+            NodeId = xmlElement.Attributes["nodeId"].Value;
+            NodeType = xmlElement.Attributes["nodeType"].Value;
+            ImportCount = Convert.ToInt32(xmlElement.Attributes["importCount"].Value);
+            NodeChecked = Convert.ToBoolean(xmlElement.Attributes["nodeChecked"].Value);
+            NodeDesc = xmlElement.Attributes["nodeDesc"].Value;
+            if (xmlElement.HasAttribute("sheetName"))
             {
-                SheetName = @var.Attributes["sheetName"].Value;
+                SheetName = xmlElement.Attributes["sheetName"].Value;
             }
-            if (@var.Attributes["IsExpanded"] != null &&
-                Convert.ToBoolean(@var.Attributes["IsExpanded"].Value))
+            if (xmlElement.Attributes["IsExpanded"] != null &&
+                Convert.ToBoolean(xmlElement.Attributes["IsExpanded"].Value))
             {
                 // Expanding happens during loading, so the node should already be in its tree to
                 // show expanded.
                 this.Expand();
             }
 
-            XmlAttribute tt = @var.Attributes["ruleType"];
-            if (tt != null)
+            XmlAttribute ruleType = xmlElement.Attributes["ruleType"];
+            if (ruleType != null)
             {
                 // Any ruleType other than GRID is treated as a parameter rule and needs
                 // ruleParameterName.
-                if (tt.Value == CalculateRuleType.GRID.ToString())
+                if (ruleType.Value == CalculateRuleType.GRID.ToString())
                 {
-                    Rule = new CalculateRule(NodeAlias, NodeDesc, Convert.ToInt32(@var.Attributes["ruleRow"].Value), Convert.ToInt32(@var.Attributes["ruleColumn"].Value));
+                    Rule = new CalculateRule(NodeAlias, NodeDesc, Convert.ToInt32(xmlElement.Attributes["ruleRow"].Value), Convert.ToInt32(xmlElement.Attributes["ruleColumn"].Value));
                 }
                 else
                 {
-                    Rule = new CalculateRule(NodeAlias, NodeDesc, @var.Attributes["ruleParameterName"].Value);
+                    Rule = new CalculateRule(NodeAlias, NodeDesc, xmlElement.Attributes["ruleParameterName"].Value);
                 }
-                if (Rule != null && @var.HasAttribute("ruleParameterAlias"))
+                if (Rule != null && xmlElement.HasAttribute("ruleParameterAlias"))
                 {
-                    Rule.parameterAlias = @var.Attributes["ruleParameterAlias"].Value;
+                    Rule.parameterAlias = xmlElement.Attributes["ruleParameterAlias"].Value;
                 }
             }
 
             // bookmarkName is required, while displayType and refreshType fall back to the
             // constructor defaults when absent.
-            BookmarkName = @var.Attributes["bookmarkName"].Value;
-            if (@var.Attributes["displayType"] != null)
+            BookmarkName = xmlElement.Attributes["bookmarkName"].Value;
+            if (xmlElement.Attributes["displayType"] != null)
             {
-                DisplayType = (ReportDisplayType)Enum.Parse(typeof(ReportDisplayType), @var.Attributes["displayType"].Value);
+                DisplayType = (ReportDisplayType)Enum.Parse(typeof(ReportDisplayType), xmlElement.Attributes["displayType"].Value);
             }
-            if (@var.Attributes["refreshType"] != null)
+            if (xmlElement.Attributes["refreshType"] != null)
             {
-                RefreshType = (RefreshType)Enum.Parse(typeof(RefreshType), @var.Attributes["refreshType"].Value);
+                RefreshType = (RefreshType)Enum.Parse(typeof(RefreshType), xmlElement.Attributes["refreshType"].Value);
             }
 
             //ChartNode
-            var chartInfoEle = @var.SelectSingleNode("ChartInfo") as XmlElement;
+            var chartInfoEle = xmlElement.SelectSingleNode("ChartInfo") as XmlElement;
             if (chartInfoEle != null)
             {
                 ChartIndex = new ChartInfo();
                 ChartIndex.ReadFromXml(chartInfoEle);
             }
 
-            if (@var.Attributes["chartFields"] != null)
+            if (xmlElement.Attributes["chartFields"] != null)
             {
-                ChartFields = @var.GetAttribute("chartFields").Split(new char[] { ',' });
+                ChartFields = xmlElement.GetAttribute("chartFields").Split(new char[] { ',' });
             }
 
             

@@ -20,10 +20,10 @@ namespace WordAddInBase.Tree
         /// <summary>
         /// Wraps a single node; a null argument is stored as a null entry rather than rejected.
         /// </summary>
-        public AsyncTreeNodeEventArgs(AsyncTreeNode @node)
+        public AsyncTreeNodeEventArgs(AsyncTreeNode node)
         {
             this.Nodes = new List<AsyncTreeNode>();
-            this.Nodes.Add(@node);
+            this.Nodes.Add(node);
         }
 
         /// <summary>
