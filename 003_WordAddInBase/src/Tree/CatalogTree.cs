@@ -103,7 +103,6 @@ namespace WordAddInBase.Tree
             // throw.
             for (int i = 0; i < treeView.Nodes.Count; i++)
             {
-                AsyncTreeNode firstChildNode = (AsyncTreeNode)treeView.Nodes[i];
                 childrenNodes.Add((AsyncTreeNode)treeView.Nodes[i]);
             }
             return childrenNodes;
