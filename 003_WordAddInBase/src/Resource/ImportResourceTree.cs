@@ -250,14 +250,14 @@ namespace WordAddInBase.Resource
                 case TreeContextMenuCommand.REFRESHDATA:
                     // Single-node refreshes are wrapped in a list because both refresh events take
                     // a batch of nodes.
-                    List<AsyncTreeNode> _list = new List<AsyncTreeNode>();
-                    _list.Add(item);
-                    refreshDataEvent(this, _list);
+                    List<AsyncTreeNode> dataNodes = new List<AsyncTreeNode>();
+                    dataNodes.Add(item);
+                    refreshDataEvent(this, dataNodes);
                     break;
                 case TreeContextMenuCommand.REFRESHDATAANDSTYLE:
-                    List<AsyncTreeNode> _list1 = new List<AsyncTreeNode>();
-                    _list1.Add(item);
-                    refreshDataAndFormatEvent(this, _list1);
+                    List<AsyncTreeNode> dataAndStyleNodes = new List<AsyncTreeNode>();
+                    dataAndStyleNodes.Add(item);
+                    refreshDataAndFormatEvent(this, dataAndStyleNodes);
                     break;
                 case TreeContextMenuCommand.CONVERTTOSTATIC:
                     this.convertToStatic(item);
@@ -299,9 +299,9 @@ namespace WordAddInBase.Resource
             }
 
             // 移除节点
-            AsyncTreeNode item = (AsyncTreeNode)node.Parent;
-            if (item != null)
-                item.Nodes.Remove(node);
+            AsyncTreeNode parent = (AsyncTreeNode)node.Parent;
+            if (parent != null)
+                parent.Nodes.Remove(node);
             else
                 treeView.Nodes.Remove(node);
         }
@@ -327,10 +327,10 @@ namespace WordAddInBase.Resource
 
                 for (int j = 0; j < item.Nodes.Count; j++)
                 {
-                    AsyncTreeNode tempItem = (AsyncTreeNode)item.Nodes[j];
-                    if (tempItem.NodeId.Equals(node.NodeId))
+                    AsyncTreeNode child = (AsyncTreeNode)item.Nodes[j];
+                    if (child.NodeId.Equals(node.NodeId))
                     {
-                        tempItem.Rule = node.Rule;
+                        child.Rule = node.Rule;
                     }
                 }
             }

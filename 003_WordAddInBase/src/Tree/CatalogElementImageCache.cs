@@ -34,13 +34,13 @@ namespace WordAddInBase.Tree
                     imgDict.Add(type.ToString(), image);
 
                     //目录元素的复选框状态
-                    Image img2 = new Bitmap(16, 16);
-                    Graphics g = Graphics.FromImage(img2);
+                    Image checkedImage = new Bitmap(16, 16);
+                    Graphics g = Graphics.FromImage(checkedImage);
                     var rect = new Rectangle(0, 0, 16, 16);
                     g.DrawImage(image, rect, rect, GraphicsUnit.Pixel);
                     g.DrawImage(Resources.check, rect, rect, GraphicsUnit.Pixel);
                     g.Dispose();
-                    this.Add(type.ToString() + "_CHECK", img2);
+                    this.Add(type.ToString() + "_CHECK", checkedImage);
                 }
             }
             //images自定添加
@@ -84,14 +84,14 @@ namespace WordAddInBase.Tree
                 imgDict.Add(name, img);
         }
 
-        public void InitImageList(ImageList imageList1)
+        public void InitImageList(ImageList imageList)
         {
             foreach (var p in this.imgDict)
             {
-                if (!imageList1.Images.ContainsKey(p.Key))
+                if (!imageList.Images.ContainsKey(p.Key))
                 {
-                    imageList1.Images.Add(p.Value);
-                    imageList1.Images.SetKeyName(imageList1.Images.Count - 1, p.Key);
+                    imageList.Images.Add(p.Value);
+                    imageList.Images.SetKeyName(imageList.Images.Count - 1, p.Key);
                 }
             }
         }

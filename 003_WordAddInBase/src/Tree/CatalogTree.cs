@@ -124,7 +124,7 @@ namespace WordAddInBase.Tree
             // searched.
             foreach (AsyncTreeNode node in treeView.Nodes)
             {
-                bool mark = false;
+                bool found = false;
                 foreach (AsyncTreeNode childNode in node.Nodes)
                 {
                     // A child with a null BookmarkName throws here.
@@ -132,11 +132,11 @@ namespace WordAddInBase.Tree
                     {
                         node.Expand();
                         treeView.SelectedNode = childNode;
-                        mark = true;
+                        found = true;
                         break;
                     }
                 }
-                if (mark)
+                if (found)
                 {
                     break;
                 }
@@ -269,13 +269,13 @@ namespace WordAddInBase.Tree
         /// </summary>
         protected Image getImageFromServer(String imagePath)
         {
-            String proxyPath = addInStatus.getServerInfo().serverURL;
+            String serverUrl = addInStatus.getServerInfo().serverURL;
 
             MemoryStream ms = new MemoryStream();
             Image result = null;
             try
             {
-                RemoteInvoker.getBOFResource(proxyPath + imagePath, ms, null);
+                RemoteInvoker.getBOFResource(serverUrl + imagePath, ms, null);
                 using (Image image = Image.FromStream(ms))
                     result = new Bitmap(image);
             }
@@ -380,20 +380,20 @@ namespace WordAddInBase.Tree
             }
         }
 
-        protected virtual void xmlNode2TreeNode(XmlNodeList xmlNode, TreeNodeCollection treeNode)
+        protected virtual void xmlNode2TreeNode(XmlNodeList xmlNodes, TreeNodeCollection nodes)
         {
-            this.xmlNode2TreeNode(xmlNode, treeNode, false);
+            this.xmlNode2TreeNode(xmlNodes, nodes, false);
         }
 
         /// <summary>
         /// Elements not named "Node" are skipped, and so are their subtrees. showCheckBox is only
         /// passed down the recursion.
         /// </summary>
-        protected virtual void xmlNode2TreeNode(XmlNodeList xmlNode, TreeNodeCollection nodes, Boolean showCheckBox)
+        protected virtual void xmlNode2TreeNode(XmlNodeList xmlNodes, TreeNodeCollection nodes, Boolean showCheckBox)
         {
 
 
-            foreach (XmlNode child in xmlNode)
+            foreach (XmlNode child in xmlNodes)
             {
                 if (child.NodeType == XmlNodeType.Element)
                 {

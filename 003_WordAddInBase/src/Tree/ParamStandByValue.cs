@@ -31,10 +31,10 @@ namespace WordAddInBase.Tree
         {
             if (obj == null)
                 return false;
-            ParamStandByValue obj2 = obj as ParamStandByValue;
-            if (obj2 == null)
+            ParamStandByValue other = obj as ParamStandByValue;
+            if (other == null)
                 return false;
-            return obj2.paramValue == this.paramValue && obj2.paramDisplayValue == this.paramDisplayValue;
+            return other.paramValue == this.paramValue && other.paramDisplayValue == this.paramDisplayValue;
         }
 
         public override string ToString()
