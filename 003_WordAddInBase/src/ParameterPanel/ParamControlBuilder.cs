@@ -179,7 +179,7 @@ namespace WordAddInBase.ParameterPanel
                         node.Text = node.NodeAlias = otherDefaultValues[i][1];
 
                         JObject defJson = JObject.Parse(p.standByValue);
-                        bool isDisplayChild = (bool)defJson.Value<bool>("isDisplayChild");
+                        bool isDisplayChild = defJson.Value<bool>("isDisplayChild");
                         // A member gets an expand placeholder only when isDisplayChild is set and
                         // its third column, the child count, is not zero. Any other value makes it
                         // a leaf.

@@ -221,7 +221,7 @@ namespace WordAddInBase.Resource
             // Drag starts only for display types ordered before PARAM in the enum. PARAM and every
             // value after it return here, so reordering ReportDisplayType changes which entries
             // can be dragged.
-            if (item == null || (ReportDisplayType)item.DisplayType >= ReportDisplayType.PARAM)
+            if (item == null || item.DisplayType >= ReportDisplayType.PARAM)
                 return;
 
             // 拖动

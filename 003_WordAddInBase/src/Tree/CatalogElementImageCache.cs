@@ -28,10 +28,10 @@ namespace WordAddInBase.Tree
             //images根据目录元素类型添加
             foreach (var type in Enum.GetNames(typeof (CatalogElementType)))
             {
-                var image = conn.GetCatalogTeeNodeImage(type.ToString(), true);
+                var image = conn.GetCatalogTeeNodeImage(type, true);
                 if (image != null)
                 {
-                    imgDict.Add(type.ToString(), image);
+                    imgDict.Add(type, image);
 
                     //目录元素的复选框状态
                     Image checkedImage = new Bitmap(16, 16);
@@ -40,7 +40,7 @@ namespace WordAddInBase.Tree
                     g.DrawImage(image, rect, rect, GraphicsUnit.Pixel);
                     g.DrawImage(Resources.check, rect, rect, GraphicsUnit.Pixel);
                     g.Dispose();
-                    this.Add(type.ToString() + "_CHECK", checkedImage);
+                    this.Add(type + "_CHECK", checkedImage);
                 }
             }
             //images自定添加
