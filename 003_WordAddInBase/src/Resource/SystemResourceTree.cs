@@ -189,10 +189,10 @@ namespace WordAddInBase.Resource
         protected override void doOnNodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)
         {
             Tree.AsyncTreeNode node = ((Tree.AsyncTreeNode)(e.Node));
-            // DisplayType values below 6 are inserted straight away through the drag handler;
+            // DisplayType values below PARAM are inserted straight away through the drag handler;
             // higher ones (parameter, pick-data) go to their own events, and any other high value
             // does nothing.
-            if ((int)node.DisplayType < 6)
+            if (node.DisplayType < WordAddInBase.Tree.ReportDisplayType.PARAM)
             {
                 dragAndDropEvent(this, node, addInStatus);
             }
@@ -517,7 +517,7 @@ namespace WordAddInBase.Resource
             if (node != null && e.Button == MouseButtons.Left)
             {
                 //    ***    拖动添加数据    ***
-                if ((int)node.DisplayType >= 6)
+                if (node.DisplayType >= WordAddInBase.Tree.ReportDisplayType.PARAM)
                 {
                     return;
                 }
