@@ -1230,7 +1230,7 @@ namespace WordAddInBase {
             foreach (AsyncTreeNode n in resPane.getImportResourceTree().Nodes) {
                 // Report nodes whose image key is "Invalid" are left out of both parameter loading
                 // and refresh.
-                if (n.SelectedImageKey != "Invalid") {
+                if (n.SelectedImageKey != ResourcePane.InvalidImageKey) {
                     allNodes.Add(n);
                 }
             }
@@ -1354,7 +1354,7 @@ namespace WordAddInBase {
 
             var allNodes = new List<AsyncTreeNode>();
             foreach (AsyncTreeNode n in resPane.getImportResourceTree().Nodes) {
-                if (n.SelectedImageKey != "Invalid") {
+                if (n.SelectedImageKey != ResourcePane.InvalidImageKey) {
                     allNodes.Add(n);
                 }
             }
