@@ -436,13 +436,13 @@ namespace WordAddInBase.Resource
         void importResourceTree_DrawNode(object sender, DrawTreeNodeEventArgs e)
         {
             e.DrawDefault = true;
-            var oldImg = ((AsyncTreeNode)e.Node).BookmarkName;
+            var bookmarkName = ((AsyncTreeNode)e.Node).BookmarkName;
             // Nodes without a bookmark, or any node when no validator is attached, keep their
             // current icon.
-            if (!string.IsNullOrEmpty(oldImg) && IsValidBookmark != null)
+            if (!string.IsNullOrEmpty(bookmarkName) && IsValidBookmark != null)
             {
                 // A bookmark that no longer validates switches the node to its "_DEL" icon.
-                SetImportImageKey(((AsyncTreeNode)e.Node), !IsValidBookmark(oldImg));
+                SetImportImageKey(((AsyncTreeNode)e.Node), !IsValidBookmark(bookmarkName));
             }
         }
 
@@ -533,9 +533,9 @@ namespace WordAddInBase.Resource
 
         public List<AsyncTreeNode> GetImportBookmarkNodes()
         {
-            var lst = new List<AsyncTreeNode>();
-            Traverse(importResourceCatalogTree.getRootChildren(), lst);
-            return lst;
+            var bookmarkNodes = new List<AsyncTreeNode>();
+            Traverse(importResourceCatalogTree.getRootChildren(), bookmarkNodes);
+            return bookmarkNodes;
         }
 
         /// <summary>

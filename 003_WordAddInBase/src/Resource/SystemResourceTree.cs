@@ -61,8 +61,8 @@ namespace WordAddInBase.Resource
             
                 // The licence list comes from the account info; the "licenses" array must be
                 // present or this call fails.
-                JToken obj = userServ.InvokeMethod<JObject>("getMyAccountInfo");
-                string[] licenses = obj["licenses"].ToObject<string[]>() ;
+                JToken accountInfo = userServ.InvokeMethod<JObject>("getMyAccountInfo");
+                string[] licenses = accountInfo["licenses"].ToObject<string[]>() ;
                 //增加看板的过滤
                 foreach (var license in licenses)
                 {
@@ -236,8 +236,8 @@ namespace WordAddInBase.Resource
                 if (element.type == "OLAP_REPORT" && !ActionBaseHandler.ThisActionHandler.HasAnalysisLicense) continue;
                 if (isTypeMatch(element))
                 {
-                    int num = getImageIndex(element);
-                    Tree.AsyncTreeNode childnode = new Tree.AsyncTreeNode(element.alias, num, num);
+                    int imageIndex = getImageIndex(element);
+                    Tree.AsyncTreeNode childnode = new Tree.AsyncTreeNode(element.alias, imageIndex, imageIndex);
                     childnode.NodeId = element.id;
                     childnode.NodeType = element.type;              // 节点类型
                     childnode.NodeName = element.name;          // 节点名称
@@ -500,10 +500,10 @@ namespace WordAddInBase.Resource
             if (e.Button == MouseButtons.Left)
             {
                 TreeView treeView = ((TreeView)(sender));
-                TreeNode tn = treeView.GetNodeAt(e.X, e.Y);
+                TreeNode node = treeView.GetNodeAt(e.X, e.Y);
                 // A left click on empty space sets SelectedNode to null, which stops a drag in
                 // doOnMouseMove.
-                treeView.SelectedNode = tn;
+                treeView.SelectedNode = node;
             }
         }
         /// <summary>
