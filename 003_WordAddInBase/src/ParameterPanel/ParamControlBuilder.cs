@@ -247,13 +247,13 @@ namespace WordAddInBase.ParameterPanel
                 case "LEVEL":
                     // Children of a LEVEL node are members. Expanding them again therefore calls
                     // the member-children lookup, not the level-members lookup.
-                    string[][] values2 = service.getOlapParamLevelMembers(node.param.id, node.hierId, node.NodeId, 0, 1000);
-                    for (int i = 0; i < values2.GetLength(0); i++)
+                    string[][] levelMembers = service.getOlapParamLevelMembers(node.param.id, node.hierId, node.NodeId, 0, 1000);
+                    for (int i = 0; i < levelMembers.GetLength(0); i++)
                     {
                         AsyncComboTreeNode newNode = new AsyncComboTreeNode();
-                        newNode.NodeId = values2[i][0];
-                        newNode.Text = newNode.NodeAlias = values2[i][1];
-                        newNode.hasFetch = (values2[i][2] == "0");
+                        newNode.NodeId = levelMembers[i][0];
+                        newNode.Text = newNode.NodeAlias = levelMembers[i][1];
+                        newNode.hasFetch = (levelMembers[i][2] == "0");
                         newNode.NodeType = "MEMBER";
                         newNode.hierId = node.hierId;
                         newNode.param = node.param;
@@ -513,15 +513,15 @@ namespace WordAddInBase.ParameterPanel
         /// <param name="e"></param>
         protected static void doParamChange(object sender, EventArgs e)
         {
-            Control comboTree = (Control)sender;
-            string parameterId = comboTree.Name;
-            ControlTag tag = (ControlTag)comboTree.Tag;
-            List<string> sls = tag.ParamContainer.getParamValuesByParameterId(parameterId);
+            Control control = (Control)sender;
+            string parameterId = control.Name;
+            ControlTag tag = (ControlTag)control.Tag;
+            List<string> values = tag.ParamContainer.getParamValuesByParameterId(parameterId);
             ParameterPanelService simpleService = tag.Service;
             // The container returns a pair: the value at index 0 and the display text at index 1.
             // The value must be stored before the dependent parameters are reloaded, because their
             // standby values depend on it.
-            simpleService.setParamValue(parameterId, sls[0], sls[1]);
+            simpleService.setParamValue(parameterId, values[0], values[1]);
             //加载参数依赖
             string[] dependencies = simpleService.getRelatedOutputParameterIdList(parameterId);
             foreach (string dependParamId in dependencies)
@@ -541,7 +541,7 @@ namespace WordAddInBase.ParameterPanel
                 {//列表加载参数依赖
                     // Layout is suspended on both the form and the panel while its children are
                     // replaced, so the form lays out once instead of once per added control.
-                    Form selfForm = comboTree.FindForm();
+                    Form selfForm = control.FindForm();
                     selfForm.SuspendLayout();
                     c.SuspendLayout();
                     try
@@ -721,7 +721,7 @@ namespace WordAddInBase.ParameterPanel
         #endregion
 
         #region 创建列表参数
-        internal static Control CreateListPanel(IParamContainer c, ParameterPanelService simpleService, Parameter param, Size size, string[] defaultValue)
+        internal static Control CreateListPanel(IParamContainer container, ParameterPanelService simpleService, Parameter param, Size size, string[] defaultValue)
         {
             TableLayoutPanel listPanel = new TableLayoutPanel();
             listPanel.Size = size;
@@ -731,13 +731,13 @@ namespace WordAddInBase.ParameterPanel
             // panelColumns sets the column count. InitListPanel divides by it, so it must not be
             // zero.
             listPanel.ColumnCount = jobj.Value<int>("panelColumns");
-            InitListPanel(listPanel, simpleService, param, defaultValue, c);
-            listPanel.Tag = new ControlTag { ParamContainer = c, Service = simpleService, Param = param };
+            InitListPanel(listPanel, simpleService, param, defaultValue, container);
+            listPanel.Tag = new ControlTag { ParamContainer = container, Service = simpleService, Param = param };
          
             return listPanel;
         }
 
-        private static void InitListPanel(TableLayoutPanel panel, ParameterPanelService simpleService, Parameter param, string[] defaultValue, IParamContainer c)
+        private static void InitListPanel(TableLayoutPanel panel, ParameterPanelService simpleService, Parameter param, string[] defaultValue, IParamContainer container)
         {
             string[][] datas = simpleService.getParamStandbyValue(param.id);
 
@@ -765,7 +765,7 @@ namespace WordAddInBase.ParameterPanel
                     CheckBox cb = new CheckBox();
                     cb.Name = param.id;
                     cb.Text = item[1];
-                    cb.Tag = new ControlTag { ParamContainer = c, Service = simpleService, Param = param, value = item[0], displayValue = item[1] };
+                    cb.Tag = new ControlTag { ParamContainer = container, Service = simpleService, Param = param, value = item[0], displayValue = item[1] };
                     foreach (string tempValue in defaultValues)
                     {
                         // Checkboxes and radio buttons are preselected by value (item[0]).
@@ -790,7 +790,7 @@ namespace WordAddInBase.ParameterPanel
                     RadioButton rb = new RadioButton();
                     rb.Name = param.id;
                     rb.Text = item[1];
-                    rb.Tag = new ControlTag { ParamContainer = c, Service = simpleService, Param = param, value = item[0], displayValue = item[1] };
+                    rb.Tag = new ControlTag { ParamContainer = container, Service = simpleService, Param = param, value = item[0], displayValue = item[1] };
                     foreach (string tempValue in defaultValues)
                     {
                         if (tempValue == item[0])
@@ -847,21 +847,21 @@ namespace WordAddInBase.ParameterPanel
                     // Assumes the dialog, or the builder, has already set a
                     // ParamStandByValueColloction. The ids and the display texts are each joined
                     // with commas in the same order.
-                    var pp = checkedBox.DefaultValue as ParamStandByValueColloction;
+                    var selection = checkedBox.DefaultValue as ParamStandByValueColloction;
                     var id = "";
                     var text = "";
-                    for (int i = 0; i < pp.Value.Length; i++)
+                    for (int i = 0; i < selection.Value.Length; i++)
                     {
                         if (id != "")
                         {
                             id += ",";
                         }
-                        id += pp.Value[i][0];
+                        id += selection.Value[i][0];
                         if (text != "")
                         {
                             text += ",";
                         }
-                        text += pp.Value[i][1];
+                        text += selection.Value[i][1];
                     }
                     valueList.Add(id);
                     valueList.Add(text);
@@ -869,28 +869,28 @@ namespace WordAddInBase.ParameterPanel
                 case ComponentType.ComboBox:
                     if (reportParam.multSelect)
                     {
-                        var Combox = (ComboTreeBox)ctrl;
-                        var id2 = "";
-                        var text2 = "";
-                        for (int i = 0; i < Combox.Nodes.Count; i++)
+                        var checkCombox = (ComboTreeBox)ctrl;
+                        var checkedIds = "";
+                        var checkedTexts = "";
+                        for (int i = 0; i < checkCombox.Nodes.Count; i++)
                         {
-                            var node = Combox.Nodes[i] as AsyncComboTreeNode;
+                            var node = checkCombox.Nodes[i] as AsyncComboTreeNode;
                             if (node.CheckState == CheckState.Checked)
                             {
-                                if (id2 != "")
+                                if (checkedIds != "")
                                 {
-                                    id2 += ",";
+                                    checkedIds += ",";
                                 }
-                                id2 += node.NodeId;
-                                if (text2 != "")
+                                checkedIds += node.NodeId;
+                                if (checkedTexts != "")
                                 {
-                                    text2 += ",";
+                                    checkedTexts += ",";
                                 }
-                                text2 += node.Text;
+                                checkedTexts += node.Text;
                             }
                         }
-                        valueList.Add(id2);
-                        valueList.Add(text2);
+                        valueList.Add(checkedIds);
+                        valueList.Add(checkedTexts);
                     }
                     else
                     {
@@ -916,8 +916,8 @@ namespace WordAddInBase.ParameterPanel
                     var comboTreeBox = (ComboTreeBox)ctrl;
                     if (comboTreeBox.ShowCheckBoxes)//多选
                     {
-                        var id3 = "";
-                        var text3 = "";
+                        var treeIds = "";
+                        var treeTexts = "";
                         // Every node is scanned in tree order, also under a collapsed branch. Only
                         // fetched nodes are entered, so expand placeholders are left out.
                         var allNodes = new List<ComboTreeNode>(comboTreeBox.Nodes);
@@ -929,20 +929,20 @@ namespace WordAddInBase.ParameterPanel
                             var node = record as AsyncComboTreeNode;
                             if (node.Checked)
                             {
-                                if (id3 != "")
+                                if (treeIds != "")
                                 {
-                                    id3 += ",";
+                                    treeIds += ",";
                                 }
-                                id3 += node.NodeId;
-                                if (text3 != "")
+                                treeIds += node.NodeId;
+                                if (treeTexts != "")
                                 {
-                                    text3 += ",";
+                                    treeTexts += ",";
                                 }
-                                text3 += node.Text;
+                                treeTexts += node.Text;
                             }
                         }
-                        valueList.Add(id3);
-                        valueList.Add(text3);
+                        valueList.Add(treeIds);
+                        valueList.Add(treeTexts);
                     }
                     else//单选
                     {
@@ -992,19 +992,19 @@ namespace WordAddInBase.ParameterPanel
                 case ComponentType.FreqDatePick:
                 case ComponentType.FreqDatePickRange:
                     FreqDatePick freqDatePick = (FreqDatePick)ctrl;
-                    string itemValue3 = freqDatePick.DateString;
+                    string dateString = freqDatePick.DateString;
                     //不保存界面显示值
-                    valueList.Add(itemValue3);
-                    valueList.Add(itemValue3);
+                    valueList.Add(dateString);
+                    valueList.Add(dateString);
                     break;
                 case ComponentType.radio:
 
-                    var touChengListPanel = (TableLayoutPanel)ctrl;
+                    var listPanel = (TableLayoutPanel)ctrl;
                     // The checked boxes, or the checked radio button, give one pair: the values
                     // and the display texts, each joined with commas. With nothing checked, both
                     // are empty.
-                    var id4 = "";
-                    var text4 = "";
+                    var listIds = "";
+                    var listTexts = "";
                     foreach (Control control in ctrl.Controls)
                     {
                         if (control is CheckBox)
@@ -1013,23 +1013,23 @@ namespace WordAddInBase.ParameterPanel
                             if (cb.Checked)
                             {
                                 ControlTag tag = (ControlTag)cb.Tag;
-                                id4 += (id4 != "" ? "," : "") + tag.value;
-                                text4 += (text4 != "" ? "," : "") + tag.displayValue;
+                                listIds += (listIds != "" ? "," : "") + tag.value;
+                                listTexts += (listTexts != "" ? "," : "") + tag.displayValue;
                             }
                         }
                         else if (control is RadioButton)
                         {
-                            RadioButton cb = (RadioButton)control;
-                            if (cb.Checked)
+                            RadioButton rb = (RadioButton)control;
+                            if (rb.Checked)
                             {
-                                ControlTag tag = (ControlTag)cb.Tag;
-                                id4 += (id4 != "" ? "," : "") + tag.value;
-                                text4 += (text4 != "" ? "," : "") + tag.displayValue;
+                                ControlTag tag = (ControlTag)rb.Tag;
+                                listIds += (listIds != "" ? "," : "") + tag.value;
+                                listTexts += (listTexts != "" ? "," : "") + tag.displayValue;
                             }
                         }
                     }
-                    valueList.Add(id4);
-                    valueList.Add(text4);
+                    valueList.Add(listIds);
+                    valueList.Add(listTexts);
                     break;
             }
             return valueList;

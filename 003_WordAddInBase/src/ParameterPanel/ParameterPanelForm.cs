@@ -19,7 +19,7 @@ namespace WordAddInBase.ParameterPanel
         /// This is used as the x coordinate of every input. It places the input to the right of the
         /// labels, which start at x 10 and are 150 wide.
         /// </summary>
-        private int paramComponentYPosition = 200;
+        private int paramComponentXPosition = 200;
 
         public Tree.AsyncTreeNode node;
 
@@ -86,43 +86,43 @@ namespace WordAddInBase.ParameterPanel
 				
                 // index advances only for visible parameters, so visible rows leave no gaps
                 // between them.
-                int index2 = index++;
+                int row = index++;
                 // Labels sit 5 pixels below their inputs. For row 2, the label is at y 105 and the
                 // input at y 100.
-                lbl.Location = new System.Drawing.Point(10, 15 + index2 * 45);
+                lbl.Location = new System.Drawing.Point(10, 15 + row * 45);
                 this.Controls.Add(lbl);
                 if (item.componentType == ComponentType.Text)
                 {
-                    addTextBox(paramService, item, index2, paramValue);
+                    addTextBox(paramService, item, row, paramValue);
                 }
                 else if (item.componentType == ComponentType.List)
                 {
                     if (item.multSelect==true)
-                        this.addCheckBoxComboBox(paramService, item, index2, paramValue);
+                        this.addCheckBoxComboBox(paramService, item, row, paramValue);
                     else
-                        addComboBox(paramService, item, index2, paramValue);                    
+                        addComboBox(paramService, item, row, paramValue);                    
                 }
                 else if (item.componentType == ComponentType.Date)
                 {
-                    this.addDataPicker(paramService, item, index2, paramValue);
+                    this.addDataPicker(paramService, item, row, paramValue);
                 }
                 else if (item.componentType == ComponentType.Tree)
                 {
-                    this.addDropDownTree(paramService, item, index2, paramValue);
+                    this.addDropDownTree(paramService, item, row, paramValue);
                 }
                 else if (item.componentType == ComponentType.OLAP)
                 {
-                    addOlapDropDownTree(paramService, item, this.node, null, index2, paramService.getParamStandbyValue(item.id), paramService.getParamDefaultValue(item.id));
+                    addOlapDropDownTree(paramService, item, this.node, null, row, paramService.getParamStandbyValue(item.id), paramService.getParamDefaultValue(item.id));
                 }
                 else if (item.componentType == ComponentType.Drill)
                 {
                     // Drill parameters get the same drop-down tree as Tree parameters.
-                    this.addDropDownTree(paramService, item, index2, paramValue);
+                    this.addDropDownTree(paramService, item, row, paramValue);
                 }
                 else if (item.componentType == ComponentType.CASCADELIST)
                 {
                     // Cascade lists are built the same way as multi-select lists.
-                    this.addCheckBoxComboBox(paramService, item, index2, paramValue);
+                    this.addCheckBoxComboBox(paramService, item, row, paramValue);
                 }
             }
 
@@ -156,7 +156,7 @@ namespace WordAddInBase.ParameterPanel
         protected Control addOlapDropDownTree(ParameterPanelService paramService, Parameter tempParam, Tree.AsyncTreeNode resNode, GroupBox groupBox, int yPosition, string[][] paramVals, string[] defVals)
         {
             Control paramConrol = ParamControlBuilder.CreateOlapDropDownTree(this, paramService, tempParam, new Size(150, 21), defVals);
-            paramConrol.Location = new Point(this.paramComponentYPosition, 10 + yPosition * 45);
+            paramConrol.Location = new Point(this.paramComponentXPosition, 10 + yPosition * 45);
             this.Controls.Add(paramConrol);
             return paramConrol;
         }
@@ -190,7 +190,7 @@ namespace WordAddInBase.ParameterPanel
         protected void addTextBox(ParameterPanelService simpleService, Parameter tempParam, int index, string[] defaultValue)
         {
             Control paramConrol = ParamControlBuilder.CreateTextBox(this, simpleService, tempParam, new Size(150, 21), defaultValue);
-            paramConrol.Location = new Point(this.paramComponentYPosition, 10+index * 45);
+            paramConrol.Location = new Point(this.paramComponentXPosition, 10+index * 45);
             this.Controls.Add(paramConrol);
         }
 
@@ -203,7 +203,7 @@ namespace WordAddInBase.ParameterPanel
         protected void addCheckBoxComboBox(ParameterPanelService paramService, Parameter tempParam, int index, string[] defaultValue)
         {
             Control paramConrol = ParamControlBuilder.CreateCheckBoxComboBox(this, paramService, tempParam, new Size(150, 21), defaultValue);
-            paramConrol.Location = new Point(this.paramComponentYPosition, 10 + index * 45);
+            paramConrol.Location = new Point(this.paramComponentXPosition, 10 + index * 45);
             this.Controls.Add(paramConrol);
         }
 
@@ -216,7 +216,7 @@ namespace WordAddInBase.ParameterPanel
         protected void addComboBox(ParameterPanelService simpleService, Parameter tempParam, int index, string[] defaultValue)
         {
             Control paramConrol = ParamControlBuilder.CreateComboBox(this, simpleService, tempParam, new Size(150, 21), defaultValue);
-            paramConrol.Location = new Point(this.paramComponentYPosition, 10 + index * 45);
+            paramConrol.Location = new Point(this.paramComponentXPosition, 10 + index * 45);
             this.Controls.Add(paramConrol);
         }
 
@@ -229,7 +229,7 @@ namespace WordAddInBase.ParameterPanel
         protected void addDataPicker(ParameterPanelService simpleService, Parameter tempParam, int index, string[] defaultValue)
         {
             Control paramConrol = ParamControlBuilder.CreateDataPicker(this, simpleService, tempParam, new Size(150, 21), defaultValue);
-            paramConrol.Location = new Point(this.paramComponentYPosition, 10 + index * 45);
+            paramConrol.Location = new Point(this.paramComponentXPosition, 10 + index * 45);
             this.Controls.Add(paramConrol);
         }
         /// <summary>
@@ -241,7 +241,7 @@ namespace WordAddInBase.ParameterPanel
         protected void addDropDownTree(ParameterPanelService simpleService, Parameter tempParam, int index, string[] defaultValue)
         {
             Control paramConrol = ParamControlBuilder.CreateDropDownTree(this, simpleService, tempParam, null, new Size(150, 21), defaultValue);
-            paramConrol.Location = new Point(this.paramComponentYPosition, 10 + index * 45);
+            paramConrol.Location = new Point(this.paramComponentXPosition, 10 + index * 45);
             this.Controls.Add(paramConrol);
         }
 
