@@ -750,44 +750,44 @@ namespace WordAddInBase {
         /// itself when it is renamed.
         /// </summary>
         public HashSet<string> GetBookmarkNameSet2(string GUID) {
-            var tk = new HashSet<string>();
-            var tnc = getResourcePane().getImportResourceTree().Nodes;
-            foreach (TreeNode tn in tnc) {
-                var tnc1 = tn.Nodes;
-                foreach (AsyncTreeNode tn1 in tnc1) {
-                    if (!GUID.Equals(tn1.GUID)) {
-                        tk.Add(tn1.BookmarkName);
+            var names = new HashSet<string>();
+            var reportNodes = getResourcePane().getImportResourceTree().Nodes;
+            foreach (TreeNode reportNode in reportNodes) {
+                var children = reportNode.Nodes;
+                foreach (AsyncTreeNode child in children) {
+                    if (!GUID.Equals(child.GUID)) {
+                        names.Add(child.BookmarkName);
                     }
                 }
             }
-            return tk;
+            return names;
         }
 
         public string GetBookmarkName2(string name, string GUID) {
-            var br0 = name;
-            var name1 = name;
-            var i0 = 1;
+            var bookmarkName = name;
+            var body = name;
+            var seq = 1;
             // A name that ends in "_<digits>" is split into a body and a sequence number.
             // "Table_3" gives body "Table" and start number 3. A name without the suffix, such as
             // "Chart", starts at "Chart_1".
-            var n0 = @"^(?<body>.+)_(?<seq>\d+)$";
-            var m = Regex.Match(name, n0);
-            if (m.Success) {
-                name1 = m.Groups["body"].ToString();
-                var idxStr = m.Groups["seq"].ToString();
-                int.TryParse(idxStr, out i0);
+            var pattern = @"^(?<body>.+)_(?<seq>\d+)$";
+            var match = Regex.Match(name, pattern);
+            if (match.Success) {
+                body = match.Groups["body"].ToString();
+                var seqText = match.Groups["seq"].ToString();
+                int.TryParse(seqText, out seq);
             }
-            br0 = $"{name1}_{i0.ToString()}";
+            bookmarkName = $"{body}_{seq.ToString()}";
 
             // The number goes up until the name is not in use by another node. With "Table_1" and
             // "Table_2" taken, "Table_1" becomes "Table_2" and then "Table_3". The node with the
             // given GUID is left out of the set, so it keeps its own name.
-            var nk = GetBookmarkNameSet2(GUID);
-            while (nk.Contains(br0)) {
-                ++i0;
-                br0 = $"{name1}_{i0.ToString()}";
+            var usedNames = GetBookmarkNameSet2(GUID);
+            while (usedNames.Contains(bookmarkName)) {
+                ++seq;
+                bookmarkName = $"{body}_{seq.ToString()}";
             }
-            return br0;
+            return bookmarkName;
         }
 
         private void AddNode(ref AsyncTreeNode importResNode, AsyncTreeNode node, OperationContex ctx, ResourcePane resPane, AsyncTreeNode reportNode) {
