@@ -1271,34 +1271,34 @@ namespace WordAddInBase {
                     // values still gets an empty table, so later lookups find the key and do not
                     // open a dialog.
                     hashtable.Add(report, htable);
-                    var p = paramDic.ReportParams[report];
+                    var reportParams = paramDic.ReportParams[report];
                     //查看获取到的参数面板参数和当前文档的参数进行匹配
-                    foreach (var p1 in p) {
-                        var name = p1.Value.name;
-                        var alias = p1.Value.alias;
+                    foreach (var param in reportParams) {
+                        var name = param.Value.name;
+                        var alias = param.Value.alias;
                         for (int i = 0; i < jarray.Count; i++) {
-                            var id = p1.Key;
-                            var id1 = jarray[i].Value<string>("alias");
-                            var id2 = jarray[i].Value<string>("id");
+                            var paramId = param.Key;
+                            var returnedAlias = jarray[i].Value<string>("alias");
+                            var returnedId = jarray[i].Value<string>("id");
                             // This is the part of the id after the last '.'. An id without a '.'
                             // is used whole, because LastIndexOf returns -1.
-                            var id3 = id2.Substring(id2.LastIndexOf(".") + 1);
+                            var returnedName = returnedId.Substring(returnedId.LastIndexOf(".") + 1);
                             var value = jarray[i].Value<string>("value");
                             var displayValue = jarray[i].Value<string>("displayValue");
                             // A returned value belongs to a report parameter when the names match
                             // the last id segment, when the aliases match, or when both ids are
                             // business-view output fields with the same alias. The first match
                             // wins.
-                            if (name == id3 || alias == id1 || (id2.Contains("BizViewOutField_")
-                                && id.Contains("BizViewOutField_")
-                                && id1 == p1.Value.alias)) {
+                            if (name == returnedName || alias == returnedAlias || (returnedId.Contains("BizViewOutField_")
+                                && paramId.Contains("BizViewOutField_")
+                                && returnedAlias == param.Value.alias)) {
                                 // The list is ordered as value, display value, then alias.
                                 // showParameterPanel reads index 2 as the alias when it falls
                                 // back.
                                 var values = new List<string> {
-                                     value,displayValue,id1
+                                     value,displayValue,returnedAlias
                                 };
-                                htable.Add(p1.Value.alias, values);
+                                htable.Add(param.Value.alias, values);
                                 break;
                             }
                         }
@@ -1393,22 +1393,22 @@ namespace WordAddInBase {
                         // parameter.
                         if (n.DisplayType == ReportDisplayType.CALCULATE_RULE && n.Rule.type == CalculateRuleType.PARAMETER && ctx.Params != null) {
                             //如果参数不相同，可能是公式发生了修改不使用
-                            bool flag = false;
+                            bool matched = false;
                             for (var i = 0; i < ctx.Params.Length; i++) {
                                 if (ctx.Params[i].id == n.Rule.parameterName) {
                                     n.Param = ctx.Params[i];
                                     n.Rule.param = ctx.Params[i];
-                                    flag = true;
+                                    matched = true;
                                     break;
                                 }
                             }
-                            if (!flag) {
+                            if (!matched) {
                                 //参数id变化,做兼容处理按照参数名取值
                                 for (var i = 0; i < ctx.Params.Length; i++) {
                                     if (ctx.Params[i].alias == n.Rule.parameterAlias) {
                                         n.Param = ctx.Params[i];
                                         n.Rule.param = ctx.Params[i];
-                                        flag = true;
+                                        matched = true;
                                         break;
                                     }
                                 }
@@ -2625,7 +2625,7 @@ namespace WordAddInBase {
                             }
                         } else {
                             //参数发生变化，取缓存的值为上次修改的
-                            bool exceed = false;
+                            bool matched = false;
                             // When the id is not found, the value is matched on the part of a
                             // stored id after its last '.' compared with the parameter name, so a
                             // changed id prefix still finds the earlier value.
@@ -2636,14 +2636,14 @@ namespace WordAddInBase {
                                     var parmValues = (List<string>) hashtable[tempParamId];
                                     CurrentDoc.addParameterValueToDic(parm.id, parmValues);
                                     paramService.setParamValue(parm.id, parmValues[0], parmValues[1]);
-                                    exceed = true;
+                                    matched = true;
                                     break;
                                 }
                             }
-                            if (!exceed) {
+                            if (!matched) {
                                 //参数id变化,做兼容处理按照参数名称取值
-                                foreach (DictionaryEntry tempParamId in hashtable) {
-                                    var parmValues = tempParamId.Value as List<string>;
+                                foreach (DictionaryEntry entry in hashtable) {
+                                    var parmValues = entry.Value as List<string>;
                                     // The last fallback matches the alias stored as the third list
                                     // element. The value is recorded under the alias, not under
                                     // the id.
@@ -2721,8 +2721,8 @@ namespace WordAddInBase {
                                         // Otherwise the last suffix match is used, and failing
                                         // that the returned id is used as is.
                                         var endIdx = id.LastIndexOf(".");
-                                        var endIdx1 = param.id.LastIndexOf(".");
-                                        if (endIdx >= 0 && endIdx1 >= 0 && id.Substring(endIdx) == param.id.Substring(endIdx1)) {
+                                        var paramEndIdx = param.id.LastIndexOf(".");
+                                        if (endIdx >= 0 && paramEndIdx >= 0 && id.Substring(endIdx) == param.id.Substring(paramEndIdx)) {
                                             repId = param.id;
                                         }
                                     }
@@ -2786,14 +2786,14 @@ namespace WordAddInBase {
                                     if (index < 0) {
                                         continue;
                                     }
-                                    var p1 = parm.id.Substring(index);
+                                    var idTail = parm.id.Substring(index);
                                     foreach (string key in subHashtable.Keys) {
                                         index = key.IndexOf('.');
                                         if (index >= 0) {
                                             index = key.IndexOf('.', index + 1);
                                             if (index >= 0) {
-                                                var p2 = key.Substring(index);
-                                                if (p2 == p1) {
+                                                var keyTail = key.Substring(index);
+                                                if (keyTail == idTail) {
                                                     parmValues = (List<String>) subHashtable[key];
                                                     break;
                                                 }
