@@ -408,11 +408,11 @@ namespace WordAddInBase {
                 }
                 DataTableUtil.InitGridView(dataGridView1, srcTable);
                 dbClickHandler.resPane = getResourcePane();
-                dbClickHandler.h = this;
+                dbClickHandler.handler = this;
                 dbClickHandler.parentNode = (AsyncTreeNode) node.Parent;
                 dbClickHandler.node = (AsyncTreeNode) node.Clone();
                 dbClickHandler.node.DisplayType = ReportDisplayType.CALCULATE_RULE;
-                dbClickHandler.t = srcTable;
+                dbClickHandler.table = srcTable;
                 dbClickHandler.actionHandler = this;
 
                 // The handler is removed before it is added, so refilling the grid does not attach
@@ -425,10 +425,10 @@ namespace WordAddInBase {
         /// 表格控件(双击时)的处理函数
         /// </summary>
         private class DataGridDbClickHandler {
-            public Table t;
+            public Table table;
             public AsyncTreeNode node;
             public AsyncTreeNode parentNode;
-            public ActionBaseHandler h;
+            public ActionBaseHandler handler;
             public ResourcePane resPane;
             public ActionBaseHandler actionHandler;
 
@@ -448,7 +448,7 @@ namespace WordAddInBase {
                 var col = e.ColumnIndex + 1;
                 var rule = new CalculateRule(row, col);
 
-                var ruleValue = h.getRuleValue(t, rule);
+                var ruleValue = handler.getRuleValue(table, rule);
                 if (ruleValue == null) {
                     MessageBox.Show(Resources.SelectRule_Error, StringResource.SystemTip);
                     return;
@@ -461,15 +461,15 @@ namespace WordAddInBase {
                 node.BookmarkName = string.Empty;
                 // If the report is not yet in the import tree, the grid's report node stands in
                 // when the bookmark name is encoded.
-                var br = BookmarkUtil.EncodeBookmark(node, reportNode ?? parentNode, Resources.ExtractNum);
+                var bookmarkName = BookmarkUtil.EncodeBookmark(node, reportNode ?? parentNode, Resources.ExtractNum);
                 var parentCopy = (AsyncTreeNode) parentNode.Clone();
-                using (var ctx = OperationContex.CreateTable(parentCopy, h.WebConnect, null)) {
+                using (var ctx = OperationContex.CreateTable(parentCopy, handler.WebConnect, null)) {
                     ctx.ControlNode = node;
                     ctx.RuleValue = ruleValue;
                     parentCopy.Rule = rule;
-                    ctx.BookmarkName = br;
+                    ctx.BookmarkName = bookmarkName;
                     // 标记
-                    node.BookmarkName = h.InsertRuleValue(ctx);
+                    node.BookmarkName = handler.InsertRuleValue(ctx);
                     if (string.IsNullOrEmpty(node.BookmarkName)) {
                         return;
                     }
@@ -488,7 +488,7 @@ namespace WordAddInBase {
                     reportNode.addImportCount();
                     n.NodeChecked = true;
                     // 表头的数量赋值
-                    n.HeadRowNum = t.HeadRowCount;
+                    n.HeadRowNum = table.HeadRowCount;
                     n.GUID = ctx.GUID;
                     reportNode.Nodes.Add(n);
                 }
@@ -562,7 +562,7 @@ namespace WordAddInBase {
                 //获取资源树中节点
                 var reportImporteResourceTreeNode = resPane.FindImportResNode(parentNode.NodeId);
 
-                bool hasParam = false;
+                bool insertedPerSheet = false;
                 if (node.DisplayType == ReportDisplayType.CALCULATE_RULE
                     || node.DisplayType == ReportDisplayType.PARAM) {
                     // 倒入成功后，设置ImportResourceTree中的节点的属性
@@ -577,8 +577,8 @@ namespace WordAddInBase {
                     if (node.DisplayType == ReportDisplayType.GRID) {
                         ctx.BookmarkName = BookmarkUtil.EncodeBookmark(node, reportImporteResourceTreeNode, Resources.Table);
                         logger.Debug($"插入表格开始:  {DateTime.Now:T}");
-                        hasParam = ctx.Service is SpreadSheetReportModuleService;
-                        if (hasParam) {
+                        insertedPerSheet = ctx.Service is SpreadSheetReportModuleService;
+                        if (insertedPerSheet) {
                             List<int> sheetIndexs = null;
 
                             if (!ctx.GetSheetIndex(ref sheetIndexs)) {
@@ -603,8 +603,8 @@ namespace WordAddInBase {
                                 n.BookmarkName = InsertTable(ctx);
                                 n.SheetName = sheetName;
                                 // Nodes for each sheet are added to the tree inside the loop.
-                                // hasParam stops the single-node add at the end from adding them
-                                // again.
+                                // insertedPerSheet stops the single-node add at the end from adding
+                                // them again.
                                 AddNode(ref reportImporteResourceTreeNode, node, ctx, resPane, n);
                                 ctx.InsertCount++;
                             }
@@ -692,8 +692,8 @@ namespace WordAddInBase {
                             win.Visible = true;
                         }
 
-                        hasParam = ctx.Service is SpreadSheetReportModuleService;
-                        if (hasParam) {
+                        insertedPerSheet = ctx.Service is SpreadSheetReportModuleService;
+                        if (insertedPerSheet) {
                             List<int> sheetIndexs = null;
                             if (!ctx.GetSheetIndex(ref sheetIndexs)) {
                                 return;
@@ -738,7 +738,7 @@ namespace WordAddInBase {
                 }
 
                 // For spreadsheet reports the per-sheet nodes were already added in the loop.
-                if (!hasParam) {
+                if (!insertedPerSheet) {
                     AddNode(ref reportImporteResourceTreeNode, node, ctx, resPane, reportNode);
                 }
             }
