@@ -1466,9 +1466,9 @@ namespace WordAddInBase {
         private void RefreshNodesData(List<AsyncTreeNode> nodes, bool refreshFormat, RefreshType rt, Hashtable parameterValuesTable, WaitWindow window) {
             var c = new Counter(nodes);
             c.stopWatch.Start();
-            RefreshType f;
+            RefreshType ownRefreshType;
             foreach (AsyncTreeNode n in nodes) {
-                f = n.RefreshType;
+                ownRefreshType = n.RefreshType;
                 try {
                     // Unknow keeps each node's own refresh type. Any other value overrides it for
                     // this run, and the finally block restores it.
@@ -1482,7 +1482,7 @@ namespace WordAddInBase {
                 } catch (Exception ex) {
                     logger.Error(ex);
                 } finally {
-                    n.RefreshType = f;
+                    n.RefreshType = ownRefreshType;
                 }
             }
         }
@@ -1936,13 +1936,13 @@ namespace WordAddInBase {
         }
 
         public static Table ExcelFileToTable(IWorkbook wb, int sheetIndex = -1) {
-            IFormulaEvaluator f = null;
+            IFormulaEvaluator evaluator = null;
             // The formula evaluator has to match the workbook type: XSSF for .xlsx and HSSF
             // otherwise. It is used later when cell text is read.
             if (wb is NPOI.XSSF.UserModel.XSSFWorkbook) {
-                f = new NPOI.XSSF.UserModel.XSSFFormulaEvaluator(wb);
+                evaluator = new NPOI.XSSF.UserModel.XSSFFormulaEvaluator(wb);
             } else {
-                f = new HSSFFormulaEvaluator(wb);
+                evaluator = new HSSFFormulaEvaluator(wb);
             }
             // A sheetIndex of -1 means the workbook's active sheet.
             var sheet = (sheetIndex == -1) ? wb.GetSheetAt(wb.ActiveSheetIndex) : wb.GetSheetAt(sheetIndex);
@@ -1952,8 +1952,8 @@ namespace WordAddInBase {
             var picturesPos = new Dictionary<RowColPos, HSSFPicture>();
             // Only pictures in an HSSF (.xls) drawing are collected. Workbooks of other types
             // build tables without picture data.
-            if (sheet.DrawingPatriarch is HSSFPatriarch hSSFPatriarch) {
-                foreach (var shape in hSSFPatriarch) {
+            if (sheet.DrawingPatriarch is HSSFPatriarch patriarch) {
+                foreach (var shape in patriarch) {
                     if (shape is HSSFPicture) {
                         if (shape.Anchor is HSSFClientAnchor anchor) {
                             var pos = new RowColPos(anchor.Row1, anchor.Col1);
@@ -2004,7 +2004,7 @@ namespace WordAddInBase {
 
                         if (regionIndex == mergedRegions.Count) {
                             ICell cell = row.GetCell(colMin);
-                            ExcelCellData data = cell is null ? null : AddCell(cells, cell, picturesPos, f);
+                            ExcelCellData data = cell is null ? null : AddCell(cells, cell, picturesPos, evaluator);
                             // A cell that is not merged, or the top-left cell of a merged region,
                             // counts toward the used row range only if it is not Blank.
                             if (cell is not null && data.Cell.CellType != CellType.Blank) {
@@ -2015,7 +2015,7 @@ namespace WordAddInBase {
                             }
                         } else if (mergedBegin) {
                             ICell cell = row.GetCell(colMin);
-                            ExcelCellData data = cell is null ? null : AddCell(cells, cell, picturesPos, f);
+                            ExcelCellData data = cell is null ? null : AddCell(cells, cell, picturesPos, evaluator);
                             if (cell is not null) {
                                 // Span example: a region over rows 4–6 and columns 2–3 gives
                                 // RowSpan 3 and ColSpan 2.
@@ -2096,10 +2096,10 @@ namespace WordAddInBase {
             return srcTable;
         }
 
-        private static ExcelCellData AddCell(List<ExcelCellData> cells, ICell cell, Dictionary<RowColPos, HSSFPicture> cellPictures, IFormulaEvaluator f) {
+        private static ExcelCellData AddCell(List<ExcelCellData> cells, ICell cell, Dictionary<RowColPos, HSSFPicture> cellPictures, IFormulaEvaluator evaluator) {
             var data = new ExcelCellData {
                 Cell = cell,
-                FormulaEvaluator = f
+                FormulaEvaluator = evaluator
             };
             cells.Add(data);
 
@@ -2531,10 +2531,10 @@ namespace WordAddInBase {
 
         public static int SetValueRegEdit(String path, String name, String value) {
             try {
-                var RegistryKey = Microsoft.Win32.Registry.CurrentUser;
-                var softKey = RegistryKey.OpenSubKey(path, true);
+                var currentUser = Microsoft.Win32.Registry.CurrentUser;
+                var softKey = currentUser.OpenSubKey(path, true);
                 if (softKey is null) {
-                    softKey = RegistryKey.CreateSubKey(path);
+                    softKey = currentUser.CreateSubKey(path);
                 }
                 // The value string is stored as a DWORD. Any failure, including a string that
                 // cannot be converted, returns 0 and is not reported.
@@ -2547,8 +2547,8 @@ namespace WordAddInBase {
         public static String getValueRegEdit(String path, String name) {
             String value;
             try {
-                var RegistryKey = Microsoft.Win32.Registry.CurrentUser;
-                var softKey = RegistryKey.OpenSubKey(path);
+                var currentUser = Microsoft.Win32.Registry.CurrentUser;
+                var softKey = currentUser.OpenSubKey(path);
                 // A missing key or value throws here, so "" comes back. That never equals the
                 // expected value, so the caller writes it.
                 value = softKey.GetValue(name).ToString();
