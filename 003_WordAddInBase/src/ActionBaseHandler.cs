@@ -751,10 +751,8 @@ namespace WordAddInBase {
         /// </summary>
         public HashSet<string> GetBookmarkNameSet2(string GUID) {
             var names = new HashSet<string>();
-            var reportNodes = getResourcePane().getImportResourceTree().Nodes;
-            foreach (TreeNode reportNode in reportNodes) {
-                var children = reportNode.Nodes;
-                foreach (AsyncTreeNode child in children) {
+            foreach (TreeNode reportNode in getResourcePane().getImportResourceTree().Nodes) {
+                foreach (AsyncTreeNode child in reportNode.Nodes) {
                     if (!GUID.Equals(child.GUID)) {
                         names.Add(child.BookmarkName);
                     }
@@ -1102,8 +1100,7 @@ namespace WordAddInBase {
                 return;
             }
             OpenDocDialog dialog = new OpenDocDialog(WebConnect, getOpenDocConfig());
-            var s = dialog.ShowDialog();
-            if (s == DialogResult.OK) {
+            if (dialog.ShowDialog() == DialogResult.OK) {
 
                 var resId = dialog.selectResource.id;
                 doInOpenDoc(resId, dialog.selectResource.alias);
@@ -1144,9 +1141,7 @@ namespace WordAddInBase {
                 RemoteInvoker.InvokeBIOfficeDownload(service.CookieContainer, url, "GET", fs);
                 fs.Close();
 
-                object fileNameObj = fileDir;
-
-                openDocByDir(fileNameObj);
+                openDocByDir(fileDir);
 
                 showCustomTaskPane();
                 CurrentDoc.SetCustomerXml(resource.Value<string>("setting"));
@@ -1256,8 +1251,7 @@ namespace WordAddInBase {
                     SetBrowserEmulation();
                     var dlg = new WebParameterSettingForm();
                     dlg.initWebBrower(WebConnect, CurrentDoc.RemoteFileNodeId);
-                    var si = dlg.ShowDialog();
-                    if (si == DialogResult.OK) {
+                    if (dlg.ShowDialog() == DialogResult.OK) {
                         jsonarray = dlg.paramvalues;
                     } else {
                         //点击取消
@@ -1594,8 +1588,7 @@ namespace WordAddInBase {
                 return;
             }
             SaveDocDialog dialog = new SaveDocDialog(WebConnect);
-            var s = dialog.ShowDialog();
-            if (s == DialogResult.OK) {
+            if (dialog.ShowDialog() == DialogResult.OK) {
                 // 保证文件名的命名不会有问题
                 string fileName = "temp" + "." + getFileExt();
                 string resName = null;
@@ -1795,8 +1788,7 @@ namespace WordAddInBase {
                 dict.LoadParamNodes(nodes, WebConnect, false, e.Window);
             }, Resources.ActionBaseHandler_GetParaming);
 
-            var dlg = new PublicParameterPanelForm2(WebConnect, CurrentDoc, dict);
-            return dlg;
+            return new PublicParameterPanelForm2(WebConnect, CurrentDoc, dict);
         }
         /// <summary>
         /// 参数面板
@@ -1967,8 +1959,7 @@ namespace WordAddInBase {
             }
             var mergedRegions = new List<CellRangeAddress>();
             for (var i = 0; i < sheet.NumMergedRegions; i++) {
-                var rg = sheet.GetMergedRegion(i);
-                mergedRegions.Add(rg);
+                mergedRegions.Add(sheet.GetMergedRegion(i));
             }
 
             var cells = new List<ExcelCellData>();
@@ -2300,22 +2291,18 @@ namespace WordAddInBase {
             // control.
             if (node.DisplayType == ReportDisplayType.CALCULATE_RULE.ToString()) {
                 if (node.NodeId == "grid") {
-                    var ctrl = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<CellContentControl>>(json).ContentControl;
-                    node = ctrl;
+                    node = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<CellContentControl>>(json).ContentControl;
                 } else if (node.NodeId == "param") {
-                    var ctrl = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ParamContentControl>>(json).ContentControl;
-                    node = ctrl;
+                    node = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ParamContentControl>>(json).ContentControl;
                 }
             }
 
             if (node.DisplayType == ReportDisplayType.EXCEL_CHART.ToString()) {
-                var ctrl = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ChartContentControl>>(json).ContentControl;
-                node = ctrl;
+                node = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ChartContentControl>>(json).ContentControl;
             }
 
             if (node.DisplayType == ReportDisplayType.IMAGE.ToString()) {
-                var ctrl = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ImageContentControl>>(json).ContentControl;
-                node = ctrl;
+                node = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ImageContentControl>>(json).ContentControl;
             }
             return node;
         }
@@ -2327,28 +2314,23 @@ namespace WordAddInBase {
             };
 
             if (ctrl.DisplayType == ReportDisplayType.GRID.ToString()) {
-                var ctrl1 = new TableContentControl(node);
-                ctrl = ctrl1;
+                ctrl = new TableContentControl(node);
             }
 
             if (ctrl.DisplayType == ReportDisplayType.CALCULATE_RULE.ToString()) {
                 if (ctrl.NodeId == "grid") {
-                    var ctrl1 = new CellContentControl(node);
-                    ctrl = ctrl1;
+                    ctrl = new CellContentControl(node);
                 } else if (ctrl.NodeId == "param") {
-                    var ctrl1 = new ParamContentControl(node);
-                    ctrl = ctrl1;
+                    ctrl = new ParamContentControl(node);
                 }
             }
 
             if (ctrl.DisplayType == ReportDisplayType.EXCEL_CHART.ToString()) {
-                var ctrl1 = new ChartContentControl(node);
-                ctrl = ctrl1;
+                ctrl = new ChartContentControl(node);
             }
 
             if (ctrl.DisplayType == ReportDisplayType.IMAGE.ToString()) {
-                var ctrl1 = new ImageContentControl(node);
-                ctrl = ctrl1;
+                ctrl = new ImageContentControl(node);
             }
             return ctrl;
         }
@@ -2398,15 +2380,12 @@ namespace WordAddInBase {
             // rule dialog opens.
             using var ctx = OperationContex.CreateTable(parentNode, WebConnect, null);
             var parameters = ctx.Params;
-            var result = ctx.showParameterPanelResult;
-            if (!result) {
+            if (!ctx.showParameterPanelResult) {
                 return;
             }
 
             using (var ruleSelectForm = new CalculateRuleForm(parentNode, selectedNode, parameters, ctx.DataTableEx)) {
-                DialogResult r = ruleSelectForm.ShowDialog();
-
-                if (r == DialogResult.OK) {
+                if (ruleSelectForm.ShowDialog() == DialogResult.OK) {
                     ctx.RefreshNode = selectedNode;
                     var rule = ruleSelectForm.getCalculateRule();
 
@@ -2685,8 +2664,7 @@ namespace WordAddInBase {
                     var dlg = new WebParameterSettingForm();
                     //我的自定义框架中的webbrower的source不能直接赋值
                     dlg.initWebBrower(WebConnect, resNode.NodeId);
-                    var result = dlg.ShowDialog();
-                    if (result == DialogResult.OK) {
+                    if (dlg.ShowDialog() == DialogResult.OK) {
 
                         #region 请求服务器设置参数
                         var allReportParams = paramService.getParameterList();
@@ -2757,18 +2735,17 @@ namespace WordAddInBase {
                     nodes.Add(resNode);
                     var pnlForm = CreatePublicParamPanel(nodes);
                     try {
-                        var pForm = pnlForm;
                         if (win is not null) {
                             win.Visible = false;
                         }
-                        if (!pForm.hasParameter()) {
+                        if (!pnlForm.hasParameter()) {
                             return true;
                         }
-                        DialogResult dialogResult = pForm.OpenDialog();
+                        DialogResult dialogResult = pnlForm.OpenDialog();
                         Hashtable result = null;
                         if (dialogResult == DialogResult.OK) {
                             var hashtable = new Hashtable();
-                            result = pForm.getReportsParametersValuesTable();
+                            result = pnlForm.getReportsParametersValuesTable();
                             //将参数值放在本地
                             var subHashtable = (Hashtable) result[resNode.NodeId];
                             foreach (var parm in reportParams) {
