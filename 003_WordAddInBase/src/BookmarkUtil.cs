@@ -35,8 +35,7 @@ namespace WordAddInBase
             }
             // Without an explicit parent, the count is always 1.
             int count = parentNode == null ? 1 : parentNode.ImportCount;
-            string name = pname + "_" + tag + "_" + node.NodeAlias + "_" + count;
-            return name;
+            return pname + "_" + tag + "_" + node.NodeAlias + "_" + count;
         }
     }
 }

@@ -978,8 +978,7 @@ namespace WordAddInBase
                     {
                         if (index < hiddenList.Count)
                         {
-                            var cellobj = new CellObj(hiddenList[index]);
-                            grid1[pos, col] = CellObj.CreateCell(cellobj);
+                            grid1[pos, col] = CellObj.CreateCell(new CellObj(hiddenList[index]));
                             ++index;
                         }
                         else

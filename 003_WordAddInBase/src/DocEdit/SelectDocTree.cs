@@ -230,8 +230,7 @@ namespace WordAddInBase.DocEdit
                 String customImage = extObj.Value<String>("customImage");
                 if (customImage != null && customImage.IndexOf(".png") >= 0)
                 {
-                    string customNmae = customImage.Substring(0, customImage.IndexOf(".png"));
-                    return customNmae;
+                    return customImage.Substring(0, customImage.IndexOf(".png"));
                 }
                 return customImage;
             }

@@ -301,8 +301,6 @@ namespace WordAddInBase.ParameterPanel
         /// <returns></returns>
         public List<string> getParamValues(Parameter reportParam)
         {
-            List<string> values = new List<string>();
-
             foreach (Control item in this.Controls)
             {
                 if (item.Name == reportParam.id)

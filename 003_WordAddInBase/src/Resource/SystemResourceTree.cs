@@ -387,8 +387,7 @@ namespace WordAddInBase.Resource
                         // FOLDER display covers every catalog element; only containers get
                         // Refresh, and reports get Preview.
                         case WordAddInBase.Tree.ReportDisplayType.FOLDER:
-                            CatalogElementType thisType = type;
-                            switch (thisType)
+                            switch (type)
                             {
                                 case CatalogElementType.PROJECT:
                                 case CatalogElementType.FOLDER:

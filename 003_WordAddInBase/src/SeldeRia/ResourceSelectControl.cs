@@ -228,8 +228,7 @@ namespace SeldeRia
                 string customImage = extended.Value<string>("customImage");
                 if (customImage != null && customImage.IndexOf(".png") >= 0)
                 {
-                    string name = customImage.Substring(0, customImage.IndexOf(".png"));
-                    return name;
+                    return customImage.Substring(0, customImage.IndexOf(".png"));
                 }
                 return customImage;
             }

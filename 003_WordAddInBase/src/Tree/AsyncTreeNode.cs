@@ -59,13 +59,11 @@ namespace WordAddInBase.Tree
 
         public object Clone()
         {
-            var chartInfo = new ChartInfo
+            return new ChartInfo
             {
                 ID = this.ID,
                 Index = this.Index
             };
-
-            return chartInfo;
         }
     }
 

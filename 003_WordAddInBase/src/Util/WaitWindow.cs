@@ -20,16 +20,14 @@ namespace WordAddInBase.Util
 
         public static object Show(EventHandler<WaitWindowEventArgs> workerMethod, string message)
         {
-            WaitWindow obj = new WaitWindow();
-            return obj.ShowWindow(workerMethod, message,  new List<object>());
+            return new WaitWindow().ShowWindow(workerMethod, message,  new List<object>());
         }
 
         public static object Show(EventHandler<WaitWindowEventArgs> workerMethod, string message, params object[] args)
         {
             List<object> lstArgs = new List<object>(); ;
             lstArgs.AddRange (args);
-            WaitWindow obj = new WaitWindow();
-            return obj.ShowWindow(workerMethod, message, lstArgs);
+            return new WaitWindow().ShowWindow(workerMethod, message, lstArgs);
         }
 
         private WaitWindow()
