@@ -52,18 +52,18 @@ namespace WordAddInBase.DocEdit
                 // Fetches the original file name from the server.
                 JObject rs = RemoteInvoker.InvokeMethod<JObject>(addInStatus, "UrlLinkService", "getFileResource", ele.id);
                 string name = rs.Value<string>("orgname");
-                bool checkname = false;
+                bool extensionMatches = false;
                 string[] extNames = configInfo.getExtNames().ToArray();
                 foreach (string extName in extNames)
                 {
                     // EndsWith here is case-sensitive, so ".DOCX" does not match ".docx".
                     if (name.EndsWith(extName))
                     {
-                        checkname = true;
+                        extensionMatches = true;
                         break;
                     }
                 }
-                if (!checkname)
+                if (!extensionMatches)
                 {
                     MessageBox.Show(Resources.OpenDocDialog_Open_NotSupportType, StringResource.SystemTip);
                     return;

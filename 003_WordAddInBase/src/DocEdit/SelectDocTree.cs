@@ -80,10 +80,10 @@ namespace WordAddInBase.DocEdit
             treeView.ImageList = new ImageList();
             // These two icons are loaded first, so index 0 is the unknown-type icon. That is the
             // fallback index getImageIndex returns.
-            string[] strArray = new string[] { "UNKNOWN_FILE_TYPE", "DEFAULT_TREENODE" };
-            foreach (string str in strArray)
+            string[] imageKeys = new string[] { "UNKNOWN_FILE_TYPE", "DEFAULT_TREENODE" };
+            foreach (string imageKey in imageKeys)
             {
-                this.insertCatalogTreeImage(str);
+                this.insertCatalogTreeImage(imageKey);
             }
 
             treeView.BeginUpdate();
@@ -206,8 +206,8 @@ namespace WordAddInBase.DocEdit
 
         private void addImage(ICatalogElement node)
         {
-            StringCollection strArray = treeView.ImageList.Images.Keys;
-            int index = strArray.IndexOf(node.type);
+            StringCollection keys = treeView.ImageList.Images.Keys;
+            int index = keys.IndexOf(node.type);
             if (index == -1)
             {
                 this.insertCatalogTreeImage(node.type);

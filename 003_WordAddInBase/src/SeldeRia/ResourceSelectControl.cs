@@ -89,7 +89,7 @@ namespace SeldeRia
         /// type string as image key, reports and questions get a fetched icon, and other types get
         /// no list item.
         /// </summary>
-        private void FillList(Talsarix.WebClient.Http.ICatalogElement[] arr, System.Windows.Forms.ListView listView)
+        private void FillList(Talsarix.WebClient.Http.ICatalogElement[] elements, System.Windows.Forms.ListView listView)
         {
             listView.BeginUpdate();
             listView.Items.Clear();
@@ -98,7 +98,7 @@ namespace SeldeRia
             int imageIndex;
             string customImage;
             System.Windows.Forms.ListViewItem resItem;
-            foreach (Talsarix.WebClient.Http.ICatalogElement element in arr)
+            foreach (Talsarix.WebClient.Http.ICatalogElement element in elements)
             {
                 if (this.IsDir(element))
                 {
@@ -352,14 +352,14 @@ namespace SeldeRia
             this.FillTreeNode(node, false);
         }
 
-        private void FillTreeNode(WordAddInBase.Tree.AsyncTreeNode n, bool fillList)
+        private void FillTreeNode(WordAddInBase.Tree.AsyncTreeNode node, bool fillList)
         {
-            n.HasFetch = true;
+            node.HasFetch = true;
             // Removes the "temp" placeholder, or any earlier children, before the fresh listing is
             // added.
-            n.Nodes.Clear();
-            Talsarix.WebClient.Http.ICatalogElement[] elements = this.catalogService.getChildElements(n.NodeId);
-            this.FillChild(elements, n.Nodes);
+            node.Nodes.Clear();
+            Talsarix.WebClient.Http.ICatalogElement[] elements = this.catalogService.getChildElements(node.NodeId);
+            this.FillChild(elements, node.Nodes);
             if (fillList)
             {
                 this.FillList(elements, this.listView1);
