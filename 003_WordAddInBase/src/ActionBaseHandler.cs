@@ -2277,12 +2277,12 @@ namespace WordAddInBase {
         }
 
         public ContentControlNode DeserializeCtrl(String json) {
-            var obj = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ContentControlNode>>(json);
-            if (obj.ContentControl == null) {
+            var contentTag = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ContentControlNode>>(json);
+            if (contentTag.ContentControl == null) {
                 return null;
             }
 
-            var node = obj.ContentControl;
+            var node = contentTag.ContentControl;
             if (node.DisplayType == ReportDisplayType.GRID.ToString()) {
                 node = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<TableContentControl>>(json).ContentControl;
             }

@@ -436,14 +436,14 @@ namespace WordAddInBase
                 for (int c = 1; c <= table.ColCount; c++)
                 {
                     Cell cell = table[r, c];
-                    NPOI.SS.UserModel.ICell x = row.CreateCell(c - 1);
+                    NPOI.SS.UserModel.ICell sheetCell = row.CreateCell(c - 1);
                     if (cell.Value is double || cell.Value is int || cell.Value is long)
                     {
-                        x.SetCellValue(Convert.ToDouble(cell.Value));
+                        sheetCell.SetCellValue(Convert.ToDouble(cell.Value));
                     }
                     else
                     {
-                        x.SetCellValue(cell.GetDisplayValue());
+                        sheetCell.SetCellValue(cell.GetDisplayValue());
                     }
                     // A merge is kept on its first column; vertical ones run over the Continue rows.
                     int lastRow = r;

@@ -829,16 +829,16 @@ namespace WordAddInBase
                             grid1[i, pos].ColumnSpan = data[i][j].colspan;
                             if (!string.IsNullOrEmpty(data[i][j].width))
                             {
-                                int iw = 0;
-                                if (int.TryParse(data[i][j].width, out iw))
+                                int width = 0;
+                                if (int.TryParse(data[i][j].width, out width))
                                 {
-                                    int col = Math.Max(1, data[i][j].colspan);
+                                    int span = Math.Max(1, data[i][j].colspan);
                                     // This is the same even split as SetColWidth: "300" over
                                     // colspan 2 gives 150 per column. Math.Max keeps the divisor
                                     // at 1 or more.
-                                    int avgw = iw/col;
-                                    for (int k = 0; k < col; k++)
-                                        this.grid1.Columns[pos + k].Width =avgw;
+                                    int columnWidth = width/span;
+                                    for (int k = 0; k < span; k++)
+                                        this.grid1.Columns[pos + k].Width =columnWidth;
                                 }
                                 // Tag keeps the saved string even if it failed to parse, so it is
                                 // written back unchanged.
@@ -925,31 +925,31 @@ namespace WordAddInBase
             // 根据hiddenIds过滤下已经出参的链接
             if (hiddenIds != null)
             {
-                List<ResObject> sortList = new List<ResObject>();
+                List<ResObject> addList = new List<ResObject>();
                 foreach (ResObject item in hiddenList)
                 {
                     // Ids are matched on the part after the last '.', so "a.b.c" matches a saved
                     // "x.c". Without a dot, the whole id is compared.
                     string[] splits = item.Id.Split('.');
                     string itemId = splits[splits.Length - 1];
-                    bool isInOutParam = false;
+                    bool isSavedHidden = false;
                     foreach (string hiddenId in hiddenIds)
                     {
                         string[] splitHiddens = hiddenId.Split('.');
                         if (splitHiddens[splitHiddens.Length - 1] == itemId)
                         {
-                            isInOutParam = true;
+                            isSavedHidden = true;
                             break;
                         }
                     }
 
-                    if (!isInOutParam)
+                    if (!isSavedHidden)
                     {
-                        sortList.Add(item);
+                        addList.Add(item);
                     }
                 }
 
-                hiddenList = sortList;
+                hiddenList = addList;
             }
 
             if (hiddenList.Count > 0)

@@ -6,7 +6,7 @@ namespace WordAddInBase.Util
 {
     public class WaitWindow
     {
-        internal delegate void MethodInvoker<T>(T parameter1);
+        internal delegate void MethodInvoker<T>(T value);
         internal delegate void MessageInvoker(string msg, double percent);
 
         private WaitWindowGUI _GUI;
@@ -112,17 +112,17 @@ namespace WordAddInBase.Util
             _GUI.Show();
             _GUI.MessageLabel.Text = message;
             _GUI.Update();
-            WaitWindowEventArgs args1 = new WaitWindowEventArgs(this, args);
+            WaitWindowEventArgs eventArgs = new WaitWindowEventArgs(this, args);
             try
             {
-                workerMethod(this, args1);
+                workerMethod(this, eventArgs);
             }
             finally
             {
                 _GUI.Close();
                 _GUI.Dispose();
             }
-            return args1.Result;
+            return eventArgs.Result;
         }
     }
 
@@ -132,9 +132,9 @@ namespace WordAddInBase.Util
         private List<object>  _Arguments;
         private object _Result;
 
-        public WaitWindowEventArgs(WaitWindow GUI,List<object>  args)
+        public WaitWindowEventArgs(WaitWindow window,List<object>  args)
         {
-            _Window = GUI;
+            _Window = window;
             _Arguments = args;
         }
         public WaitWindow Window
