@@ -2420,8 +2420,7 @@ namespace WordAddInBase {
 
                 var resNodeId = resNode.NodeId;
                 if (ht.ContainsKey(resNodeId)) {
-                    var hashhtable = ht[resNodeId];
-                    if (hashhtable is bool) {
+                    if (ht[resNodeId] is bool) {
                         return false;
                     } else {
                         var hashtable = (Hashtable) ht[resNodeId];
@@ -2588,8 +2587,7 @@ namespace WordAddInBase {
             // panel. A cancelled report is then skipped for the rest of the run and the panel is
             // not asked for again.
             if (ht.ContainsKey(resNodeId)) {
-                var hashhtable = ht[resNodeId];
-                if (hashhtable is bool) {
+                if (ht[resNodeId] is bool) {
                     return false;
                 } else {
                     var hashtable = (Hashtable) ht[resNodeId];
