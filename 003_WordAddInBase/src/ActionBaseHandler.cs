@@ -503,7 +503,7 @@ namespace WordAddInBase {
             /// <summary>
             /// 用以合并
             /// </summary>
-            public Table DataTable2 { get; set; }
+            public Table MergedTable { get; set; }
             /// <summary>
             /// 参数
             /// </summary>
