@@ -616,8 +616,8 @@ namespace WordAddInBase {
                         ctx.BookmarkName = BookmarkUtil.EncodeBookmark(node, reportImporteResourceTreeNode, "Excel");
                         reportNode.BookmarkName = InsertExcelFile(ctx);
                     } else if (node.DisplayType == ReportDisplayType.EXCEL_CHART) {
-                        var t = ctx.MergedTable ?? ctx.DataTableEx;
-                        if (t is null) {
+                        var table = ctx.MergedTable ?? ctx.DataTableEx;
+                        if (table is null) {
                             MessageBox.Show(Resources.ActionBaseHandler_TableNoData, StringResource.SystemTip);
                             return;
                         }
@@ -1318,12 +1318,12 @@ namespace WordAddInBase {
         //改页参数是否全部隐藏
         bool IsParamsAllHide() {
             bool isParamsAllHide = false;
-            var parm = CurrentDoc.Settings;
-            if (!string.IsNullOrEmpty(parm)) {
+            var settings = CurrentDoc.Settings;
+            if (!string.IsNullOrEmpty(settings)) {
                 // Empty settings count as "not all hidden". Only a parsed layout with zero cells
                 // means every parameter is hidden.
-                var s = ParamLayoutSetting.ParseXml(parm);
-                if (s.Cells.Count() == 0) {
+                var layout = ParamLayoutSetting.ParseXml(settings);
+                if (layout.Cells.Count() == 0) {
                     isParamsAllHide = true;
                 }
             }
@@ -1375,7 +1375,7 @@ namespace WordAddInBase {
             RefreshNode(node, refreshFormat, new Hashtable(), null, cnt);
         }
 
-        private void RefreshNode(AsyncTreeNode node, bool refreshFormat, Hashtable ht, WaitWindow window, Counter c) {
+        private void RefreshNode(AsyncTreeNode node, bool refreshFormat, Hashtable ht, WaitWindow window, Counter counter) {
             if (node.Nodes.Count == 0) {
                 return;
             }
@@ -1419,9 +1419,9 @@ namespace WordAddInBase {
                         logger.Error(ex);
                     } finally {
                         // Progress advances for every child, including failed ones.
-                        if (c is not null) {
-                            c.Current++;
-                            window?.SetMessage(string.Format(Resources.RefreshNode_Process, c.Current, c.Count, c.stopWatch.ElapsedMilliseconds / 1000D), c.Percent);
+                        if (counter is not null) {
+                            counter.Current++;
+                            window?.SetMessage(string.Format(Resources.RefreshNode_Process, counter.Current, counter.Count, counter.stopWatch.ElapsedMilliseconds / 1000D), counter.Percent);
                         }
                     }
                 }
@@ -1458,8 +1458,8 @@ namespace WordAddInBase {
         /// </summary>
         /// <param name="nodes"></param>
         private void RefreshNodesData(List<AsyncTreeNode> nodes, bool refreshFormat, RefreshType rt, Hashtable parameterValuesTable, WaitWindow window) {
-            var c = new Counter(nodes);
-            c.stopWatch.Start();
+            var counter = new Counter(nodes);
+            counter.stopWatch.Start();
             RefreshType ownRefreshType;
             foreach (AsyncTreeNode n in nodes) {
                 ownRefreshType = n.RefreshType;
@@ -1470,7 +1470,7 @@ namespace WordAddInBase {
                         n.RefreshType = rt;
                     }
                     // 没有子节点就不刷新
-                    RefreshNode(n, refreshFormat, parameterValuesTable, window, c);
+                    RefreshNode(n, refreshFormat, parameterValuesTable, window, counter);
                 } catch (RemoteInvokerException) {
                     throw;
                 } catch (Exception ex) {
@@ -1559,12 +1559,12 @@ namespace WordAddInBase {
                 var customerXml = CurrentDoc.GetCustomerXml();
                 using (Stream stream = new FileStream(filePath, FileMode.Open,
                     FileAccess.Read, FileShare.ReadWrite)) {
-                    var p = new NameValueCollection();
-                    p.Add("_fileName", resName);
-                    p.Add("_fileAlias", resAlias);
-                    p.Add(idParamName, id);
-                    p.Add("_fileSetting", customerXml);
-                    string resp = RemoteInvoker.postMultipartData(WebConnect.CookieContainer, WebConnect.getServerInfo().serverURL + "/vision/FileResource?op=" + op + "&resType=" + (CatalogElementType.COM_EXCEL_2007_FILE).ToString(), "_file", fileName, stream, p);
+                    var formFields = new NameValueCollection();
+                    formFields.Add("_fileName", resName);
+                    formFields.Add("_fileAlias", resAlias);
+                    formFields.Add(idParamName, id);
+                    formFields.Add("_fileSetting", customerXml);
+                    string resp = RemoteInvoker.postMultipartData(WebConnect.CookieContainer, WebConnect.getServerInfo().serverURL + "/vision/FileResource?op=" + op + "&resType=" + (CatalogElementType.COM_EXCEL_2007_FILE).ToString(), "_file", fileName, stream, formFields);
                     // The server's reply is an HTML page. If it contains "var obj=", the JSON
                     // between that marker and the last ';' before "if(parent.dialog" holds a title
                     // and message to show. For "var obj={...};if(parent.dialog" this parses
@@ -1624,13 +1624,13 @@ namespace WordAddInBase {
                 var customerXml = CurrentDoc.GetCustomerXml();
                 using (Stream stream = new FileStream(filePath, FileMode.Open,
                     FileAccess.Read, FileShare.ReadWrite)) {
-                    var p = new NameValueCollection();
-                    p.Add("_fileName", resName);
-                    p.Add("_fileAlias", resAlias);
-                    p.Add("_fileDesc", resDesc);
-                    p.Add(pIdParamName, pId);
-                    p.Add("_fileSetting", customerXml);
-                    string resp = RemoteInvoker.postMultipartData(WebConnect.CookieContainer, WebConnect.getServerInfo().serverURL + "/vision/FileResource?op=" + op + "&resType=" + (CatalogElementType.COM_EXCEL_2007_FILE).ToString(), "_file", fileName, stream, p);
+                    var formFields = new NameValueCollection();
+                    formFields.Add("_fileName", resName);
+                    formFields.Add("_fileAlias", resAlias);
+                    formFields.Add("_fileDesc", resDesc);
+                    formFields.Add(pIdParamName, pId);
+                    formFields.Add("_fileSetting", customerXml);
+                    string resp = RemoteInvoker.postMultipartData(WebConnect.CookieContainer, WebConnect.getServerInfo().serverURL + "/vision/FileResource?op=" + op + "&resType=" + (CatalogElementType.COM_EXCEL_2007_FILE).ToString(), "_file", fileName, stream, formFields);
 
                     // Here, as in doSaveDoc, a reply with the "var obj=" payload is treated as a
                     // message to show. Only a reply without it goes on to record the resource id.
