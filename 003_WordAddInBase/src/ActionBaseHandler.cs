@@ -408,11 +408,11 @@ namespace WordAddInBase {
                 }
                 DataTableUtil.InitGridView(dataGridView1, srcTable);
                 dbClickHandler.resPane = getResourcePane();
-                dbClickHandler.h = this;
+                dbClickHandler.handler = this;
                 dbClickHandler.parentNode = (AsyncTreeNode) node.Parent;
                 dbClickHandler.node = (AsyncTreeNode) node.Clone();
                 dbClickHandler.node.DisplayType = ReportDisplayType.CALCULATE_RULE;
-                dbClickHandler.t = srcTable;
+                dbClickHandler.table = srcTable;
                 dbClickHandler.actionHandler = this;
 
                 // The handler is removed before it is added, so refilling the grid does not attach
@@ -425,10 +425,10 @@ namespace WordAddInBase {
         /// 表格控件(双击时)的处理函数
         /// </summary>
         private class DataGridDbClickHandler {
-            public Table t;
+            public Table table;
             public AsyncTreeNode node;
             public AsyncTreeNode parentNode;
-            public ActionBaseHandler h;
+            public ActionBaseHandler handler;
             public ResourcePane resPane;
             public ActionBaseHandler actionHandler;
 
@@ -448,7 +448,7 @@ namespace WordAddInBase {
                 var col = e.ColumnIndex + 1;
                 var rule = new CalculateRule(row, col);
 
-                var ruleValue = h.getRuleValue(t, rule);
+                var ruleValue = handler.getRuleValue(table, rule);
                 if (ruleValue == null) {
                     MessageBox.Show(Resources.SelectRule_Error, StringResource.SystemTip);
                     return;
@@ -461,15 +461,15 @@ namespace WordAddInBase {
                 node.BookmarkName = string.Empty;
                 // If the report is not yet in the import tree, the grid's report node stands in
                 // when the bookmark name is encoded.
-                var br = BookmarkUtil.EncodeBookmark(node, reportNode ?? parentNode, Resources.ExtractNum);
+                var bookmarkName = BookmarkUtil.EncodeBookmark(node, reportNode ?? parentNode, Resources.ExtractNum);
                 var parentCopy = (AsyncTreeNode) parentNode.Clone();
-                using (var ctx = OperationContex.CreateTable(parentCopy, h.WebConnect, null)) {
+                using (var ctx = OperationContex.CreateTable(parentCopy, handler.WebConnect, null)) {
                     ctx.ControlNode = node;
                     ctx.RuleValue = ruleValue;
                     parentCopy.Rule = rule;
-                    ctx.BookmarkName = br;
+                    ctx.BookmarkName = bookmarkName;
                     // 标记
-                    node.BookmarkName = h.InsertRuleValue(ctx);
+                    node.BookmarkName = handler.InsertRuleValue(ctx);
                     if (string.IsNullOrEmpty(node.BookmarkName)) {
                         return;
                     }
@@ -488,7 +488,7 @@ namespace WordAddInBase {
                     reportNode.addImportCount();
                     n.NodeChecked = true;
                     // 表头的数量赋值
-                    n.HeadRowNum = t.HeadRowCount;
+                    n.HeadRowNum = table.HeadRowCount;
                     n.GUID = ctx.GUID;
                     reportNode.Nodes.Add(n);
                 }
@@ -503,7 +503,7 @@ namespace WordAddInBase {
             /// <summary>
             /// 用以合并
             /// </summary>
-            public Table DataTable2 { get; set; }
+            public Table MergedTable { get; set; }
             /// <summary>
             /// 参数
             /// </summary>
@@ -562,7 +562,7 @@ namespace WordAddInBase {
                 //获取资源树中节点
                 var reportImporteResourceTreeNode = resPane.FindImportResNode(parentNode.NodeId);
 
-                bool hasParam = false;
+                bool insertedPerSheet = false;
                 if (node.DisplayType == ReportDisplayType.CALCULATE_RULE
                     || node.DisplayType == ReportDisplayType.PARAM) {
                     // 倒入成功后，设置ImportResourceTree中的节点的属性
@@ -577,8 +577,8 @@ namespace WordAddInBase {
                     if (node.DisplayType == ReportDisplayType.GRID) {
                         ctx.BookmarkName = BookmarkUtil.EncodeBookmark(node, reportImporteResourceTreeNode, Resources.Table);
                         logger.Debug($"插入表格开始:  {DateTime.Now:T}");
-                        hasParam = ctx.Service is SpreadSheetReportModuleService;
-                        if (hasParam) {
+                        insertedPerSheet = ctx.Service is SpreadSheetReportModuleService;
+                        if (insertedPerSheet) {
                             List<int> sheetIndexs = null;
 
                             if (!ctx.GetSheetIndex(ref sheetIndexs)) {
@@ -603,8 +603,8 @@ namespace WordAddInBase {
                                 n.BookmarkName = InsertTable(ctx);
                                 n.SheetName = sheetName;
                                 // Nodes for each sheet are added to the tree inside the loop.
-                                // hasParam stops the single-node add at the end from adding them
-                                // again.
+                                // insertedPerSheet stops the single-node add at the end from adding
+                                // them again.
                                 AddNode(ref reportImporteResourceTreeNode, node, ctx, resPane, n);
                                 ctx.InsertCount++;
                             }
@@ -616,8 +616,8 @@ namespace WordAddInBase {
                         ctx.BookmarkName = BookmarkUtil.EncodeBookmark(node, reportImporteResourceTreeNode, "Excel");
                         reportNode.BookmarkName = InsertExcelFile(ctx);
                     } else if (node.DisplayType == ReportDisplayType.EXCEL_CHART) {
-                        var t = ctx.MergedTable ?? ctx.DataTableEx;
-                        if (t is null) {
+                        var table = ctx.MergedTable ?? ctx.DataTableEx;
+                        if (table is null) {
                             MessageBox.Show(Resources.ActionBaseHandler_TableNoData, StringResource.SystemTip);
                             return;
                         }
@@ -692,8 +692,8 @@ namespace WordAddInBase {
                             win.Visible = true;
                         }
 
-                        hasParam = ctx.Service is SpreadSheetReportModuleService;
-                        if (hasParam) {
+                        insertedPerSheet = ctx.Service is SpreadSheetReportModuleService;
+                        if (insertedPerSheet) {
                             List<int> sheetIndexs = null;
                             if (!ctx.GetSheetIndex(ref sheetIndexs)) {
                                 return;
@@ -738,7 +738,7 @@ namespace WordAddInBase {
                 }
 
                 // For spreadsheet reports the per-sheet nodes were already added in the loop.
-                if (!hasParam) {
+                if (!insertedPerSheet) {
                     AddNode(ref reportImporteResourceTreeNode, node, ctx, resPane, reportNode);
                 }
             }
@@ -750,44 +750,42 @@ namespace WordAddInBase {
         /// itself when it is renamed.
         /// </summary>
         public HashSet<string> GetBookmarkNameSet2(string GUID) {
-            var tk = new HashSet<string>();
-            var tnc = getResourcePane().getImportResourceTree().Nodes;
-            foreach (TreeNode tn in tnc) {
-                var tnc1 = tn.Nodes;
-                foreach (AsyncTreeNode tn1 in tnc1) {
-                    if (!GUID.Equals(tn1.GUID)) {
-                        tk.Add(tn1.BookmarkName);
+            var names = new HashSet<string>();
+            foreach (TreeNode reportNode in getResourcePane().getImportResourceTree().Nodes) {
+                foreach (AsyncTreeNode child in reportNode.Nodes) {
+                    if (!GUID.Equals(child.GUID)) {
+                        names.Add(child.BookmarkName);
                     }
                 }
             }
-            return tk;
+            return names;
         }
 
         public string GetBookmarkName2(string name, string GUID) {
-            var br0 = name;
-            var name1 = name;
-            var i0 = 1;
+            var bookmarkName = name;
+            var body = name;
+            var seq = 1;
             // A name that ends in "_<digits>" is split into a body and a sequence number.
             // "Table_3" gives body "Table" and start number 3. A name without the suffix, such as
             // "Chart", starts at "Chart_1".
-            var n0 = @"^(?<body>.+)_(?<seq>\d+)$";
-            var m = Regex.Match(name, n0);
-            if (m.Success) {
-                name1 = m.Groups["body"].ToString();
-                var idxStr = m.Groups["seq"].ToString();
-                int.TryParse(idxStr, out i0);
+            var pattern = @"^(?<body>.+)_(?<seq>\d+)$";
+            var match = Regex.Match(name, pattern);
+            if (match.Success) {
+                body = match.Groups["body"].ToString();
+                var seqText = match.Groups["seq"].ToString();
+                int.TryParse(seqText, out seq);
             }
-            br0 = $"{name1}_{i0.ToString()}";
+            bookmarkName = $"{body}_{seq.ToString()}";
 
             // The number goes up until the name is not in use by another node. With "Table_1" and
             // "Table_2" taken, "Table_1" becomes "Table_2" and then "Table_3". The node with the
             // given GUID is left out of the set, so it keeps its own name.
-            var nk = GetBookmarkNameSet2(GUID);
-            while (nk.Contains(br0)) {
-                ++i0;
-                br0 = $"{name1}_{i0.ToString()}";
+            var usedNames = GetBookmarkNameSet2(GUID);
+            while (usedNames.Contains(bookmarkName)) {
+                ++seq;
+                bookmarkName = $"{body}_{seq.ToString()}";
             }
-            return br0;
+            return bookmarkName;
         }
 
         private void AddNode(ref AsyncTreeNode importResNode, AsyncTreeNode node, OperationContex ctx, ResourcePane resPane, AsyncTreeNode reportNode) {
@@ -1102,8 +1100,7 @@ namespace WordAddInBase {
                 return;
             }
             OpenDocDialog dialog = new OpenDocDialog(WebConnect, getOpenDocConfig());
-            var s = dialog.ShowDialog();
-            if (s == DialogResult.OK) {
+            if (dialog.ShowDialog() == DialogResult.OK) {
 
                 var resId = dialog.selectResource.id;
                 doInOpenDoc(resId, dialog.selectResource.alias);
@@ -1144,9 +1141,7 @@ namespace WordAddInBase {
                 RemoteInvoker.InvokeBIOfficeDownload(service.CookieContainer, url, "GET", fs);
                 fs.Close();
 
-                object fileNameObj = fileDir;
-
-                openDocByDir(fileNameObj);
+                openDocByDir(fileDir);
 
                 showCustomTaskPane();
                 CurrentDoc.SetCustomerXml(resource.Value<string>("setting"));
@@ -1230,7 +1225,7 @@ namespace WordAddInBase {
             foreach (AsyncTreeNode n in resPane.getImportResourceTree().Nodes) {
                 // Report nodes whose image key is "Invalid" are left out of both parameter loading
                 // and refresh.
-                if (n.SelectedImageKey != "Invalid") {
+                if (n.SelectedImageKey != ResourcePane.InvalidImageKey) {
                     allNodes.Add(n);
                 }
             }
@@ -1256,8 +1251,7 @@ namespace WordAddInBase {
                     SetBrowserEmulation();
                     var dlg = new WebParameterSettingForm();
                     dlg.initWebBrower(WebConnect, CurrentDoc.RemoteFileNodeId);
-                    var si = dlg.ShowDialog();
-                    if (si == DialogResult.OK) {
+                    if (dlg.ShowDialog() == DialogResult.OK) {
                         jsonarray = dlg.paramvalues;
                     } else {
                         //点击取消
@@ -1271,34 +1265,34 @@ namespace WordAddInBase {
                     // values still gets an empty table, so later lookups find the key and do not
                     // open a dialog.
                     hashtable.Add(report, htable);
-                    var p = paramDic.ReportParams[report];
+                    var reportParams = paramDic.ReportParams[report];
                     //查看获取到的参数面板参数和当前文档的参数进行匹配
-                    foreach (var p1 in p) {
-                        var name = p1.Value.name;
-                        var alias = p1.Value.alias;
+                    foreach (var param in reportParams) {
+                        var name = param.Value.name;
+                        var alias = param.Value.alias;
                         for (int i = 0; i < jarray.Count; i++) {
-                            var id = p1.Key;
-                            var id1 = jarray[i].Value<string>("alias");
-                            var id2 = jarray[i].Value<string>("id");
+                            var paramId = param.Key;
+                            var returnedAlias = jarray[i].Value<string>("alias");
+                            var returnedId = jarray[i].Value<string>("id");
                             // This is the part of the id after the last '.'. An id without a '.'
                             // is used whole, because LastIndexOf returns -1.
-                            var id3 = id2.Substring(id2.LastIndexOf(".") + 1);
+                            var returnedName = returnedId.Substring(returnedId.LastIndexOf(".") + 1);
                             var value = jarray[i].Value<string>("value");
                             var displayValue = jarray[i].Value<string>("displayValue");
                             // A returned value belongs to a report parameter when the names match
                             // the last id segment, when the aliases match, or when both ids are
                             // business-view output fields with the same alias. The first match
                             // wins.
-                            if (name == id3 || alias == id1 || (id2.Contains("BizViewOutField_")
-                                && id.Contains("BizViewOutField_")
-                                && id1 == p1.Value.alias)) {
+                            if (name == returnedName || alias == returnedAlias || (returnedId.Contains("BizViewOutField_")
+                                && paramId.Contains("BizViewOutField_")
+                                && returnedAlias == param.Value.alias)) {
                                 // The list is ordered as value, display value, then alias.
                                 // showParameterPanel reads index 2 as the alias when it falls
                                 // back.
                                 var values = new List<string> {
-                                     value,displayValue,id1
+                                     value,displayValue,returnedAlias
                                 };
-                                htable.Add(p1.Value.alias, values);
+                                htable.Add(param.Value.alias, values);
                                 break;
                             }
                         }
@@ -1324,12 +1318,12 @@ namespace WordAddInBase {
         //改页参数是否全部隐藏
         bool IsParamsAllHide() {
             bool isParamsAllHide = false;
-            var parm = CurrentDoc.Settings;
-            if (!string.IsNullOrEmpty(parm)) {
+            var settings = CurrentDoc.Settings;
+            if (!string.IsNullOrEmpty(settings)) {
                 // Empty settings count as "not all hidden". Only a parsed layout with zero cells
                 // means every parameter is hidden.
-                var s = ParamLayoutSetting.ParseXml(parm);
-                if (s.Cells.Count() == 0) {
+                var layout = ParamLayoutSetting.ParseXml(settings);
+                if (layout.Cells.Count() == 0) {
                     isParamsAllHide = true;
                 }
             }
@@ -1354,7 +1348,7 @@ namespace WordAddInBase {
 
             var allNodes = new List<AsyncTreeNode>();
             foreach (AsyncTreeNode n in resPane.getImportResourceTree().Nodes) {
-                if (n.SelectedImageKey != "Invalid") {
+                if (n.SelectedImageKey != ResourcePane.InvalidImageKey) {
                     allNodes.Add(n);
                 }
             }
@@ -1381,7 +1375,7 @@ namespace WordAddInBase {
             RefreshNode(node, refreshFormat, new Hashtable(), null, cnt);
         }
 
-        private void RefreshNode(AsyncTreeNode node, bool refreshFormat, Hashtable ht, WaitWindow window, Counter c) {
+        private void RefreshNode(AsyncTreeNode node, bool refreshFormat, Hashtable ht, WaitWindow window, Counter counter) {
             if (node.Nodes.Count == 0) {
                 return;
             }
@@ -1393,22 +1387,22 @@ namespace WordAddInBase {
                         // parameter.
                         if (n.DisplayType == ReportDisplayType.CALCULATE_RULE && n.Rule.type == CalculateRuleType.PARAMETER && ctx.Params != null) {
                             //如果参数不相同，可能是公式发生了修改不使用
-                            bool flag = false;
+                            bool matched = false;
                             for (var i = 0; i < ctx.Params.Length; i++) {
                                 if (ctx.Params[i].id == n.Rule.parameterName) {
                                     n.Param = ctx.Params[i];
                                     n.Rule.param = ctx.Params[i];
-                                    flag = true;
+                                    matched = true;
                                     break;
                                 }
                             }
-                            if (!flag) {
+                            if (!matched) {
                                 //参数id变化,做兼容处理按照参数名取值
                                 for (var i = 0; i < ctx.Params.Length; i++) {
                                     if (ctx.Params[i].alias == n.Rule.parameterAlias) {
                                         n.Param = ctx.Params[i];
                                         n.Rule.param = ctx.Params[i];
-                                        flag = true;
+                                        matched = true;
                                         break;
                                     }
                                 }
@@ -1425,9 +1419,9 @@ namespace WordAddInBase {
                         logger.Error(ex);
                     } finally {
                         // Progress advances for every child, including failed ones.
-                        if (c is not null) {
-                            c.Current++;
-                            window?.SetMessage(string.Format(Resources.RefreshNode_Process, c.Current, c.Count, c.stopWatch.ElapsedMilliseconds / 1000D), c.Percent);
+                        if (counter is not null) {
+                            counter.Current++;
+                            window?.SetMessage(string.Format(Resources.RefreshNode_Process, counter.Current, counter.Count, counter.stopWatch.ElapsedMilliseconds / 1000D), counter.Percent);
                         }
                     }
                 }
@@ -1464,11 +1458,11 @@ namespace WordAddInBase {
         /// </summary>
         /// <param name="nodes"></param>
         private void RefreshNodesData(List<AsyncTreeNode> nodes, bool refreshFormat, RefreshType rt, Hashtable parameterValuesTable, WaitWindow window) {
-            var c = new Counter(nodes);
-            c.stopWatch.Start();
-            RefreshType f;
+            var counter = new Counter(nodes);
+            counter.stopWatch.Start();
+            RefreshType ownRefreshType;
             foreach (AsyncTreeNode n in nodes) {
-                f = n.RefreshType;
+                ownRefreshType = n.RefreshType;
                 try {
                     // Unknow keeps each node's own refresh type. Any other value overrides it for
                     // this run, and the finally block restores it.
@@ -1476,13 +1470,13 @@ namespace WordAddInBase {
                         n.RefreshType = rt;
                     }
                     // 没有子节点就不刷新
-                    RefreshNode(n, refreshFormat, parameterValuesTable, window, c);
+                    RefreshNode(n, refreshFormat, parameterValuesTable, window, counter);
                 } catch (RemoteInvokerException) {
                     throw;
                 } catch (Exception ex) {
                     logger.Error(ex);
                 } finally {
-                    n.RefreshType = f;
+                    n.RefreshType = ownRefreshType;
                 }
             }
         }
@@ -1565,12 +1559,12 @@ namespace WordAddInBase {
                 var customerXml = CurrentDoc.GetCustomerXml();
                 using (Stream stream = new FileStream(filePath, FileMode.Open,
                     FileAccess.Read, FileShare.ReadWrite)) {
-                    var p = new NameValueCollection();
-                    p.Add("_fileName", resName);
-                    p.Add("_fileAlias", resAlias);
-                    p.Add(idParamName, id);
-                    p.Add("_fileSetting", customerXml);
-                    string resp = RemoteInvoker.postMultipartData(WebConnect.CookieContainer, WebConnect.getServerInfo().serverURL + "/vision/FileResource?op=" + op + "&resType=" + (CatalogElementType.COM_EXCEL_2007_FILE).ToString(), "_file", fileName, stream, p);
+                    var formFields = new NameValueCollection();
+                    formFields.Add("_fileName", resName);
+                    formFields.Add("_fileAlias", resAlias);
+                    formFields.Add(idParamName, id);
+                    formFields.Add("_fileSetting", customerXml);
+                    string resp = RemoteInvoker.postMultipartData(WebConnect.CookieContainer, WebConnect.getServerInfo().serverURL + "/vision/FileResource?op=" + op + "&resType=" + (CatalogElementType.COM_EXCEL_2007_FILE).ToString(), "_file", fileName, stream, formFields);
                     // The server's reply is an HTML page. If it contains "var obj=", the JSON
                     // between that marker and the last ';' before "if(parent.dialog" holds a title
                     // and message to show. For "var obj={...};if(parent.dialog" this parses
@@ -1594,8 +1588,7 @@ namespace WordAddInBase {
                 return;
             }
             SaveDocDialog dialog = new SaveDocDialog(WebConnect);
-            var s = dialog.ShowDialog();
-            if (s == DialogResult.OK) {
+            if (dialog.ShowDialog() == DialogResult.OK) {
                 // 保证文件名的命名不会有问题
                 string fileName = "temp" + "." + getFileExt();
                 string resName = null;
@@ -1631,13 +1624,13 @@ namespace WordAddInBase {
                 var customerXml = CurrentDoc.GetCustomerXml();
                 using (Stream stream = new FileStream(filePath, FileMode.Open,
                     FileAccess.Read, FileShare.ReadWrite)) {
-                    var p = new NameValueCollection();
-                    p.Add("_fileName", resName);
-                    p.Add("_fileAlias", resAlias);
-                    p.Add("_fileDesc", resDesc);
-                    p.Add(pIdParamName, pId);
-                    p.Add("_fileSetting", customerXml);
-                    string resp = RemoteInvoker.postMultipartData(WebConnect.CookieContainer, WebConnect.getServerInfo().serverURL + "/vision/FileResource?op=" + op + "&resType=" + (CatalogElementType.COM_EXCEL_2007_FILE).ToString(), "_file", fileName, stream, p);
+                    var formFields = new NameValueCollection();
+                    formFields.Add("_fileName", resName);
+                    formFields.Add("_fileAlias", resAlias);
+                    formFields.Add("_fileDesc", resDesc);
+                    formFields.Add(pIdParamName, pId);
+                    formFields.Add("_fileSetting", customerXml);
+                    string resp = RemoteInvoker.postMultipartData(WebConnect.CookieContainer, WebConnect.getServerInfo().serverURL + "/vision/FileResource?op=" + op + "&resType=" + (CatalogElementType.COM_EXCEL_2007_FILE).ToString(), "_file", fileName, stream, formFields);
 
                     // Here, as in doSaveDoc, a reply with the "var obj=" payload is treated as a
                     // message to show. Only a reply without it goes on to record the resource id.
@@ -1795,8 +1788,7 @@ namespace WordAddInBase {
                 dict.LoadParamNodes(nodes, WebConnect, false, e.Window);
             }, Resources.ActionBaseHandler_GetParaming);
 
-            var dlg = new PublicParameterPanelForm2(WebConnect, CurrentDoc, dict);
-            return dlg;
+            return new PublicParameterPanelForm2(WebConnect, CurrentDoc, dict);
         }
         /// <summary>
         /// 参数面板
@@ -1936,13 +1928,13 @@ namespace WordAddInBase {
         }
 
         public static Table ExcelFileToTable(IWorkbook wb, int sheetIndex = -1) {
-            IFormulaEvaluator f = null;
+            IFormulaEvaluator evaluator = null;
             // The formula evaluator has to match the workbook type: XSSF for .xlsx and HSSF
             // otherwise. It is used later when cell text is read.
             if (wb is NPOI.XSSF.UserModel.XSSFWorkbook) {
-                f = new NPOI.XSSF.UserModel.XSSFFormulaEvaluator(wb);
+                evaluator = new NPOI.XSSF.UserModel.XSSFFormulaEvaluator(wb);
             } else {
-                f = new HSSFFormulaEvaluator(wb);
+                evaluator = new HSSFFormulaEvaluator(wb);
             }
             // A sheetIndex of -1 means the workbook's active sheet.
             var sheet = (sheetIndex == -1) ? wb.GetSheetAt(wb.ActiveSheetIndex) : wb.GetSheetAt(sheetIndex);
@@ -1952,8 +1944,8 @@ namespace WordAddInBase {
             var picturesPos = new Dictionary<RowColPos, HSSFPicture>();
             // Only pictures in an HSSF (.xls) drawing are collected. Workbooks of other types
             // build tables without picture data.
-            if (sheet.DrawingPatriarch is HSSFPatriarch hSSFPatriarch) {
-                foreach (var shape in hSSFPatriarch) {
+            if (sheet.DrawingPatriarch is HSSFPatriarch patriarch) {
+                foreach (var shape in patriarch) {
                     if (shape is HSSFPicture) {
                         if (shape.Anchor is HSSFClientAnchor anchor) {
                             var pos = new RowColPos(anchor.Row1, anchor.Col1);
@@ -1967,8 +1959,7 @@ namespace WordAddInBase {
             }
             var mergedRegions = new List<CellRangeAddress>();
             for (var i = 0; i < sheet.NumMergedRegions; i++) {
-                var rg = sheet.GetMergedRegion(i);
-                mergedRegions.Add(rg);
+                mergedRegions.Add(sheet.GetMergedRegion(i));
             }
 
             var cells = new List<ExcelCellData>();
@@ -2004,7 +1995,7 @@ namespace WordAddInBase {
 
                         if (regionIndex == mergedRegions.Count) {
                             ICell cell = row.GetCell(colMin);
-                            ExcelCellData data = cell is null ? null : AddCell(cells, cell, picturesPos, f);
+                            ExcelCellData data = cell is null ? null : AddCell(cells, cell, picturesPos, evaluator);
                             // A cell that is not merged, or the top-left cell of a merged region,
                             // counts toward the used row range only if it is not Blank.
                             if (cell is not null && data.Cell.CellType != CellType.Blank) {
@@ -2015,7 +2006,7 @@ namespace WordAddInBase {
                             }
                         } else if (mergedBegin) {
                             ICell cell = row.GetCell(colMin);
-                            ExcelCellData data = cell is null ? null : AddCell(cells, cell, picturesPos, f);
+                            ExcelCellData data = cell is null ? null : AddCell(cells, cell, picturesPos, evaluator);
                             if (cell is not null) {
                                 // Span example: a region over rows 4–6 and columns 2–3 gives
                                 // RowSpan 3 and ColSpan 2.
@@ -2096,10 +2087,10 @@ namespace WordAddInBase {
             return srcTable;
         }
 
-        private static ExcelCellData AddCell(List<ExcelCellData> cells, ICell cell, Dictionary<RowColPos, HSSFPicture> cellPictures, IFormulaEvaluator f) {
+        private static ExcelCellData AddCell(List<ExcelCellData> cells, ICell cell, Dictionary<RowColPos, HSSFPicture> cellPictures, IFormulaEvaluator evaluator) {
             var data = new ExcelCellData {
                 Cell = cell,
-                FormulaEvaluator = f
+                FormulaEvaluator = evaluator
             };
             cells.Add(data);
 
@@ -2286,12 +2277,12 @@ namespace WordAddInBase {
         }
 
         public ContentControlNode DeserializeCtrl(String json) {
-            var obj = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ContentControlNode>>(json);
-            if (obj.ContentControl == null) {
+            var contentTag = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ContentControlNode>>(json);
+            if (contentTag.ContentControl == null) {
                 return null;
             }
 
-            var node = obj.ContentControl;
+            var node = contentTag.ContentControl;
             if (node.DisplayType == ReportDisplayType.GRID.ToString()) {
                 node = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<TableContentControl>>(json).ContentControl;
             }
@@ -2300,22 +2291,18 @@ namespace WordAddInBase {
             // control.
             if (node.DisplayType == ReportDisplayType.CALCULATE_RULE.ToString()) {
                 if (node.NodeId == "grid") {
-                    var ctrl = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<CellContentControl>>(json).ContentControl;
-                    node = ctrl;
+                    node = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<CellContentControl>>(json).ContentControl;
                 } else if (node.NodeId == "param") {
-                    var ctrl = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ParamContentControl>>(json).ContentControl;
-                    node = ctrl;
+                    node = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ParamContentControl>>(json).ContentControl;
                 }
             }
 
             if (node.DisplayType == ReportDisplayType.EXCEL_CHART.ToString()) {
-                var ctrl = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ChartContentControl>>(json).ContentControl;
-                node = ctrl;
+                node = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ChartContentControl>>(json).ContentControl;
             }
 
             if (node.DisplayType == ReportDisplayType.IMAGE.ToString()) {
-                var ctrl = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ImageContentControl>>(json).ContentControl;
-                node = ctrl;
+                node = Newtonsoft.Json.JsonConvert.DeserializeObject<ContentControlTag<ImageContentControl>>(json).ContentControl;
             }
             return node;
         }
@@ -2327,28 +2314,23 @@ namespace WordAddInBase {
             };
 
             if (ctrl.DisplayType == ReportDisplayType.GRID.ToString()) {
-                var ctrl1 = new TableContentControl(node);
-                ctrl = ctrl1;
+                ctrl = new TableContentControl(node);
             }
 
             if (ctrl.DisplayType == ReportDisplayType.CALCULATE_RULE.ToString()) {
                 if (ctrl.NodeId == "grid") {
-                    var ctrl1 = new CellContentControl(node);
-                    ctrl = ctrl1;
+                    ctrl = new CellContentControl(node);
                 } else if (ctrl.NodeId == "param") {
-                    var ctrl1 = new ParamContentControl(node);
-                    ctrl = ctrl1;
+                    ctrl = new ParamContentControl(node);
                 }
             }
 
             if (ctrl.DisplayType == ReportDisplayType.EXCEL_CHART.ToString()) {
-                var ctrl1 = new ChartContentControl(node);
-                ctrl = ctrl1;
+                ctrl = new ChartContentControl(node);
             }
 
             if (ctrl.DisplayType == ReportDisplayType.IMAGE.ToString()) {
-                var ctrl1 = new ImageContentControl(node);
-                ctrl = ctrl1;
+                ctrl = new ImageContentControl(node);
             }
             return ctrl;
         }
@@ -2398,15 +2380,12 @@ namespace WordAddInBase {
             // rule dialog opens.
             using var ctx = OperationContex.CreateTable(parentNode, WebConnect, null);
             var parameters = ctx.Params;
-            var result = ctx.showParameterPanelResult;
-            if (!result) {
+            if (!ctx.showParameterPanelResult) {
                 return;
             }
 
             using (var ruleSelectForm = new CalculateRuleForm(parentNode, selectedNode, parameters, ctx.DataTableEx)) {
-                DialogResult r = ruleSelectForm.ShowDialog();
-
-                if (r == DialogResult.OK) {
+                if (ruleSelectForm.ShowDialog() == DialogResult.OK) {
                     ctx.RefreshNode = selectedNode;
                     var rule = ruleSelectForm.getCalculateRule();
 
@@ -2441,8 +2420,7 @@ namespace WordAddInBase {
 
                 var resNodeId = resNode.NodeId;
                 if (ht.ContainsKey(resNodeId)) {
-                    var hashhtable = ht[resNodeId];
-                    if (hashhtable is bool) {
+                    if (ht[resNodeId] is bool) {
                         return false;
                     } else {
                         var hashtable = (Hashtable) ht[resNodeId];
@@ -2531,10 +2509,10 @@ namespace WordAddInBase {
 
         public static int SetValueRegEdit(String path, String name, String value) {
             try {
-                var RegistryKey = Microsoft.Win32.Registry.CurrentUser;
-                var softKey = RegistryKey.OpenSubKey(path, true);
+                var currentUser = Microsoft.Win32.Registry.CurrentUser;
+                var softKey = currentUser.OpenSubKey(path, true);
                 if (softKey is null) {
-                    softKey = RegistryKey.CreateSubKey(path);
+                    softKey = currentUser.CreateSubKey(path);
                 }
                 // The value string is stored as a DWORD. Any failure, including a string that
                 // cannot be converted, returns 0 and is not reported.
@@ -2547,8 +2525,8 @@ namespace WordAddInBase {
         public static String getValueRegEdit(String path, String name) {
             String value;
             try {
-                var RegistryKey = Microsoft.Win32.Registry.CurrentUser;
-                var softKey = RegistryKey.OpenSubKey(path);
+                var currentUser = Microsoft.Win32.Registry.CurrentUser;
+                var softKey = currentUser.OpenSubKey(path);
                 // A missing key or value throws here, so "" comes back. That never equals the
                 // expected value, so the caller writes it.
                 value = softKey.GetValue(name).ToString();
@@ -2609,8 +2587,7 @@ namespace WordAddInBase {
             // panel. A cancelled report is then skipped for the rest of the run and the panel is
             // not asked for again.
             if (ht.ContainsKey(resNodeId)) {
-                var hashhtable = ht[resNodeId];
-                if (hashhtable is bool) {
+                if (ht[resNodeId] is bool) {
                     return false;
                 } else {
                     var hashtable = (Hashtable) ht[resNodeId];
@@ -2625,7 +2602,7 @@ namespace WordAddInBase {
                             }
                         } else {
                             //参数发生变化，取缓存的值为上次修改的
-                            bool exceed = false;
+                            bool matched = false;
                             // When the id is not found, the value is matched on the part of a
                             // stored id after its last '.' compared with the parameter name, so a
                             // changed id prefix still finds the earlier value.
@@ -2636,14 +2613,14 @@ namespace WordAddInBase {
                                     var parmValues = (List<string>) hashtable[tempParamId];
                                     CurrentDoc.addParameterValueToDic(parm.id, parmValues);
                                     paramService.setParamValue(parm.id, parmValues[0], parmValues[1]);
-                                    exceed = true;
+                                    matched = true;
                                     break;
                                 }
                             }
-                            if (!exceed) {
+                            if (!matched) {
                                 //参数id变化,做兼容处理按照参数名称取值
-                                foreach (DictionaryEntry tempParamId in hashtable) {
-                                    var parmValues = tempParamId.Value as List<string>;
+                                foreach (DictionaryEntry entry in hashtable) {
+                                    var parmValues = entry.Value as List<string>;
                                     // The last fallback matches the alias stored as the third list
                                     // element. The value is recorded under the alias, not under
                                     // the id.
@@ -2685,8 +2662,7 @@ namespace WordAddInBase {
                     var dlg = new WebParameterSettingForm();
                     //我的自定义框架中的webbrower的source不能直接赋值
                     dlg.initWebBrower(WebConnect, resNode.NodeId);
-                    var result = dlg.ShowDialog();
-                    if (result == DialogResult.OK) {
+                    if (dlg.ShowDialog() == DialogResult.OK) {
 
                         #region 请求服务器设置参数
                         var allReportParams = paramService.getParameterList();
@@ -2721,8 +2697,8 @@ namespace WordAddInBase {
                                         // Otherwise the last suffix match is used, and failing
                                         // that the returned id is used as is.
                                         var endIdx = id.LastIndexOf(".");
-                                        var endIdx1 = param.id.LastIndexOf(".");
-                                        if (endIdx >= 0 && endIdx1 >= 0 && id.Substring(endIdx) == param.id.Substring(endIdx1)) {
+                                        var paramEndIdx = param.id.LastIndexOf(".");
+                                        if (endIdx >= 0 && paramEndIdx >= 0 && id.Substring(endIdx) == param.id.Substring(paramEndIdx)) {
                                             repId = param.id;
                                         }
                                     }
@@ -2757,18 +2733,17 @@ namespace WordAddInBase {
                     nodes.Add(resNode);
                     var pnlForm = CreatePublicParamPanel(nodes);
                     try {
-                        var pForm = pnlForm;
                         if (win is not null) {
                             win.Visible = false;
                         }
-                        if (!pForm.hasParameter()) {
+                        if (!pnlForm.hasParameter()) {
                             return true;
                         }
-                        DialogResult dialogResult = pForm.OpenDialog();
+                        DialogResult dialogResult = pnlForm.OpenDialog();
                         Hashtable result = null;
                         if (dialogResult == DialogResult.OK) {
                             var hashtable = new Hashtable();
-                            result = pForm.getReportsParametersValuesTable();
+                            result = pnlForm.getReportsParametersValuesTable();
                             //将参数值放在本地
                             var subHashtable = (Hashtable) result[resNode.NodeId];
                             foreach (var parm in reportParams) {
@@ -2786,14 +2761,14 @@ namespace WordAddInBase {
                                     if (index < 0) {
                                         continue;
                                     }
-                                    var p1 = parm.id.Substring(index);
+                                    var idTail = parm.id.Substring(index);
                                     foreach (string key in subHashtable.Keys) {
                                         index = key.IndexOf('.');
                                         if (index >= 0) {
                                             index = key.IndexOf('.', index + 1);
                                             if (index >= 0) {
-                                                var p2 = key.Substring(index);
-                                                if (p2 == p1) {
+                                                var keyTail = key.Substring(index);
+                                                if (keyTail == idTail) {
                                                     parmValues = (List<String>) subHashtable[key];
                                                     break;
                                                 }

@@ -61,8 +61,8 @@ namespace WordAddInBase.Resource
             
                 // The licence list comes from the account info; the "licenses" array must be
                 // present or this call fails.
-                JToken obj = userServ.InvokeMethod<JObject>("getMyAccountInfo");
-                string[] licenses = obj["licenses"].ToObject<string[]>() ;
+                JToken accountInfo = userServ.InvokeMethod<JObject>("getMyAccountInfo");
+                string[] licenses = accountInfo["licenses"].ToObject<string[]>() ;
                 //增加看板的过滤
                 foreach (var license in licenses)
                 {
@@ -189,10 +189,10 @@ namespace WordAddInBase.Resource
         protected override void doOnNodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)
         {
             Tree.AsyncTreeNode node = ((Tree.AsyncTreeNode)(e.Node));
-            // DisplayType values below 6 are inserted straight away through the drag handler;
+            // DisplayType values below PARAM are inserted straight away through the drag handler;
             // higher ones (parameter, pick-data) go to their own events, and any other high value
             // does nothing.
-            if ((int)node.DisplayType < 6)
+            if (node.DisplayType < WordAddInBase.Tree.ReportDisplayType.PARAM)
             {
                 dragAndDropEvent(this, node, addInStatus);
             }
@@ -236,8 +236,8 @@ namespace WordAddInBase.Resource
                 if (element.type == "OLAP_REPORT" && !ActionBaseHandler.ThisActionHandler.HasAnalysisLicense) continue;
                 if (isTypeMatch(element))
                 {
-                    int num = getImageIndex(element);
-                    Tree.AsyncTreeNode childnode = new Tree.AsyncTreeNode(element.alias, num, num);
+                    int imageIndex = getImageIndex(element);
+                    Tree.AsyncTreeNode childnode = new Tree.AsyncTreeNode(element.alias, imageIndex, imageIndex);
                     childnode.NodeId = element.id;
                     childnode.NodeType = element.type;              // 节点类型
                     childnode.NodeName = element.name;          // 节点名称
@@ -387,8 +387,7 @@ namespace WordAddInBase.Resource
                         // FOLDER display covers every catalog element; only containers get
                         // Refresh, and reports get Preview.
                         case WordAddInBase.Tree.ReportDisplayType.FOLDER:
-                            CatalogElementType thisType = type;
-                            switch (thisType)
+                            switch (type)
                             {
                                 case CatalogElementType.PROJECT:
                                 case CatalogElementType.FOLDER:
@@ -500,10 +499,10 @@ namespace WordAddInBase.Resource
             if (e.Button == MouseButtons.Left)
             {
                 TreeView treeView = ((TreeView)(sender));
-                TreeNode tn = treeView.GetNodeAt(e.X, e.Y);
+                TreeNode node = treeView.GetNodeAt(e.X, e.Y);
                 // A left click on empty space sets SelectedNode to null, which stops a drag in
                 // doOnMouseMove.
-                treeView.SelectedNode = tn;
+                treeView.SelectedNode = node;
             }
         }
         /// <summary>
@@ -517,7 +516,7 @@ namespace WordAddInBase.Resource
             if (node != null && e.Button == MouseButtons.Left)
             {
                 //    ***    拖动添加数据    ***
-                if ((int)node.DisplayType >= 6)
+                if (node.DisplayType >= WordAddInBase.Tree.ReportDisplayType.PARAM)
                 {
                     return;
                 }
