@@ -61,8 +61,8 @@ namespace WordAddInBase.Resource
             
                 // The licence list comes from the account info; the "licenses" array must be
                 // present or this call fails.
-                JToken accountInfo = userServ.InvokeMethod<JObject>("getMyAccountInfo");
-                string[] licenses = accountInfo["licenses"].ToObject<string[]>() ;
+                JToken obj = userServ.InvokeMethod<JObject>("getMyAccountInfo");
+                string[] licenses = obj["licenses"].ToObject<string[]>() ;
                 //增加看板的过滤
                 foreach (var license in licenses)
                 {
