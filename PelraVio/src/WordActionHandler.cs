@@ -254,10 +254,10 @@ namespace PelraVio
                 strName = strName + "_";
                 index = strName.LastIndexOf("_");
             }
-            string bookmarkName = strName.Substring(0, index + 1);
+            string prefix = strName.Substring(0, index + 1);
             while (Application.ActiveDocument.Bookmarks.Exists(strName))
             {
-                strName = bookmarkName + (num++).ToString();
+                strName = prefix + (num++).ToString();
             }
             return strName;
         }
@@ -1338,10 +1338,10 @@ namespace PelraVio
                     dict.Add(tagBookmarkname, null);
                 }
             }
-            string bookmarkName = strName.Substring(0, index + 1);
+            string prefix = strName.Substring(0, index + 1);
             while (dict.ContainsKey(strName))
             {
-                strName = bookmarkName + (num++).ToString();
+                strName = prefix + (num++).ToString();
             }
             return strName;
         }
