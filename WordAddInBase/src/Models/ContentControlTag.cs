@@ -10,7 +10,7 @@ namespace WordAddInBase.Models
     public class ContentControlTag 
     {
         private static readonly string schemaJson = @"{
-                                          'description': 'A person',
+                                          'description': 'A content control tag',
                                           'type': 'object',
                                           'properties':
                                           {
